@@ -6,13 +6,13 @@ namespace Once.VideoAnalyser.AI;
 public abstract class PointMapper
 {
     public abstract string Serialize();
-    public abstract string LearnMapping((double x, double y)[] sourcePoints, (double x, double y)[] destinationPoints);
-    public abstract (double x, double y) TransformPoint((double x, double y) sourcePoint);
+    public abstract string LearnMapping((double X, double Y)[] sourcePoints, (double X, double Y)[] destinationPoints);
+    public abstract (double X, double Y) TransformPoint((double X, double Y) sourcePoint);
     /// <summary>
     /// Takes a destination-space point. Validation passes its destination points here despite the
     /// parameter name.
     /// </summary>
-    public abstract (double x, double y) InverseTransformPoint((double x, double y) sourcePoint);
+    public abstract (double X, double Y) InverseTransformPoint((double X, double Y) sourcePoint);
     public abstract bool IsLearned();
-    public abstract IEnumerable<(double xSrc, double ySrc, double xDst, double yDst)> GetPairedPoints();
+    public abstract IEnumerable<(double X, double Y, double NX, double NY)> GetPairedPoints();
 }

@@ -89,7 +89,7 @@ namespace StorageInterfaces
         }
 
         /// <inheritdoc/>
-        public override Task<(bool Exists, string? Err)> Exists(string path, CancellationToken ct = default)
+        public override Task<(bool, string)> Exists(string path, CancellationToken ct = default)
         {
             try
             {
@@ -115,7 +115,7 @@ namespace StorageInterfaces
         }
 
         /// <inheritdoc/>
-        public override Task<(Dictionary<string, string>? Properties, string? Err)> Propfind(string path, CancellationToken ct = default)
+        public override Task<(Dictionary<string, string> properties, string message)> Propfind(string path, CancellationToken ct = default)
         {
             try
             {
@@ -164,7 +164,7 @@ namespace StorageInterfaces
         }
 
         /// <inheritdoc/>
-        public override Task<(List<(int Type, string Name, ulong Size, DateTime ModTime)>? Items, string? Err)> List(string dir, CancellationToken ct = default)
+        public override Task<(List<(int, string, ulong, DateTime)>? entries, string? message)> List(string dir, CancellationToken ct = default)
         {
             try
             {
@@ -328,7 +328,7 @@ namespace StorageInterfaces
         }
 
         /// <inheritdoc/>
-        public override (string? Link, string? Err) GetLink(string src, TimeSpan duration)
+        public override (string? link, string message) GetLink(string src, TimeSpan duration)
         {
             try
             {
