@@ -264,7 +264,8 @@ namespace StorageInterfaces
             do
             {
                 response = await S3Client.ListObjectsV2Async(request, ct);
-                foreach (var obj in response.S3Objects)
+                // AWSSDK 4 leaves S3Objects null when a page has no keys.
+                foreach (var obj in response.S3Objects ?? [])
                 {
                     var key = RemoveBasePrefix(obj.Key);
                     // The object whose key equals the base folder marker strips to empty and is
@@ -353,7 +354,14 @@ namespace StorageInterfaces
                 };
 
                 Log?.Invoke($"Move: call CompleteMultipartUploadAsync for {partETags.Count} parts");
-                await S3Client.CompleteMultipartUploadAsync(completeRequest, ct);
+                if (partETags.Count == 0)
+                {
+                    // An empty object gives no part, and a multipart upload cannot complete without one.
+                    await S3Client.AbortMultipartUploadAsync(BucketName, dst, uploadId, ct);
+                    await S3Client.CopyObjectAsync(BucketName, src, BucketName, dst, ct);
+                }
+                else
+                    await S3Client.CompleteMultipartUploadAsync(completeRequest, ct);
                 Log?.Invoke("Move: CompleteMultipartUploadAsync completed");
 
                 Log?.Invoke($"Move: call delete source object");
@@ -598,6 +606,8 @@ namespace StorageInterfaces
                     Key = path,
                     Expires = DateTime.UtcNow.Add(duration),
                     Verb = HttpVerb.GET,
+                    // The SDK writes https unless told, even for an http:// endpoint.
+                    Protocol = Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? Protocol.HTTP : Protocol.HTTPS,
                 };
                 // The URL is signed locally with the client's credentials and is valid until
                 // Expires. No request is sent.
@@ -757,7 +767,13 @@ namespace StorageInterfaces
 
                 // ListObjectsWithPrefix also adds the base folder, so the relative path is passed.
                 var objects = await ListObjectsWithPrefix(RemoveBasePrefix(path), ct);
-                await Delete(new List<string>([.. objects.Select(o => o.Item1)]), ct);
+                // Delete takes one path at a time.
+                foreach (var o in objects)
+                {
+                    var err = await Delete(new List<string>([o.Item1]), ct);
+                    if (err != null)
+                        return err;
+                }
                 Log?.Invoke("DeleteDirectory: success");
                 return null;
             }

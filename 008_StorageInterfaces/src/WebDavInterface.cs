@@ -191,8 +191,14 @@ public class WebDAVInterface(string name, string serverUrl, string basepath, str
 
             var entries = new List<(int, string, ulong, DateTime)>();
 
+            // The depth-1 answer also holds the folder itself, which is not one of its entries.
+            string self = Uri.UnescapeDataString(new Uri(ServerUrl).AbsolutePath).TrimEnd('/') + "/" + dir.Trim('/');
+
             foreach (var resource in result.Resources)
             {
+                if (resource.Uri.TrimEnd('/') == self.TrimEnd('/'))
+                    continue;
+
                 string name = resource.DisplayName ?? Path.GetFileName(resource.Uri.TrimEnd('/'));
 
                 entries.Add((resource.IsCollection ? 1 : 0,
