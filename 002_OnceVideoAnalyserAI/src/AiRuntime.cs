@@ -118,6 +118,7 @@ public static class AiRuntime
                     name.StartsWith("msvcp", StringComparison.OrdinalIgnoreCase) ||
                     name.StartsWith("concrt", StringComparison.OrdinalIgnoreCase) ||
                     name.StartsWith("onnxruntime", StringComparison.OrdinalIgnoreCase) ||
+                    name.StartsWith("libonnxruntime", StringComparison.OrdinalIgnoreCase) ||
                     name.StartsWith("directml", StringComparison.OrdinalIgnoreCase))
                     files.Add(module.FileName ?? name);
             }
