@@ -111,8 +111,8 @@ namespace Once.VideoAnalyser.Drawings.DrawingSymbols
 
             // 3.Perform your operations
             var paint = new SKPaint() { Color = PathColor, Style = SKPaintStyle.Stroke, StrokeWidth = 5.0f, IsAntialias = true, StrokeCap = SKStrokeCap.Round };
-            // The first segment starts at the first visible key frame, even when that frame is
-            // itself skipped.
+            // The first segment starts at the last key frame before the drawn window (or the
+            // first one), so no stray line runs back to older key frames.
             var previousPoint = keyFrames[0].Position;
 
             var orangeColor = PathColor;
@@ -120,7 +120,10 @@ namespace Once.VideoAnalyser.Drawings.DrawingSymbols
             for (int i=0;i<keyFrames.Count;i++)
             {
                 if (keyFrames[i].Time < Time - PathHistoryLength - FadeOutDistance)
+                {
+                    previousPoint = keyFrames[i].Position;
                     continue;
+                }
                 // Relies on the ascending time order from LoadKeyFrameData; once one point is past
                 // the future limit, all later points are too.
                 if (keyFrames[i].Time > Time + FutureLength + FadeInDistance)
