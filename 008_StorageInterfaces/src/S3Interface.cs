@@ -293,6 +293,34 @@ namespace StorageInterfaces
                 return message;
             }
 
+            try
+            {
+                // A folder is only a key prefix, so each object below it is moved on its own.
+                string srcDir = RemoveBasePrefix(src) + "/", dstDir = RemoveBasePrefix(dst) + "/";
+                var below = await ListObjectsWithPrefix(srcDir, ct);
+                foreach (var (key, _, _) in below)
+                {
+                    var err = await Move(key, dstDir + key[srcDir.Length..], _ => { }, ct);
+                    if (err != null)
+                        return err;
+                }
+                if (below.Count > 0)
+                {
+                    onProgress(1.0);
+                    return null;
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                Log?.Invoke("Move: cancelled");
+                return CANCELLED;
+            }
+            catch (Exception ex)
+            {
+                Log?.Invoke($"Move: exception - {ex}");
+                return ex.ToString();
+            }
+
             string uploadId;
             try
             {
