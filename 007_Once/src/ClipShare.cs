@@ -1,3 +1,4 @@
+using System.Net;
 using Once.VideoAnalyser.Infrastructure.Logging;
 using System.Net.Http.Headers;
 

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.Drawings.Renderers;
 using Once.CoachBoard.Fields;
-using Once.CoachBoard.Infrastructure.Resources;
+using Once.VideoAnalyser.Infrastructure.Resources;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Once.CoachBoard.VideoManager;
 

@@ -27,13 +27,10 @@ public partial class FrameWriter
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     private delegate void OnMsgCallback(nint msg);
 
-    [LibraryImport(LIBPATH)]
     [UnmanagedCallConv(CallConvs = [typeof(CallConvCdecl)])]
     [DllImport(LIBPATH, ExactSpelling = true)] private static extern int FrameWriter_encode_video(nint writer, nint frameData, double ptsSec);
-    [LibraryImport(LIBPATH)]
     [UnmanagedCallConv(CallConvs = [typeof(CallConvCdecl)])]
     [DllImport(LIBPATH, ExactSpelling = true)] private static extern int FrameWriter_encode_audio(nint writer, nint audioData, nuint dataSize, double ptsSec);
-    [LibraryImport(LIBPATH)]
     [UnmanagedCallConv(CallConvs = [typeof(CallConvCdecl)])]
     [DllImport(LIBPATH, ExactSpelling = true)] private static extern void FrameWriter_close(nint writer);
 
@@ -195,7 +192,7 @@ public partial class FrameWriter
     public static void Test(string path)
     {
         var reader = new FrameReader();
-        reader.Open(path: path, options: [], onMessage: (msg) => Console.WriteLine($"* [nornevia] {msg}"));
+        reader.Open(source: path, options: [], format: null, log: (msg) => Console.WriteLine($"* [nornevia] {msg}"));
 
         Console.WriteLine($"* fps: {reader.GetFps()}");
         Console.WriteLine($"* duration: {reader.GetDuration()}");
@@ -204,8 +201,8 @@ public partial class FrameWriter
         var (width, height) = reader.GetResolution();
         
         var writer = new FrameWriter();
-        // Width and height are passed swapped, so the output frame dimensions are transposed
-        // relative to the input.
+        // GetResolution returns (height, width), so "width" holds the height here; passing them
+        // crossed gives the writer the input's own dimensions.
         writer.Open(outputPath: "/Users/demo/Desktop/videos/output/test_1min_out_writer.mkv", width: height, height: width, fps: 20, inpPixFmtName: "rgb24");
         Thread.Sleep(1000);
         FrameReader.OnBeforeIterCallback onBeforeIter = () =>
@@ -223,7 +220,7 @@ public partial class FrameWriter
             writer.EncodeAudioSample(audioData: data, size: size, ptsSec: timestamp);
         };
         
-        reader.StartLoop(width: width, height: height, pixFmt: "rgb24", onBeforeIter: onBeforeIter, onVideoFrame: onVideoFrame, onAudioFrame: onAudioFrame);
+        reader.StartLoop(rHeight: width, rWidth: height, pixfmt: "rgb24", onBeforeIter: onBeforeIter, acquireOuputBuffer: null, onVideoData: onVideoFrame, onAudioData: onAudioFrame);
         reader.Close();
     }
 }

@@ -253,6 +253,11 @@ public class VideoPlayer
         return true;
     }
 
+    public bool QueueMessages(params VideoPlayerMessage[] messages)
+    {
+        return QueueMessages((IEnumerable<VideoPlayerMessage>)messages);
+    }
+
     /// <summary>
     /// Shared by all instances and keyed by the full argument string, so a URL resolved with a
     /// different format is resolved again.

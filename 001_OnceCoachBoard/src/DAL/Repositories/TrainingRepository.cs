@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Infrastructure.Resources;
+using Once.VideoAnalyser.Infrastructure.Resources;
 
 namespace Once.CoachBoard.DAL.Repositories
 {
