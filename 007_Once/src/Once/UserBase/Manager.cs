@@ -25,6 +25,19 @@ public class Manager
     /// </summary>
     private DateTime currentDate;
 
+    /// <summary>
+    /// remoteAddress is the licence server's base address (without a trailing slash), publicKey the
+    /// server's RSA public key as a .NET XML key string, localFilePath where the licence payload is
+    /// kept between starts.
+    /// </summary>
+    public Manager(string remoteAddress, string apiKey, string publicKey, string localFilePath, Action<string> log)
+    {
+        RemoteAddress = remoteAddress;
+        ApiKey = apiKey;
+        PublicKey = publicKey;
+        LocalFilePath = localFilePath;
+        Log = log;
+    }
 
     public string UserName => GetString("User", "Name");
     public string UserLastname => GetString("User", "Lastname");
