@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Stand-in for the clip share server that 007's ClipShare talks to (the real one can't be had here).
 
-Python standard library only. Usage: server.py PORT API_KEY DIR  (listens on 127.0.0.1:PORT, keeps files in DIR)
+Python standard library only. Usage: server.py PORT API_KEY DIR  (listens on 127.0.0.1:PORT, 0 for any free port,
+prints "Serving on http://127.0.0.1:PORT" once it listens, keeps files in DIR)
   GET  /upload               with header API-KEY: API_KEY -> a new token as plain text (401 for another key)
   POST /upload/{token}       multipart field "file": the whole clip
   POST /upload-chunk/{token} multipart field "chunk", file name "{name}.part{n}": one piece, joined in order of n
@@ -88,4 +89,6 @@ class Handler(BaseHTTPRequestHandler):
         pass
 
 
-ThreadingHTTPServer(("127.0.0.1", PORT), Handler).serve_forever()
+server = ThreadingHTTPServer(("127.0.0.1", PORT), Handler)
+print(f"Serving on http://127.0.0.1:{server.server_address[1]}", flush=True)
+server.serve_forever()

@@ -13,7 +13,10 @@ public sealed class ClipShareServer : IDisposable
 
     public ClipShareServer()
     {
-        server = new ServedProgram("python3", Path.Combine(AppContext.BaseDirectory, "stubs", "clipshare-server", "server.py"), "{port}", ApiKey, dir);
+        var repo = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(repo!.FullName, "stubs", "clipshare-server", "server.py")))
+            repo = repo.Parent;
+        server = new ServedProgram("python3", Path.Combine(repo.FullName, "stubs", "clipshare-server", "server.py"), "{port}", ApiKey, dir);
     }
 
     public void Dispose()

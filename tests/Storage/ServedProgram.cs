@@ -1,11 +1,11 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
+using System.Text.RegularExpressions;
 
 namespace Once.Tests.Storage;
 
 /// <summary>
-/// A server program started by the tests on 127.0.0.1 at a free port, stopped on Dispose.
+/// A server program started by the tests on 127.0.0.1, stopped on Dispose. It is given port 0, so the
+/// system picks a free port, and it is ready once it prints the address it serves on.
 /// </summary>
 public class ServedProgram : IDisposable
 {
@@ -14,44 +14,32 @@ public class ServedProgram : IDisposable
     public int Port { get; }
     public string Url => $"http://127.0.0.1:{Port}";
 
-    /// <param name="arguments">arguments; "{port}" is replaced by the chosen port</param>
+    /// <param name="arguments">arguments; "{port}" is replaced by 0</param>
     public ServedProgram(string fileName, params string[] arguments)
     {
-        Port = FreePort();
         var info = new ProcessStartInfo(fileName) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var a in arguments)
-            info.ArgumentList.Add(a.Replace("{port}", Port.ToString()));
-        process = Process.Start(info)!;
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
+            info.ArgumentList.Add(a.Replace("{port}", "0"));
+        var served = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+        void Read(object _, DataReceivedEventArgs e)
+        {
+            var m = Regex.Match(e.Data ?? "", @"http://127\.0\.0\.1:(\d+)");
+            if (m.Success)
+                served.TrySetResult(int.Parse(m.Groups[1].Value));
+        }
+        process = new Process { StartInfo = info, EnableRaisingEvents = true };
+        process.OutputDataReceived += Read;
+        process.ErrorDataReceived += Read;
+        process.Exited += (_, _) => served.TrySetException(new InvalidOperationException($"{fileName} exited"));
+        process.Start();
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
-
-        var until = DateTime.UtcNow.AddSeconds(30);
-        while (true)
+        if (!served.Task.Wait(TimeSpan.FromSeconds(30)))
         {
-            if (process.HasExited)
-                throw new InvalidOperationException($"{fileName} exited with {process.ExitCode}");
-            try
-            {
-                using var probe = new TcpClient();
-                probe.Connect(IPAddress.Loopback, Port);
-                return;
-            }
-            catch (SocketException) when (DateTime.UtcNow < until)
-            {
-                Thread.Sleep(100);
-            }
+            Dispose();
+            throw new TimeoutException($"{fileName} did not start");
         }
-    }
-
-    private static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
+        Port = served.Task.Result;
     }
 
     public void Dispose()
