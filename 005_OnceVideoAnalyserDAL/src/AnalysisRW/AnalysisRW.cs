@@ -11,7 +11,6 @@ using System.Xml;
 using Once.VideoAnalyser.Database.db;
 using Once.VideoAnalyser.Drawings;
 using Once.VideoAnalyser.Drawings.DrawingSymbols.Animation;
-using Once.VideoAnalyser.Drawings.Symbols;
 using Once.VideoAnalyser.Infrastructure.Enums;
 using Once.VideoAnalyser.Infrastructure.Tracking;
 using Once.VideoAnalyser.Localization;
@@ -512,10 +511,11 @@ public static class AnalysisRW
 			va.PlayersAndLabels.AddRange(collection);
 			xmlReader.ReadToFollowing("drawingelements");
 			// The idlist path is taken only when preloaded elements are given. Otherwise any
-			// inline drawingelement children are read. A missing Id throws KeyNotFoundException.
+			// inline drawingelement children are read. An action without drawings has an empty idlist.
+			// A missing Id throws KeyNotFoundException.
 			if (xmlReader.HasAttributes && xmlReader.GetAttribute("idlist") != null && preloadedDrawingElements != null)
 			{
-				string[] array = xmlReader.GetAttribute("idlist").Split(',');
+				string[] array = xmlReader.GetAttribute("idlist").Split(',', StringSplitOptions.RemoveEmptyEntries);
 				foreach (string key in array)
 				{
 					// The same preloaded instance is added for every action that lists its Id, so

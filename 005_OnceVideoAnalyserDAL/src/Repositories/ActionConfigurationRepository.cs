@@ -244,7 +244,7 @@ namespace Once.VideoAnalyser.DAL.Repositories
                     var workbook = new ClosedXML.Excel.XLWorkbook(dbWorkbookPath);
                     if (workbook != null)
                     {
-                        // Sheets 0, 1 and 2 hold actions, outcomes and instances, in that order.
+                        // Sheets 0, 1 and 2 hold attacking, defending and other actions, in that order.
                         // Each sheet's first row is a header and is skipped.
                         for (var i = 0; i < 3; i++)
                         {
@@ -266,19 +266,19 @@ namespace Once.VideoAnalyser.DAL.Repositories
                                 switch (i)
                                 {
                                     case 0:
-                                        dBActionTemplate.ActionType = Infrastructure.Enums.ActionType.Action;
+                                        dBActionTemplate.ActionType = Infrastructure.Enums.ActionType.Attacking;
                                         break;
                                     case 1:
-                                        dBActionTemplate.ActionType = Infrastructure.Enums.ActionType.Outcome;
+                                        dBActionTemplate.ActionType = Infrastructure.Enums.ActionType.Defending;
                                         break;
                                     case 2:
-                                        dBActionTemplate.ActionType = Infrastructure.Enums.ActionType.Instance;
+                                        dBActionTemplate.ActionType = Infrastructure.Enums.ActionType.Other;
                                         break;
                                 }
                                 dBActionTemplate.Name = actionName;
-                                // Only the exact text "start/stop" gives Toggle. Anything else,
-                                // including empty, gives HotKeyOnce.
-                                dBActionTemplate.RecordingType = recordingType == "start/stop" ? Infrastructure.Enums.ActionRecordingType.Toggle : Infrastructure.Enums.ActionRecordingType.HotKeyOnce;
+                                // Only the exact text "start/stop" gives Continuous. Anything else,
+                                // including empty, gives Singleclick.
+                                dBActionTemplate.RecordingType = recordingType == "start/stop" ? Infrastructure.Enums.ActionRecordingType.Continuous : Infrastructure.Enums.ActionRecordingType.Singleclick;
                                 dBActionTemplate.RecordingHotkey = recordingKeys;
                                 dBActionConfiguration.Actions.Add(dBActionTemplate);
                             }

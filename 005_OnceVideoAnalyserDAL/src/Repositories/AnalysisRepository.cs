@@ -97,7 +97,7 @@ public class AnalysisRepository : IAnalysisRepository {
                 if (!string.IsNullOrEmpty(err))
                     throw new Exception("AnalysisRepository.GetAll: " + err);
                 foreach (var item in lst)
-                    analysisPaths.Add($"{ProjDirPath}/{item.name}");
+                    analysisPaths.Add($"{ProjDirPath}/{item.Item2}");
             }
             //load data:
             analysisPaths = [.. analysisPaths.Where(p => p.EndsWith(".xml") || p.EndsWith(".xml.gz"))];

@@ -7,7 +7,6 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
 using System.Xml.Serialization;
-using Once.VideoAnalyser.Database.Exceptions;
 
 namespace Once.VideoAnalyser.DAL.Repositories
 {
@@ -39,24 +38,24 @@ namespace Once.VideoAnalyser.DAL.Repositories
             AnalysisRepository repo;
             if (!isLocal)
             {
-                // Remote stores keep projects under "Projects" as gzipped XML, with a
-                // P2KMultiplier of 4.0 against 2.0 for local.
+                // Remote stores keep projects under "Projects" as gzipped XML, saved every 4.0
+                // seconds against every 2.0 seconds for local.
                 repo = new AnalysisRepository(
-                    storageName: storage.GetName(),
-                    projectsDirPath: "Projects",
-                    storageInterface: storage,
-                    useFileExtension: "xml.gz",
-                    P2KMultiplier: 4.0
+                    name: storage.GetName(),
+                    projDirPath: "Projects",
+                    storage: storage,
+                    extension: "xml.gz",
+                    saveFreqSeconds: 4.0
                 );
             }
             else
             {
                 repo = new AnalysisRepository(
-                    storageName: storage.GetName(),
-                    projectsDirPath: null,
-                    storageInterface: storage,
-                    useFileExtension: "xml",
-                    P2KMultiplier: 2.0
+                    name: storage.GetName(),
+                    projDirPath: null,
+                    storage: storage,
+                    extension: "xml",
+                    saveFreqSeconds: 2.0
                 );
             }
 
