@@ -6,6 +6,8 @@ namespace Once.Tests.DAL;
 /// <summary>
 /// Points the per-user data directory (ResourceManager.GetDataDirectory: LocalApplicationData,
 /// i.e. $XDG_DATA_HOME on Linux) at a temp folder for the tests of this collection, and restores it.
+/// AppSettings is reloaded from the (empty) temp folder; it is not reloaded at the end, as that
+/// would create the real data directory.
 /// </summary>
 public sealed class DataDirectoryFixture : IDisposable
 {
@@ -22,7 +24,6 @@ public sealed class DataDirectoryFixture : IDisposable
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
-        AppSettings.Load();
         Directory.Delete(Root, true);
     }
 }
