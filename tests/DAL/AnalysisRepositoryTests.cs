@@ -31,8 +31,13 @@ public class AnalysisRepositoryTests : IDisposable
         var analysis = AnalysisRWTests.MakeAnalysis();
         var file = Path.Combine(projects, analysis.Id + ".xml");
 
+        // AddOrUpdate is async void: the first call returns before the folder is listed. Once the
+        // analysis is known, a second call runs to its end at once, so SaveAll sees it.
         repo.AddOrUpdate(analysis);
-        await Until(() => { repo.SaveAll(); return File.Exists(file); });
+        await Until(() => repo.GetById(analysis.Id!).Result != null);
+        repo.AddOrUpdate(analysis);
+        repo.SaveAll();
+        await Until(() => File.Exists(file));
 
         var other = new AnalysisRepository("Local", projects, null, null, 0.02);
         var header = Assert.Single(await other.GetAll().ToListAsync());
@@ -56,7 +61,7 @@ public class AnalysisRepositoryTests : IDisposable
         Assert.True(repo.SaveAnalysisToLocalFile(AnalysisRWTests.MakeAnalysis(), path));
         var loaded = repo.LoadAnalysisFromLocalFile(path);
         Assert.Equal((path, 1), (loaded!.FilePath, loaded.VideoActions.Count));
-        Assert.Equal(1, repo.ConvertFromLocalFile(path)!.VideoActions.Count);
+        Assert.Single(repo.ConvertFromLocalFile(path)!.VideoActions);
         Assert.Null(repo.LoadAnalysisFromLocalFile(Path.Combine(root, "missing.xml")));
 
         repo.SaveGeneratedLink("https://one");
