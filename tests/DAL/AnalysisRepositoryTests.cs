@@ -1,6 +1,7 @@
 using Once.VideoAnalyser.DAL.Repositories;
 using Once.VideoAnalyser.Database.db;
 using Once.VideoAnalyser.Infrastructure.Resources;
+using StorageInterfaces;
 using Xunit;
 
 namespace Once.Tests.DAL;
@@ -51,6 +52,26 @@ public class AnalysisRepositoryTests : IDisposable
         Assert.False(File.Exists(file));
         Assert.True(File.Exists(Path.Combine(projects, "trash", analysis.Id + ".xml")));
         Assert.Empty(await other.GetAll().ToListAsync());
+    }
+
+    [Fact]
+    public async Task Repository_from_a_storage_descriptor_saves_and_lists_through_the_storage()
+    {
+        var def = string.Join(StorageInterface.SEPARATOR, "mine", "local", root);
+        var repo = EncryptedStorageLoader.LoadFromString(def);
+        Assert.Equal("mine", repo.GetName());
+        Assert.Equal("", await repo.Connect());
+        var analysis = AnalysisRWTests.MakeAnalysis();
+        repo.AddOrUpdate(analysis);
+        await Until(() => repo.GetById(analysis.Id!).Result != null);
+        repo.AddOrUpdate(analysis);
+        repo.SaveAll();
+        await Until(() => File.Exists(Path.Combine(root, analysis.Id + ".xml")));
+
+        var other = EncryptedStorageLoader.LoadFromString(def);
+        Assert.Equal(analysis.Id, Assert.Single(await other.GetAll().ToListAsync()).Id);
+        Assert.Single((await other.GetById(analysis.Id!))!.VideoActions);
+        Assert.Null(EncryptedStorageLoader.LoadFromString(""));
     }
 
     [Fact]
