@@ -276,7 +276,9 @@ static int deliver(FrameReader *r, int is_video, AVFrame *f, int out_h, int out_
                    ffio_acquire_buf_cb acquire, ffio_data_cb on_video, ffio_data_cb on_audio, int *delivered)
 {
     double t = frame_time(r, is_video ? r->vidx : r->aidx, f);
-    if (r->loop_upr > 0 && r->loop_upr > r->loop_lwr && t >= r->loop_upr) return 1;
+    /* the video stream decides when the upper bound is reached; audio past it is dropped */
+    if (r->loop_upr > 0 && r->loop_upr > r->loop_lwr && t >= r->loop_upr)
+        return is_video || r->vidx < 0;
     if (is_video) {
         double half = FrameReader_get_fps(r) > 0 ? 0.5 / FrameReader_get_fps(r) : 0;
         if (t < r->skip_until - half) return 0;
