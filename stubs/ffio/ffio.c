@@ -11,6 +11,7 @@
 #include <string.h>
 #include <stdarg.h>
 #include <math.h>
+#include <pthread.h>
 #include <libavformat/avformat.h>
 #include <libavcodec/avcodec.h>
 #include <libavdevice/avdevice.h>
@@ -68,15 +69,17 @@ static AVDictionary *parse_optdict(const char *s, char **fmt_out)
     return d;
 }
 
+static void init_all(void)
+{
+    av_log_set_level(AV_LOG_ERROR);
+    avdevice_register_all();
+    avformat_network_init();
+}
+
 static void init_once(void)
 {
-    static int done;
-    if (!done) {
-        done = 1;
-        av_log_set_level(AV_LOG_ERROR);
-        avdevice_register_all();
-        avformat_network_init();
-    }
+    static pthread_once_t once = PTHREAD_ONCE_INIT;
+    pthread_once(&once, init_all);
 }
 
 /* ------------------------------------------------------------------ FrameReader */
@@ -236,20 +239,16 @@ double FrameReader_get_video_start_time(void *p)
 
 int FrameReader_is_sound_available(void *p) { return ((FrameReader *)p)->aidx >= 0; }
 
-/* 1 = success, -1 = FFmpeg refused the seek, 0 = the source cannot seek. */
+/* 1 = success, -1 = FFmpeg failed the seek, 0 = the source does not support seeking. */
 int FrameReader_seek(void *p, double t)
 {
     FrameReader *r = p;
-    if (r->fmt->iformat->flags & AVFMT_NOFILE || (r->fmt->pb && !r->fmt->pb->seekable)) {
-        msg(r->on_msg, "ffio: source is not seekable");
-        return 0;
-    }
     int64_t ts = (int64_t)(t * AV_TIME_BASE);
     int ret = avformat_seek_file(r->fmt, -1, INT64_MIN, ts, ts, 0);
     if (ret < 0) ret = av_seek_frame(r->fmt, -1, ts, AVSEEK_FLAG_BACKWARD);
     if (ret < 0) {
         msg(r->on_msg, "ffio: seek to %.3f failed: %s", t, err2str(ret));
-        return -1;
+        return ret == AVERROR(ENOSYS) || ret == AVERROR(EPERM) ? 0 : -1;
     }
     if (r->vdec) avcodec_flush_buffers(r->vdec);
     if (r->adec) avcodec_flush_buffers(r->adec);
