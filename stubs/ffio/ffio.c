@@ -420,7 +420,7 @@ typedef struct FrameWriter {
     AVPacket *pkt;
     enum AVPixelFormat inp_fmt;
     int width, height;
-    int64_t last_vpts, next_apts;
+    int64_t last_vpts, vpts_offset, next_apts;
     ffio_msg_cb on_msg;
 } FrameWriter;
 
@@ -548,8 +548,9 @@ fail:
     return NULL;
 }
 
-/* Takes a packed frame in the input pixel format at the writer's size. Timestamps that do not
- * move forward (after a seek back in the source) are moved just past the previous frame. */
+/* Takes a packed frame in the input pixel format at the writer's size. When the timestamps jump
+ * (the source looped or was seeked while recording), the video goes on one frame after the
+ * previous one, so it stays continuous like the audio track. */
 int FrameWriter_encode_video(void *p, const void *frame, double pts_sec)
 {
     FrameWriter *w = p;
@@ -559,8 +560,12 @@ int FrameWriter_encode_video(void *p, const void *frame, double pts_sec)
     uint8_t *src[4]; int src_ls[4];
     av_image_fill_arrays(src, src_ls, frame, w->inp_fmt, w->width, w->height, 1);
     sws_scale(w->sws, (const uint8_t *const *)src, src_ls, 0, w->height, w->vframe->data, w->vframe->linesize);
-    int64_t pts = llround(pts_sec * 1000);
-    if (w->last_vpts != INT64_MIN && pts <= w->last_vpts) pts = w->last_vpts + 1;
+    int64_t pts = llround(pts_sec * 1000) + w->vpts_offset;
+    if (w->last_vpts != INT64_MIN && (pts <= w->last_vpts || pts > w->last_vpts + 1000)) {
+        int64_t next = w->last_vpts + FFMAX(1, llround(1000 / av_q2d(w->venc->framerate)));
+        w->vpts_offset += next - pts;
+        pts = next;
+    }
     w->last_vpts = pts;
     w->vframe->pts = pts;
     if ((ret = avcodec_send_frame(w->venc, w->vframe)) < 0) {
