@@ -1,4 +1,5 @@
 using System.Text;
+using Once.VideoAnalyser.AI;
 using Once.VideoAnalyser.DAL.AnalysisRW;
 using Once.VideoAnalyser.Database.db;
 using Once.VideoAnalyser.Drawings.DrawingSymbols.Animation;
@@ -46,6 +47,9 @@ public class AnalysisRWTests : IDisposable
         action.ExtraLabelsToShow.AddRange(["left, wing", "fast \"break\""]);
         action.PlayersAndLabels.AddRange(["Striker", "Goalkeeper"]);
         action.DrawingElements.Add(MakeDrawing());
+        var homography = new SimpleHomographyPointMapper();
+        homography.LearnMapping([(0, 0), (100, 0), (100, 50), (0, 50)], [(10, -5), (210, -5), (210, 145), (10, 145)]);
+        action.FieldMapper.TemporalPointMapper.Add(homography, 84);
         analysis.VideoActions.Add(action);
         var playlist = DBActionPlaylist.CreateNew("Best");
         playlist.VideoActions.Add(new DBVideoAction { ActionName = "Shot", ActionType = ActionType.Defending, VideoFilepath = "/videos/b.mp4", StartTime = 5, EndTime = 7 });
@@ -76,6 +80,7 @@ public class AnalysisRWTests : IDisposable
         Assert.Equal(["left, wing", "fast \"break\""], a.ExtraLabelsToShow);
         Assert.Equal(["Striker", "Goalkeeper"], a.PlayersAndLabels);
         Assert.Equal(original.VideoActions[0].FieldMapper.Serialize(), a.FieldMapper.Serialize());
+        Assert.Equal(4, a.FieldMapper.GetPairedPoints(84).Count());
 
         var d = Assert.Single(a.DrawingElements);
         var o = original.VideoActions[0].DrawingElements[0];
