@@ -99,8 +99,8 @@ public class AnalysisRepository : IAnalysisRepository {
                 foreach (var item in lst)
                     analysisPaths.Add($"{ProjDirPath}/{item.Item2}");
             }
-            //load data:
-            analysisPaths = [.. analysisPaths.Where(p => p.EndsWith(".xml") || p.EndsWith(".xml.gz"))];
+            //load data (sharded analyses are folders named <id>.shrd, which Load reads with LoadSharded):
+            analysisPaths = [.. analysisPaths.Where(p => p.EndsWith(".xml") || p.EndsWith(".xml.gz") || p.EndsWith(".shrd"))];
             var results = new (string id, DBVideoAnalysis? analysis)[analysisPaths.Count];
             // Loads run in parallel with up to 16 at a time, but each result goes into its own
             // slot by index. This keeps the yielded order the same as the listing order and avoids
