@@ -9,11 +9,11 @@ using Avalonia.Input;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 
-using Velbetor.CoachBoard.Infrastructure.Events;
-using Velbetor.CoachBoard.UI.Dialogs.VideoExportProgressDialog;
-using Velbetor.CoachBoard.UI.Dialogs.MessageBox;
+using Once.CoachBoard.Infrastructure.Events;
+using Once.CoachBoard.UI.Dialogs.VideoExportProgressDialog;
+using Once.CoachBoard.UI.Dialogs.MessageBox;
 
-namespace Velbetor.CoachBoard.UI.Core
+namespace Once.CoachBoard.UI.Core
 {
     /// <summary>
     /// Shows in-window dialogs inside a container panel of the main window, message cards, and
@@ -358,7 +358,7 @@ namespace Velbetor.CoachBoard.UI.Core
             // Uses the owner's window when it has one, otherwise the main window.
             var hostWindow = TopLevel.GetTopLevel(owner) ?? this._viewHolder;
             // With no window to show the card in, the caller gets the card's default result at
-            // velbetor rather than waiting forever.
+            // once rather than waiting forever.
             if (hostWindow == null || !card.ShowIn(hostWindow))
             {
                 Console.WriteLine($"DialogService: no window to show \"{title}\" in, answered {card.Result}");

@@ -8,7 +8,7 @@ using System;
 using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 
-namespace Velbetor.CoachBoard.UI.Dialogs.MessageBox
+namespace Once.CoachBoard.UI.Dialogs.MessageBox
 {
     /// <summary>
     /// Modal message window whose Result is the value of the button clicked, or the default
@@ -60,16 +60,16 @@ namespace Velbetor.CoachBoard.UI.Dialogs.MessageBox
             Result = MessageBoxResult.Ok;
 
             if ((buttons == MessageBoxButtons.Ok) || (buttons == MessageBoxButtons.OkCancel))
-                this.AddButton("Ok", MessageBoxResult.Ok, "Velbetor-OkButton", true);
+                this.AddButton("Ok", MessageBoxResult.Ok, "Once-OkButton", true);
 
             if ((buttons == MessageBoxButtons.YesNo) || (buttons == MessageBoxButtons.YesNoCancel))
             {
-                this.AddButton("Yes", MessageBoxResult.Yes, "Velbetor-OkButton", false);
-                this.AddButton("No", MessageBoxResult.No, "Velbetor-CancelButton", true);
+                this.AddButton("Yes", MessageBoxResult.Yes, "Once-OkButton", false);
+                this.AddButton("No", MessageBoxResult.No, "Once-CancelButton", true);
             }
 
             if ((buttons == MessageBoxButtons.OkCancel) || (buttons == MessageBoxButtons.YesNoCancel))
-                this.AddButton("Cancel", MessageBoxResult.Cancel, "Velbetor-CancelButton", true);        
+                this.AddButton("Cancel", MessageBoxResult.Cancel, "Once-CancelButton", true);        
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Velbetor.CoachBoard.UI.Dialogs.MessageBox
             // width keeps lines wrapping at 350.
             SizeToContent = SizeToContent.WidthAndHeight;
             this.CanResize = false;
-            this.Background = Avalonia.Application.Current?.FindResource("VelbetorColor-Grey") as Avalonia.Media.IBrush;
+            this.Background = Avalonia.Application.Current?.FindResource("OnceColor-Grey") as Avalonia.Media.IBrush;
             var textBlock = new TextBlock()
             {
                 Name = "Text",
@@ -120,15 +120,15 @@ namespace Velbetor.CoachBoard.UI.Dialogs.MessageBox
         {
             var resources = new ResourceDictionary();
             var merged = new ResourceDictionary();
-            merged.MergedDictionaries.Add(new ResourceInclude(new Uri("avares://Velbetor.CoachBoard/UI/Resources/Common/CommonResources.axaml"))
+            merged.MergedDictionaries.Add(new ResourceInclude(new Uri("avares://Once.CoachBoard/UI/Resources/Common/CommonResources.axaml"))
             {
-                Source = new Uri("avares://Velbetor.CoachBoard/UI/Resources/Common/CommonResources.axaml")
+                Source = new Uri("avares://Once.CoachBoard/UI/Resources/Common/CommonResources.axaml")
             });
             resources.MergedDictionaries.Add(merged);
             this.Resources = resources;
-            this.Styles.Add(new StyleInclude(new Uri("avares://Velbetor.CoachBoard"))
+            this.Styles.Add(new StyleInclude(new Uri("avares://Once.CoachBoard"))
             {
-                Source = new Uri("avares://Velbetor.CoachBoard/UI/Resources/Views/TacticalBoardViewStyles.axaml")
+                Source = new Uri("avares://Once.CoachBoard/UI/Resources/Views/TacticalBoardViewStyles.axaml")
             });
 
             // Only the buttons in this panel get the shared margin, minimum width and height.
