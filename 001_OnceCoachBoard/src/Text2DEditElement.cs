@@ -37,7 +37,6 @@ using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.Helper;
 using Once.CoachBoard.UI.Views.CoachBoard;
-using Once.CoachBoard.UI.Views.Components.Symbols;
 using Once.VideoAnalyser.Localization;
 using static Once.CoachBoard.Drawings.DrawingSymbols.TextSymbol;
 using Cursor = Avalonia.Input.Cursor;
@@ -968,7 +967,7 @@ namespace Once.CoachBoard
         {
             if (EditArea != null && DrawingSymbol is TextBaseSymbol && txtEditText != null && !String.IsNullOrEmpty(txtEditText.SelectedText))
             {
-                IClipboard? clipboard = GetTopLevel(this)?.Clipboard;
+                IClipboard? clipboard = TopLevel.GetTopLevel(this)?.Clipboard;
                 if (clipboard == null) return;
 
                 // The copy is not awaited, so clipboard errors are not caught here, unlike cut and
@@ -986,7 +985,7 @@ namespace Once.CoachBoard
         {
             try
             {
-                var top = GetTopLevel(this);
+                var top = TopLevel.GetTopLevel(this);
                 if (top?.Clipboard == null) return;
 
                 string? text = await top.Clipboard.TryGetTextAsync();
@@ -1026,7 +1025,7 @@ namespace Once.CoachBoard
             {
                 if (EditArea != null && DrawingSymbol is TextBaseSymbol && txtEditText is TextBox tb && !string.IsNullOrEmpty(tb.SelectedText))
                 {
-                    IClipboard? clipboard = GetTopLevel(this)?.Clipboard;
+                    IClipboard? clipboard = TopLevel.GetTopLevel(this)?.Clipboard;
                     if (clipboard == null) return;
 
                     // The text is removed only after the clipboard write completes, so a failed

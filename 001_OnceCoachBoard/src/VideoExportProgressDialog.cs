@@ -206,7 +206,7 @@ public class VideoExportProgressDialog : UserControl
 		};
 		((Panel)(object)grid2).Children.Add((Control)(object)textBlock2);
 
-		Path openFolderIcon = new Path
+		Avalonia.Controls.Shapes.Path openFolderIcon = new Avalonia.Controls.Shapes.Path
 		{
 			Data = StreamGeometry.Parse(OpenFolderIconGeometry),
 			Fill = (IBrush)textGrey,

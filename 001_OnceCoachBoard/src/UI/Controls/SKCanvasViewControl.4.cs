@@ -7,26 +7,14 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Skia;
-using Once.CoachBoard.Drawings.DrawingElements;
-using Once.CoachBoard.Drawings.DrawingElements.Helpers;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Drawings.Interfaces;
-using Once.CoachBoard.Drawings.Language;
 using Once.CoachBoard.Drawings.Paths;
 using Once.CoachBoard.Drawings.Renderers;
-using Once.CoachBoard.Drawings.Storage;
-using Once.CoachBoard.Drawings.Storage.Outputs;
-using Once.CoachBoard.Drawings.Views;
 using Once.CoachBoard.Fields;
-using Once.CoachBoard.Fields.Interfaces;
 using Once.CoachBoard.Infrastructure.Enums;
-using Once.CoachBoard.Infrastructure.Interfaces;
-using Once.CoachBoard.Infrastructure.Interfaces.Outputs;
-using Once.CoachBoard.UI.Controls.Views;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.DrawingSymbols.Tools.Events;
 using Once.CoachBoard.UI.Views.CoachBoard;
-using Once.CoachBoard.Utilities;
 using PdfSharp.Fonts;
 using Avalonia.VisualTree;
 using System;
@@ -239,7 +227,7 @@ namespace Once.CoachBoard.UI.Controls
             // Outside edit mode, or without a tracked press, the drag is closed here because the
             // normal path below is not reached.
             if (!IsInEditMode || !IsPointerPressed)
-                EndDragTransaction(closeOwner: true, pointerId: e.Pointer.Id);
+                EndDragTransaction(commit: true, pointerId: e.Pointer.Id);
             if (!IsInEditMode) return;
 
           if(!IsPointerPressed)
@@ -343,11 +331,11 @@ namespace Once.CoachBoard.UI.Controls
             if (_multiDragOwner is not null)
             {
                 foreach (var editElements in EditElementsList)
-                    editElements.FirstOrDefault()?.SyncOverlayFromModel(refreshSiblings: true);
+                    editElements.FirstOrDefault()?.SyncOverlayFromModel(rebuildOutlines: true);
                 _multiDragOwner = null;
             }
 
-            EndDragTransaction(closeOwner: true, pointerId: e.Pointer.Id);
+            EndDragTransaction(commit: true, pointerId: e.Pointer.Id);
 
             // The view model receives a new list rather than the control's own collection.
             var ns = new List<DrawingSymbol>();
@@ -410,7 +398,7 @@ namespace Once.CoachBoard.UI.Controls
             if (_isContextMenuOpened)
             {
                 IsPointerPressed = false;
-                EndDragTransaction(closeOwner: false, pointerId: e.Pointer.Id);
+                EndDragTransaction(commit: false, pointerId: e.Pointer.Id);
                 return;
             }
 
@@ -459,7 +447,7 @@ namespace Once.CoachBoard.UI.Controls
                 NormalizeSelectedSymbolCanvasSizes();
                 _multiDragOwner.OnPointerMoved(p.X, p.Y);
                 foreach (var editElements in EditElementsList)
-                    editElements.FirstOrDefault()?.SyncOverlayFromModel(refreshSiblings: false);
+                    editElements.FirstOrDefault()?.SyncOverlayFromModel(rebuildOutlines: false);
             }
             else
             {

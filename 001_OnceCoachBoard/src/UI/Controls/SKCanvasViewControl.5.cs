@@ -29,7 +29,7 @@ public partial class SKCanvasViewControl : UserControl, IDrawingTarget
     private void DrawMovementTraces(SKCanvas canvas)
     {
         var vm = BoardViewModel;
-        if (vm is null || vm.MovementPathDisplay == MovementPathDisplay.None) return;
+        if (vm is null || vm.MovementPathDisplay == MovementPathDisplay.Off) return;
 
         var width = (float)Bounds.Width;
         var height = (float)Bounds.Height;

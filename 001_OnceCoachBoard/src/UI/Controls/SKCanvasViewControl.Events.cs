@@ -5,7 +5,6 @@ using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.Drawings.Paths;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.Infrastructure.Enums;
-using Once.CoachBoard.Infrastructure.Repositories;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.DrawingSymbols.Tools.Events;
 using Once.CoachBoard.UI.Dialogs;
@@ -19,7 +18,6 @@ using Avalonia.VisualTree;
 using SkiaSharp;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Avalonia.Skia;
-using Once.CoachBoard.UI.Views.ModalDialogues;
 
 namespace Once.CoachBoard.UI.Controls
 {

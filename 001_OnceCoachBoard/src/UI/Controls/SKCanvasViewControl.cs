@@ -411,7 +411,7 @@ namespace Once.CoachBoard.UI.Controls
             // Any popup that is already open is closed first, so at most one paste menu is shown.
             CloseContextPopup();
 
-            var panel = new StackPanel { Background = new SolidColorBrush(Color.FromArgb(187, 38, 39, 41)) };
+            var panel = new StackPanel { Background = new SolidColorBrush(Avalonia.Media.Color.FromArgb(187, 38, 39, 41)) };
             {
                 var paste = new Button
                 {
@@ -423,7 +423,7 @@ namespace Once.CoachBoard.UI.Controls
                     Padding = new Thickness(5),
                     Cursor = new Cursor(StandardCursorType.Hand)
                 };
-                paste.PointerEntered += (_, __) => { paste.Background = new SolidColorBrush(Color.FromArgb(255, 38, 39, 41)); };
+                paste.PointerEntered += (_, __) => { paste.Background = new SolidColorBrush(Avalonia.Media.Color.FromArgb(255, 38, 39, 41)); };
                 paste.PointerExited += (_, __) => { paste.Background = Brushes.Transparent; };
                 paste.Click += (s, a) =>
                 {
@@ -561,7 +561,7 @@ namespace Once.CoachBoard.UI.Controls
         private readonly object _renderSync = new object();
         private SKBitmap tmpBitmap;
         private SKCanvas tmpCanvas;
-        private List<(SKBitmap bitmap, DrawingSymbol anchor)> _layers;
+        private List<(SKBitmap bitmap, DrawingSymbol symbol)> _layers;
         private List<DrawingSymbol> _layeredSymbols;
         /// <summary>
         /// This is a byte budget of 60 MiB, which equals 62,914,560 bytes.

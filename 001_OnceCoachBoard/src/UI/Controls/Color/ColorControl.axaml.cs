@@ -662,7 +662,7 @@ public class ColorControl : UserControl
         hueColorSlider.HsvColor = new HsvColor(Colors.Red);
 
 
-        transparencySlider.hsvColor = new HsvColor(Colors.Red);
+        transparencySlider.HsvColor = new HsvColor(Colors.Red);
 
 
         //Test Data

@@ -7,8 +7,6 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.Helper;
-using Once.CoachBoard.UI.Localization;
-using Once.CoachBoard.UI.Themes;
 using System;
 using System.Reactive.Linq;
 

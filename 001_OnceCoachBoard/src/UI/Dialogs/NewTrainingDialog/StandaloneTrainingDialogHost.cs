@@ -137,7 +137,7 @@ public sealed class StandaloneTrainingDialogHost : ITrainingDialogHost
 
         var dialogViewModel = new NewProjectDialogViewModel(this, trainingViewModel);
 
-        PreloadedNewTrainingDialog = new TrainingNotesDialog(canDelete: true)
+        PreloadedNewTrainingDialog = new TrainingNotesDialog(isEdit: true)
         {
             DataContext = dialogViewModel,
         };

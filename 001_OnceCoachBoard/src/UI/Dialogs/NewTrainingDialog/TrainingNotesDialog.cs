@@ -299,18 +299,18 @@ namespace Once.CoachBoard.UI.Dialogs.NewTrainingDialog
 			}
 
 			fieldsGrid.Children.Add(NewProjectDialog.BuildLabeledTextBoxRow(0, "NewTrainingDialog_TrainingObjectives",
-				"TrainingObjectives", "txtTrainingObjectives", isEditTraining: true));
+				"TrainingObjectives", "txtTrainingObjectives", compact: true));
 			fieldsGrid.Children.Add(NewProjectDialog.BuildFourFieldRow(1, true));
 			fieldsGrid.Children.Add(NewProjectDialog.BuildLabeledTextBoxRow(2, "NewTrainingDialog_Description",
-				"Description", "txtDescription", isEditTraining: true));
+				"Description", "txtDescription", compact: true));
 			fieldsGrid.Children.Add(NewProjectDialog.BuildLabeledTextBoxRow(3, "NewTrainingDialog_Introduction",
-				"Introduction", "txtIntroduction", isEditTraining: true));
+				"Introduction", "txtIntroduction", compact: true));
 			fieldsGrid.Children.Add(NewProjectDialog.BuildLabeledTextBoxRow(4, "NewTrainingDialog_MainPart",
-				"MainPart", "txtMainPart", isEditTraining: true));
+				"MainPart", "txtMainPart", compact: true));
 			fieldsGrid.Children.Add(NewProjectDialog.BuildLabeledTextBoxRow(5, "NewTrainingDialog_Finishing",
-				"Finishing", "txtFinishing", isEditTraining: true));
+				"Finishing", "txtFinishing", compact: true));
 			fieldsGrid.Children.Add(NewProjectDialog.BuildLabeledTextBoxRow(6, "NewTrainingDialog_Equipment",
-				"Equipment", "txtEquipment", isEditTraining: true));
+				"Equipment", "txtEquipment", compact: true));
 
 			var televisionModeCheckbox = new CheckBox
 			{

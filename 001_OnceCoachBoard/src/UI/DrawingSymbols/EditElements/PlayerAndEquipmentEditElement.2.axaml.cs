@@ -9,7 +9,6 @@ using SkiaSharp;
 using System;
 using System.Globalization;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
-using Once.CoachBoard.Helpers;
 using Avalonia.Threading;
 using Avalonia.Media;
 using Svg.Skia;

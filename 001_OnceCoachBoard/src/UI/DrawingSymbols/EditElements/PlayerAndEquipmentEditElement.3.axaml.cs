@@ -6,7 +6,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using SkiaSharp;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using MigraDoc.DocumentObjectModel.Fields;
+using MigraDocCore.DocumentObjectModel.Fields;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Avalonia.Threading;
@@ -379,7 +379,7 @@ public partial class PlayerAndEquipmentEditElement : DrawingSymbolEditElement
     {
         var aspectRatio = DrawingSymbol.AspectRatio;
         var aspectRatioLocked = DrawingSymbol is ImageSymbol imageSymbol
-           ? imageSymbol.LockedAspectRatio
+           ? imageSymbol.LockedAspectRatio == (double)LockedAspectRatio.UnLocked
            : DrawingSymbol.AspectRatioLocked;
         // group or a single symbol editing
         var boundingList = EditElementsList.FirstOrDefault(list => list[0].DrawingSymbol == editelement.DrawingSymbol)

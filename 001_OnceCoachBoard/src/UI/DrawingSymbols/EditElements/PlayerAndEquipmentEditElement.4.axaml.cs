@@ -7,8 +7,6 @@ using Avalonia.Threading;
 using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
-using Once.CoachBoard.UI.DrawingSymbols.Types;
-using Once.CoachBoard.UI.Extensions;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using SkiaSharp;
 using System;

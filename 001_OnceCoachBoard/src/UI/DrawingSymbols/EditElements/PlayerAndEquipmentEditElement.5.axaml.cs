@@ -1,8 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia;
-using Once.CoachBoard.UI.Canvas.Elements;
-using Once.CoachBoard.VisualElements;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using System.Linq;
 using Avalonia.Controls.Primitives;

@@ -3,9 +3,7 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using Once.CoachBoard.UI.DrawingSymbols.Symbols;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
-using Once.CoachBoard.UI.Models;
 using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Once.CoachBoard.UI.DrawingSymbols.EditElements;

@@ -9,11 +9,6 @@ using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using SkiaSharp;
 using Avalonia.Platform;
-using Once.CoachBoard.Drawings.DrawingSymbols.Equipments;
-using Once.CoachBoard.Drawings.DrawingSymbols.Equipments.Arrows;
-using Once.CoachBoard.Drawings.DrawingSymbols.Equipments.Geometric;
-using Once.CoachBoard.Drawings.DrawingSymbols.Equipments.Lines;
-using Once.CoachBoard.Drawings.DrawingSymbols.Equipments.OtherItems;
 using Avalonia.Threading;
 using System.Diagnostics;
 using Avalonia.Media.Imaging;
@@ -43,12 +38,14 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 		public PlayerAndEquipmentEditElement()
 		{
 			InitializeComponent();
+			HideOverlayParts();
 		}
 
 		public PlayerAndEquipmentEditElement(DrawingSymbol drawingSymbol,
 			CoachBoardViewModel boardViewModel)
 		{
 			InitializeComponent();
+			HideOverlayParts();
 			LayoutUpdated += OnLayoutUpdated;
 			KeyUp += PlayerAndEquipmentEditElement_KeyUp;
 			PointerEntered += OnPointerEntered;

@@ -10,7 +10,6 @@ using Avalonia.Threading;
 using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
-using Once.CoachBoard.UI.Localization;
 using SkiaSharp;
 using System;
 using System.Globalization;
@@ -288,32 +287,10 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 
         }
 
-        private void InitializeComponent()
+        // Hides the overlay parts that InitializeComponent (PlayerAndEquipmentEditElement.5) builds;
+        // the controls are shown as the selection needs them.
+        private void HideOverlayParts()
         {
-            AvaloniaXamlLoader.Load(this);
-
-            // Grab references to the controls defined in the XAML
-            spGrids = this.FindControl<StackPanel>("spGrids");
-            buttonGrid = this.FindControl<Grid>("buttonGrid");
-            deleteButtonGrid = this.FindControl<Grid>("deleteButtonGrid");
-            rotateButtonGrid = this.FindControl<Grid>("rotateButtonGrid");
-            EditArea = this.FindControl<Grid>("EditArea");
-            contextMenu = this.FindControl<ContextMenu>("contextMenu");
-            // Context menu references
-            deleteMI = this.FindControl<MenuItem>("deleteMI");
-            editMI = this.FindControl<MenuItem>("editMI");
-            rotateMI = this.FindControl<MenuItem>("rotateMI");
-            pulsateMI = this.FindControl<MenuItem>("pulsateMI");
-            groupMI = this.FindControl<MenuItem>("groupMI");
-            ungroupMI = this.FindControl<MenuItem>("ungroupMI");
-            copyMI = this.FindControl<MenuItem>("copyMI");
-            moveBehindMI = this.FindControl<MenuItem>("moveBehindMI");
-            moveToFrontMI = this.FindControl<MenuItem>("moveToFrontMI");
-            moveForwardMI = this.FindControl<MenuItem>("moveForwardMI");
-            moveBackwardMI = this.FindControl<MenuItem>("moveBackwardMI");
-            currentLayerMI = this.FindControl<MenuItem>("currentLayerMI");
-
-
             if (buttonGrid != null && deleteButtonGrid != null)
             {
                 spGrids.IsVisible = false;

@@ -3,11 +3,13 @@ using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Documents;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.Styling;
@@ -15,11 +17,9 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using Once.CoachBoard.Drawings;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Functions;
 using Once.CoachBoard.Infrastructure;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
-using Once.CoachBoard.UI.Interfaces;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Once.VideoAnalyser.Localization;
 using SkiaSharp;
@@ -243,7 +243,7 @@ public class TextEditElement : DrawingSymbolEditElement
                         {
                             CornerRadius = new CornerRadius(50),
                             MaxLength=3,
-                            TextAlignment= TextAlignment.Center,
+                            TextAlignment= Avalonia.Media.TextAlignment.Center,
                             VerticalContentAlignment=VerticalAlignment.Center,
                             [ScrollViewer.HorizontalScrollBarVisibilityProperty] = Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled,
                             [ScrollViewer.VerticalScrollBarVisibilityProperty] = Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled,
@@ -268,7 +268,7 @@ public class TextEditElement : DrawingSymbolEditElement
                             CornerRadius = new CornerRadius(5),
                             AcceptsReturn = true,
                             TextWrapping = TextWrapping.Wrap,
-                            TextAlignment= TextAlignment.Center,
+                            TextAlignment= Avalonia.Media.TextAlignment.Center,
                             VerticalContentAlignment=VerticalAlignment.Center,
                             [ScrollViewer.HorizontalScrollBarVisibilityProperty] = Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled,
                             [ScrollViewer.VerticalScrollBarVisibilityProperty] = Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled,
@@ -302,8 +302,8 @@ public class TextEditElement : DrawingSymbolEditElement
                          Height=36,
                          Child=  (_btnConfirm = new ImageButtonControl()
                           {
-                            Image = this.FindResource("icon-check-green") as Avalonia.Media.IImage,
-                            HoverImage = this.FindResource("icon-check-white") as Avalonia.Media.IImage,
+                            Image = this.FindResource("icon-check-green") as string,
+                            HoverImage = this.FindResource("icon-check-white") as string,
                             Margin = new Thickness(0,5,0,5),
                             Padding = new Thickness(2.5),
                         })
@@ -323,8 +323,8 @@ public class TextEditElement : DrawingSymbolEditElement
                          Height=36,
                          Child=  (_btnDelete = new ImageButtonControl()
                           {
-                            Image = this.FindResource("icon-delete-green") as Avalonia.Media.IImage,
-                            HoverImage = this.FindResource("icon-delete-grey") as Avalonia.Media.IImage,
+                            Image = this.FindResource("icon-delete-green") as string,
+                            HoverImage = this.FindResource("icon-delete-grey") as string,
                             Margin = new Thickness(0,5,0,5),
                             Padding = new Thickness(2.5),
                         })
@@ -1314,7 +1314,7 @@ public class TextEditElement : DrawingSymbolEditElement
 
         if (_editArea != null && !_editArea.IsVisible && (DrawingTarget as SKCanvasViewControl).clickNo > 1 && DrawingSymbol.IsPlayerSymbol)
         {
-            if ((DrawingTarget as SKCanvasViewControl)?.properties?.IsLeftButtonPressed == true && (DrawingTarget as SKCanvasViewControl).SelectedDrawingSymbol != null
+            if ((DrawingTarget as SKCanvasViewControl)?.properties.IsLeftButtonPressed == true && (DrawingTarget as SKCanvasViewControl).SelectedDrawingSymbol != null
                 && SelectedDrawingSymbols?.Count < 2)
             {
                 EnterEditMode();
@@ -1548,7 +1548,7 @@ public class TextEditElement : DrawingSymbolEditElement
 
         // A right button opens the symbol menu. Otherwise the confirm and delete buttons are shown
         // and placed beside the symbol.
-        if ((DrawingTarget as SKCanvasViewControl)?.properties?.IsRightButtonPressed == true)
+        if ((DrawingTarget as SKCanvasViewControl)?.properties.IsRightButtonPressed == true)
         {
             this.OpenSymbolContextMenu(x, y);
         }

@@ -175,7 +175,7 @@ public class DrawingSymbolEditElement : UserControl
                 {
                     // EntryPath is never carried over, and a key removed from the edited element
                     // is skipped.
-                    if (key == nameof(DrawingSymbol.EntryPath) || !edited.Properties.TryGetValue(key, out object? newValue))
+                    if (key == EntryPathProperty.Key || !edited.Properties.TryGetValue(key, out object? newValue))
                     {
                         continue;
                     }

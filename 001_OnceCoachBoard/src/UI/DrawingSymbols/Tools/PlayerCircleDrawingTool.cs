@@ -120,7 +120,7 @@ public class PlayerCircleDrawingTool : DrawingTool
             // The returned symbol becomes the current one, and the next click's bounds check uses
             // it.
             CurrentDrawingSymbol = GetTarget().AddDrawingSymbol(symbol,
-                (GetTarget().DataContext as CoachBoardViewModel));
+                (GetTarget().GetDataContext() as CoachBoardViewModel));
             
             var drawingSymbol = CurrentDrawingSymbol as Once.CoachBoard.Drawings.DrawingSymbols.DrawingSymbol;
             // Selection and the resize handles come before sizing. The saved state therefore holds

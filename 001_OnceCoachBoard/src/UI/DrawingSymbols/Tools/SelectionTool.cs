@@ -11,7 +11,6 @@ using Once.CoachBoard.Infrastructure;
 using Once.CoachBoard.Infrastructure.Events;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.DrawingSymbols.Tools.Events;
-using Once.CoachBoard.UI.Localization;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using SkiaSharp;
 using Panel = Avalonia.Controls.Panel;

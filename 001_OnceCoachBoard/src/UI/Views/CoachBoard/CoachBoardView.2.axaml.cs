@@ -1,8 +1,6 @@
-using Once.CoachBoard.Domain.Extensions;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.Converters;
-using Once.CoachBoard.UI.Enums;
 using Once.VideoAnalyser.Localization;
 using Avalonia;
 using Avalonia.Controls;

@@ -40,7 +40,7 @@ public partial class CoachBoardView : UserControl
         }
     }
 
-    private async void ClearClipboardOnDesktop()
+    public async void ReplaceSystemClipboardWithBoardCopy()
     {
         // "is not false" also returns when any link in the chain is null. The clipboard is cleared
         // only when the app is known not to be web.

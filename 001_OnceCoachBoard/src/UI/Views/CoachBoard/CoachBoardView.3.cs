@@ -6,10 +6,8 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using Once.CoachBoard.Constants;
 using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.Drawings.Paths;
-using Once.CoachBoard.Infrastructure.Art;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.Infrastructure.Enums;
 using Once.CoachBoard.UI.Controls;
@@ -22,11 +20,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Once.CoachBoard.UI.Controls.Color;
-using Once.CoachBoard.UI.Views.Modal;
-using Once.CoachBoard.UI.Views.Calendar;
-using Once.CoachBoard.UI.Views.Training;
 using Once.CoachBoard.UI.Helper;
-using Once.CoachBoard.UI.Views.KeyboardMapper;
 
 namespace Once.CoachBoard.UI.Views.CoachBoard;
 

@@ -19,11 +19,6 @@ using Avalonia.VisualTree;
 using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.UI.Common;
 using Once.CoachBoard.UI.Controls;
-using Once.CoachBoard.UI.Controls.Buttons.Coach;
-using Once.CoachBoard.UI.Controls.Buttons.Coach.Equipment;
-using Once.CoachBoard.UI.Controls.Buttons.Coach.Equipment.Equipments;
-using Once.CoachBoard.UI.Controls.Common;
-using Once.CoachBoard.UI.Controls.Common.Coach;
 using Once.CoachBoard.UI.Helper;
 using Once.CoachBoard.UI.Views.CoachBoard;
 

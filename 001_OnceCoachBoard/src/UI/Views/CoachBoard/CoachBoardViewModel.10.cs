@@ -2,17 +2,12 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Once.CoachBoard.Drawings;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Drawings.DrawingSymbols.Symbos2._1;
 using Once.CoachBoard.Infrastructure;
-using Once.CoachBoard.Infrastructure.ApplicationModels;
-using Once.CoachBoard.Infrastructure.Dtos;
 using Once.CoachBoard.UI.Common;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.UI.DrawingSymbols;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.Dialogs;
-using Once.CoachBoard.UI.VideoAnalysis;
-using Once.CoachBoard.UI.Views.Settings;
 using Once.VideoAnalyser.Localization;
 using SkiaSharp;
 using System;
@@ -27,14 +22,11 @@ using MigraDoc;
 using Avalonia.Input;
 using Avalonia.Platform.Storage;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.UI.Common.Dtos;
-using WorkingWithOnce;
 using DrawingSymbol = Once.CoachBoard.Drawings.DrawingSymbols.DrawingSymbol;
 using Avalonia.Threading;
-using MigraDoc.DocumentObjectModel;
-using ApplicationSettings = Once.CoachBoard.UI.Views.Settings.ApplicationSettings;
+using MigraDocCore.DocumentObjectModel;
 using Avalonia.Animation;
-using MigraDoc.Rendering;
+using MigraDocCore.Rendering;
 using Label = Avalonia.Controls.Label;
 
 
@@ -118,7 +110,7 @@ public partial class CoachBoardViewModel : ViewModelBase
         if (!IsInEditMode) return;
 
 #pragma warning disable CA1416
-        var filePath = await CommonViewModel.DialogService.ShowSaveJpgImageDialog(Labels.GetLabel("ExportOptionsDialog_ExportToJPEG"), TrainingTitle);
+        var filePath = await CommonViewModel.DialogService.ShowSaveJpegImageDialog(Labels.GetLabel("ExportOptionsDialog_ExportToJPEG"), TrainingTitle);
 #pragma warning restore CA1416
 
         if (string.IsNullOrEmpty(filePath))
@@ -460,7 +452,7 @@ public partial class CoachBoardViewModel : ViewModelBase
         // leftover area stays see-through rather than undefined.
         canvas.Clear(SKColors.Transparent);
         canvas.DrawBitmap(baseBitmap, 0, 0);
-        canvas.DrawBitmap(additionalBitmap, left: 0, top: baseBitmap.Height);
+        canvas.DrawBitmap(additionalBitmap, x: 0, y: baseBitmap.Height);
         return combinedBitmap;
     }
 

@@ -7,21 +7,17 @@ using System.Timers;
 using Once.CoachBoard.UI.Common;
 using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Infrastructure.Entities;
 using Once.CoachBoard.Infrastructure.Enums;
 using Once.CoachBoard.UI.ViewModels;
 using Once.CoachBoard.UI.Controls;
 using SkiaSharp;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
-using Once.CoachBoard.Drawings.Helpers;
-using Once.CoachBoard.UI.Resources.Langs;
 using Avalonia.Controls;
 
 namespace Once.CoachBoard.UI.Views.CoachBoard
 {
     public partial class CoachBoardViewModel : ViewModelBase
     {
-        public ObservableCollection<DrawingSymbol> DrawingSymbols { get; set; }
 
         private void ExecuteStepForward()
         {

@@ -104,7 +104,7 @@ public partial class CoachBoardViewModel : ViewModelBase
                                          };
 
                     // decode image, resize it if needed
-                    byte[] resizedImageBytes = uri.LocalPath.ResizeImageIfNeeded(1, isPng);
+                    byte[] resizedImageBytes = BitmapExtensions.ResizeImageIfNeeded(uri.LocalPath, 1, isPng);
                     symbol.Base64Content = Convert.ToBase64String(resizedImageBytes);
 
                     // The symbol is added between BeginDrawing and EndDrawing. The finally block
@@ -775,7 +775,7 @@ public partial class CoachBoardViewModel : ViewModelBase
 
     public bool PlayAnimationCommandIsActivated
     {
-        get { return VideoPlayerState == VideoPlayerState.STOP || VideoPlayerState == VideoPlayerState.PAUSED || VideoPlayerState == VideoPlayerState.ENDED; }
+        get { return VideoPlayerState == VideoPlayerState.STOPPED || VideoPlayerState == VideoPlayerState.PAUSED || VideoPlayerState == VideoPlayerState.ENDED; }
     }
     public bool PauseAnimationCommandIsActivated
     {

@@ -1204,7 +1204,7 @@ public partial class CoachBoardViewModel : ViewModelBase
             this.OnPropertyChanged(nameof(this.CameraFOV));
             this.OnPropertyChanged(nameof(this.CameraDistance));
             this.OnPropertyChanged(nameof(this.CameraTiltAngle));
-            this.OnPropertyChanged(nameof(this.IsChromaKeyOn));
+            this.OnPropertyChanged("IsChromaKeyOn");
 
             // Commands
             this.DeleteSymbolCommand.RaiseCanExecuteChanged();
@@ -1235,7 +1235,7 @@ public partial class CoachBoardViewModel : ViewModelBase
             this.OnPropertyChanged(nameof(this.CameraFOV));
             this.OnPropertyChanged(nameof(this.CameraDistance));
             this.OnPropertyChanged(nameof(this.CameraTiltAngle));
-            this.OnPropertyChanged(nameof(this.IsChromaKeyOn));
+            this.OnPropertyChanged("IsChromaKeyOn");
 
             // Commands
             this.DeleteSymbolCommand.RaiseCanExecuteChanged();

@@ -1,7 +1,6 @@
 using Avalonia.Platform.Storage;
 using Once.CoachBoard.UI.Common;
 using Once.CoachBoard.UI.DrawingSymbols;
-using Once.CoachBoard.UI.VideoAnalyserService;
 using Once.CoachBoard.UI.Controls;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using System.Collections.ObjectModel;
@@ -12,29 +11,17 @@ using System.Linq;
 using System.Reactive;
 using System.Reflection;
 using Avalonia.Controls;
-using Once.CoachBoard.UI.Helpers;
-using Once.CoachBoard.UI.Localization;
-using Once.CoachBoard.UI.VideoPlayer.v2;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Xml.XPath;
 using Avalonia.Controls.ApplicationLifetimes;
-using Once.CoachBoard.Infrastructure.Database;
-using Once.CoachBoard.Infrastructure.Utils;
 using SkiaSharp;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.UI.Exports;
-using Once.CoachBoard.UI.Home;
-using Once.CoachBoard.UI.Shared;
-using Once.CoachBoard.UI.VideoPlayer;
-using File = Once.CoachBoard.Infrastructure.DatabaseModels.File;
 using Image = Avalonia.Controls.Image;
 using System;
 using Brushes = Avalonia.Media.Brushes;
 using Color = Avalonia.Media.Color;
-using Game = Once.CoachBoard.Infrastructure.DatabaseModels.Game;
-using Player = Once.CoachBoard.Infrastructure.DatabaseModels.Player;
 using Size = Avalonia.Size;
 using Once.CoachBoard.Infrastructure;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
@@ -115,24 +102,24 @@ public partial class CoachBoardViewModel : ViewModelBase
     {
         switch (dbElementType)
         {
-            case nameof(Element.PlayerSymbol):
-            case nameof(Element.PlayerWithNumberAndTextSymbol):
-            case nameof(Element.PlayerWithJerseyAndTextSymbol):
-            case nameof(Element.PlayerWithNumberAndTextWithoutTextBackgroundSymbol):
-            case nameof(Element.PlayerWithOnlyNumberSymbol):
-            case nameof(Element.PlayerWithOnlyNumberWithinSquareSymbol):
-            case nameof(Element.PlayerWithOnlyNumberWithinTriangleSymbol):
-            case nameof(Element.PlayerWithOnlyNumberAndCircleShineSymbol):
-            case nameof(Element.PlayerWithOnlyNumberAndCircleShineTransparentBackgroundSymbol):
-            case nameof(Element.PlayerWithJerseySymbol):
-            case nameof(Element.PlayerCircleAnimationSymbol):
-            case nameof(Element.PlayerWithOnlyNumberAndArrowSymbol):
-            case nameof(Element.PlayerWithSleevesSymbol):
-            case nameof(Element.DashedPlayerCrossSymbol):
-            case nameof(Element.PlayerAreaSymbol):
-            case nameof(Element.PlayerFormationSymbol):
-            case nameof(Element.PlayerCrossSymbol):
-            case nameof(Element.PlayerWithOnlyTextSymbol):
+            case nameof(PlayerSymbol):
+            case nameof(PlayerWithNumberAndTextSymbol):
+            case nameof(PlayerWithJerseyAndTextSymbol):
+            case nameof(PlayerWithNumberAndTextWithoutTextBackgroundSymbol):
+            case nameof(PlayerWithOnlyNumberSymbol):
+            case nameof(PlayerWithOnlyNumberWithinSquareSymbol):
+            case nameof(PlayerWithOnlyNumberWithinTriangleSymbol):
+            case nameof(PlayerWithOnlyNumberAndCircleShineSymbol):
+            case nameof(PlayerWithOnlyNumberAndCircleShineTransparentBackgroundSymbol):
+            case nameof(PlayerWithJerseySymbol):
+            case nameof(PlayerCircleAnimationSymbol):
+            case nameof(PlayerWithOnlyNumberAndArrowSymbol):
+            case nameof(PlayerWithSleevesSymbol):
+            case nameof(DashedPlayerCrossSymbol):
+            case nameof(PlayerAreaSymbol):
+            case nameof(PlayerFormationSymbol):
+            case nameof(PlayerCrossSymbol):
+            case nameof(PlayerWithOnlyTextSymbol):
                 return true;
             default:
                 return false;
@@ -143,19 +130,19 @@ public partial class CoachBoardViewModel : ViewModelBase
     {
         switch (dbElementType)
         {
-            case nameof(Element.LineSymbol):
-            case nameof(Element.DashedLineSymbol):
-            case nameof(Element.LineArrowSymbol):
-            case nameof(Element.DashedLineArrowSymbol):
-            case nameof(Element.CurvedLineArrowSymbol):
-            case nameof(Element.DoubleLineArrowSymbol):
-            case nameof(Element.PickAndRollSymbol):
-            case nameof(Element.DashedPickAndRollSymbol):
-            case nameof(Element.DashedRoundedLineSymbol):
-            case nameof(Element.DoubleDashedLineArrowSymbol):
-            case nameof(Element.SemicircleLineSymbol):
-            case nameof(Element.RoundedLineArrowSymbol):
-            case nameof(Element.DashedRoundedLineArrowSymbol):
+            case nameof(LineSymbol):
+            case nameof(DashedLineSymbol):
+            case nameof(LineArrowSymbol):
+            case nameof(DashedLineArrowSymbol):
+            case nameof(CurvedLineArrowSymbol):
+            case nameof(DoubleLineArrowSymbol):
+            case nameof(PickAndRollSymbol):
+            case nameof(DashedPickAndRollSymbol):
+            case nameof(DashedRoundedLineSymbol):
+            case nameof(DoubleDashedLineArrowSymbol):
+            case nameof(SemicircleLineSymbol):
+            case nameof(RoundedLineArrowSymbol):
+            case nameof(DashedRoundedLineArrowSymbol):
                 return true;
             default:
                 return false;
@@ -166,7 +153,7 @@ public partial class CoachBoardViewModel : ViewModelBase
     {
         switch (dbElementType)
         {
-            case nameof(Element.EquipmentSymbol):
+            case nameof(EquipmentSymbol):
                 return true;
             default:
                 return false;
@@ -198,9 +185,9 @@ public partial class CoachBoardViewModel : ViewModelBase
         if (!string.IsNullOrEmpty(nameByType))
             return EquipmentSymbol.IsBallEquipmentName(nameByType) ? 5 : 2;
 
-        if (type == nameof(Element.TextSymbol))
+        if (type == nameof(TextSymbol))
             return 4;
-        if (IsPlayerSymbol(type) && type != nameof(Element.PlayerAreaSymbol) && type != nameof(Element.PlayerFormationSymbol))
+        if (IsPlayerSymbol(type) && type != nameof(PlayerAreaSymbol) && type != nameof(PlayerFormationSymbol))
             return 3;
 
         // Team-specific symbol types are matched by suffix, not by listing each one.
@@ -208,7 +195,7 @@ public partial class CoachBoardViewModel : ViewModelBase
             || type.EndsWith("Team2Symbol"))
         return 3;
 
-        if (type == nameof(Element.ImageSymbol))
+        if (type == nameof(ImageSymbol))
             return 0;
 
         return 1;

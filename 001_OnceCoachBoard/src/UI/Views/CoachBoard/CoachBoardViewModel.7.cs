@@ -7,7 +7,6 @@ using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.Infrastructure.Enums;
 using Once.CoachBoard.UI.Common;
 using Once.CoachBoard.UI.Controls;
-using Once.CoachBoard.UI.Services.DialogService.Models;
 using Once.CoachBoard.UI.ViewModels;
 using System;
 using System.Collections.Generic;

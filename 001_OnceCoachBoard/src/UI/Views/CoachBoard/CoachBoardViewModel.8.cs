@@ -1,23 +1,16 @@
 using Avalonia.Threading;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using Once.CoachBoard.Animations;
 using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.Drawings.Paths;
 using Once.CoachBoard.Drawings.Symbols;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Infrastructure.DatabaseServices;
 using Once.CoachBoard.UI.Common;
 using Once.CoachBoard.UI.DrawingSymbols;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.ViewModels;
 using SkiaSharp;
 using System.Text.Json;
-using SolleLix.Helpers.FileSaver.Models;
-using Once.CoachBoard.Infrastructure.Utilities;
-using Once.CoachBoard.UI.FilesAndPaths;
-using Once.CoachBoard.Drawings.DrawingSymbols.ElementsGroupings;
-using Once.CoachBoard.UI.VideoPlayerWindow;
 
 namespace Once.CoachBoard.UI.Views.CoachBoard;
 
@@ -253,7 +246,7 @@ public partial class CoachBoardViewModel : ViewModelBase
         // null-conditional skips adding rather than throwing when the field is null.
         foreach (var (c, e, f) in tabs)
         {
-            drawingToolCategories?.Add(MakeCategory(c, e, f));
+            drawingToolCategories?.Add(GenericSelectionToolCategoryFactory(c, e, f));
         }
 
         if (CommonViewModel.Training.TacticalBoards.Count > 0)

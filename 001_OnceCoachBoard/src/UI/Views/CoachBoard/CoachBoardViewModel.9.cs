@@ -4,23 +4,13 @@ using Avalonia.Platform;
 using Avalonia.Platform.Storage;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Drawings.Elements;
 using Once.CoachBoard.Drawings.Paths;
 using Once.CoachBoard.Drawings.Renderers;
-using Once.CoachBoard.Drawings.Surface;
-using Once.CoachBoard.Drawings.Tools;
-using Once.CoachBoard.Extensions.String;
-using Once.CoachBoard.Factory.DBFactories.InProjectFolder;
 using Once.CoachBoard.UI.Helper;
-using Once.CoachBoard.Infrastructure.Constants;
 using Once.CoachBoard.Infrastructure.Enums;
-using Once.CoachBoard.Infrastructure.Geometry;
-using Once.CoachBoard.Infrastructure.Metadata;
-using Once.CoachBoard.Infrastructure.Settings;
 using Once.CoachBoard.UI.Dialogs.NewTrainingDialog;
 using Once.CoachBoard.UI.Dialogs.VideoExportProgressDialog;
 using Once.CoachBoard.UI.Common;
-using ReactiveUI;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -35,18 +25,14 @@ using System.Collections.Specialized;
 using Avalonia.Threading;
 using Avalonia.Skia;
 using System.ComponentModel;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 using PdfSharp.Fonts;
 using PdfSharp.Snippets.Font;
-using Once.VideoAnalyser.Channels;
 using Once.VideoAnalyser.Localization;
 using Path = System.IO.Path; 
-using Once.CoachBoard.Factory.DBFactories.InAppFolder;
-using Once.CoachBoard.Drawings.StateHandler;
-using Once.CoachBoard.Drawings.ViewModel; 
 
 namespace Once.CoachBoard.UI.Views.CoachBoard
 {
@@ -484,7 +470,6 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             {
                 GlobalFontSettings.FontResolver = new FailsafeFontResolver();
             }
-            MigraDoc.PredefinedFontsAndChars.ErrorFontName = "Segoe";
         }
 
         private void AddTrainingDataPage(Document document)
@@ -530,9 +515,9 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             var section = document.AddSection();
             section.PageSetup.Orientation = Orientation.Landscape;
 
-            // The PNG is embedded inline through MigraDoc's "base64:" image source, so no
+            // The PNG is embedded from memory through MigraDocCore's binary image source, so no
             // temporary file is written.
-            var image = section.AddImage("base64:" + Convert.ToBase64String(imageBytes));
+            var image = section.AddImage(MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromBinary("board.png", () => imageBytes));
             image.RelativeHorizontal = RelativeHorizontal.Margin;
             image.Left = ShapePosition.Center;
             image.RelativeVertical = RelativeVertical.Margin;

@@ -1,35 +1,19 @@
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Threading;
-using Once.CoachBoard.Infrastructure.Database;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.Infrastructure.Enums;
-using Once.CoachBoard.Infrastructure.Extensions;
-using Once.CoachBoard.Infrastructure.Services;
-using Once.CoachBoard.Infrastructure.Shared;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Engine;
-using Once.CoachBoard.Tactics.Apps.Common.Infrastructure.Themes;
 using Once.CoachBoard.UI.Common;
 using Once.CoachBoard.UI.Controls;
-using Once.CoachBoard.UI.Dialogs.Colors;
-using Once.CoachBoard.UI.Dialogs.DeleteFrame;
-using Once.CoachBoard.UI.Dialogs.DesignPlayer;
-using Once.CoachBoard.UI.Dialogs.Equipment;
 using Once.CoachBoard.UI.Dialogs.MessageBox;
 using Once.CoachBoard.UI.Dialogs.MessageDialog;
-using Once.CoachBoard.UI.Dialogs.NewTraining;
 using Once.CoachBoard.UI.Dialogs.NewTrainingDialog;
 using Once.CoachBoard.UI.Dialogs.VideoExportProgressDialog;
 using Once.CoachBoard.UI.DrawingSymbols;
 using Once.CoachBoard.UI.DrawingSymbols.EditElements;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using Once.CoachBoard.UI.ViewModels;
-using Once.CoachBoard.UI.Widgets.Core;
-using Once.CoachBoard.UI.Widgets.Equipments;
-using Once.CoachBoard.UI.Widgets.ToolBar.Effects;
-using Once.CoachBoard.UI.Dialogs.App;
-using Once.VideoAnalyser.Application;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -41,19 +25,11 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using Colors = SkiaSharp.SKColors;
 using Once.VideoAnalyser.Localization;
-using Once.CoachBoard.UI.Dialogs.EditTraining;
 using Once.CoachBoard.UI.Dialogs;
-using Once.CoachBoard.Drawings.DrawingSymbols.Equipments;
-using Once.VideoAnalyser.Data.Properties;
-using Once.CoachBoard.Drawings.DrawingSymbols.StyleProperties;
 using SkiaSharp;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using Once.VideoAnalyser.Data.Models;
-using Once.VideoAnalyser.Captures.Webcam;
-using Once.CoachBoard.Engine.CaptureGateway;
-using Once.CoachBoard.UI.Views.VideoCutter;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
 
 namespace Once.CoachBoard.UI.Views.CoachBoard
 {
@@ -91,16 +67,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
         private DBCameraInfo OldCameraInfo;
         private DBCameraInfo cameraInfo;
         private string trainingTitle;
-        public enum SidebarContextType
-        {
-            DrawingTools,
-            Colors,
-            Equipment,
-            DesignPlayer,
-            Hidden
-        }
-
-        private SidebarContextType sidebarContext = SidebarContextType.Hidden;
+        private SidebarContextType sidebarContext = SidebarContextType.Selection;
         private string selectedSidebarSymbol;
         private List<DrawingToolCategory> drawingToolCategories;
         private bool isResizeToolActive;
@@ -124,12 +91,6 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
 
         #endregion
 
-
-        private class OpenDrawing
-        {
-            public string Name { get; set; }
-            public string FilePath { get; set; }
-        }
 
         private OpenDrawing _openDrawing;
         private bool _isViewAttached = false;
@@ -419,7 +380,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             var parentWindow = tlb?.Parent?.Parent is WndPresentationWindow ?
             (tlb?.Parent?.Parent as Window) : (tlb?.Parent?.Parent?.Parent?.Parent as Window);
 
-            var isFromPresentation = tlb?.Parent is global::Once.CoachBoard.UI.WndPresentationWindow;
+            var isFromPresentation = tlb?.Parent is global::Once.CoachBoard.WndPresentationWindow;
 
             if (parentWindow != null)
             {
