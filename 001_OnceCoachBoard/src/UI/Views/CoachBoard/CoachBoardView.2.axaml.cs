@@ -163,7 +163,7 @@ public partial class CoachBoardView : UserControl
         // while scrolling.
         scrollViewer.AllowAutoHide = false;
 
-        ControlTemplate template = new FuncControlTemplate<ScrollBar>((ScrollBar parent, INameScope scope) =>
+        IControlTemplate template = new FuncControlTemplate<ScrollBar>((ScrollBar parent, INameScope scope) =>
         {
             var thumb = new Thumb
             {
@@ -185,8 +185,8 @@ public partial class CoachBoardView : UserControl
             {
                 Name = "PART_Track",
                 Thumb = thumb,
-                DecreaseButton = ConfigureFrameScrollButton(new Button(), "PART_PageUpButton", scope),
-                IncreaseButton = ConfigureFrameScrollButton(new Button(), "PART_PageDownButton", scope)
+                DecreaseButton = CreateFrameButton("PART_PageUpButton", scope),
+                IncreaseButton = CreateFrameButton("PART_PageDownButton", scope)
             };
             track.Bind(Track.MinimumProperty, new TemplateBinding(RangeBase.MinimumProperty));
             track.Bind(Track.MaximumProperty, new TemplateBinding(RangeBase.MaximumProperty));
@@ -229,7 +229,7 @@ public partial class CoachBoardView : UserControl
     // template whose Background and Padding come from the button itself.
     private static ControlTheme BuildFrameButtonTheme()
     {
-        ControlTemplate template = new FuncControlTemplate<Button>((Button _, INameScope _) =>
+        IControlTemplate template = new FuncControlTemplate<Button>((Button _, INameScope _) =>
         {
             var content = new ContentPresenter
             {
