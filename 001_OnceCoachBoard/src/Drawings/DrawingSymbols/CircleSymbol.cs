@@ -1,6 +1,5 @@
 using Avalonia.Threading;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Services;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -121,7 +120,7 @@ public class CircleSymbol : DrawingSymbol, IDrawingSymbol
             int next = i < points.Length - 1 ? i + 1 : 0;
             // A single-point path is measured against a segment to a point one unit up and left,
             // so it still has a line to test against.
-            float distance = (points.Length > 1 ? DistanceFromPointToLine(points[i], points[next], ConvertToAbsolutePoint(point)) : DistanceFromPointToLine(points[i], new SKPoint(points[i].X - 1, points[i].Y - 1), ConvertToAbsolutePoint(point)));
+            float distance = (float)(points.Length > 1 ? DistanceFromPointToLine(points[i], points[next], ConvertToAbsolutePoint(point)) : DistanceFromPointToLine(points[i], new SKPoint(points[i].X - 1, points[i].Y - 1), ConvertToAbsolutePoint(point)));
             // A click within one Thickness of any outline segment counts as a hit, even when it
             // lies outside the fill.
             if (distance < Thickness)

@@ -1,5 +1,4 @@
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Services;
 using SkiaSharp;
 using System;
 using System.ComponentModel;

@@ -2,7 +2,7 @@ using SkiaSharp;
 using System.Collections.Generic;
 using System.Text.Json;
 using Avalonia.Media;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using MColor = SkiaSharp.SKColor;
 
@@ -25,7 +25,7 @@ public class DashedEllipseSymbol : DrawingSymbol, IDrawingSymbol
     public MColor Color
     {
         get {
-            return GetProperty("Color").Value;
+            return (SKColor)GetProperty("Color").Value;
         }
         set
         {
@@ -41,7 +41,7 @@ public class DashedEllipseSymbol : DrawingSymbol, IDrawingSymbol
     public MColor FillColor
     {
         get {
-            return GetProperty("FillColor").Value;
+            return (SKColor)GetProperty("FillColor").Value;
         }
         set
         {
@@ -148,7 +148,7 @@ public class DashedEllipseSymbol : DrawingSymbol, IDrawingSymbol
                         ? pathPoints[(i + 1) % pathPoints.Length]
                         : new SKPoint(start.X - 1, start.Y - 1);
                 
-                    float distance = DistanceFromPointToLine(start, end, ConvertToAbsolutePoint(point));
+                    float distance = (float)DistanceFromPointToLine(start, end, ConvertToAbsolutePoint(point));
                     // A point within one Thickness of an outline segment counts as a hit, even
                     // when it lies outside the fill.
                     if (distance < Thickness) // Threshold in pixels

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using SkiaSharp;
 using System.Text.Json;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using MColor = Avalonia.Media.Color;
 using SKColor = SkiaSharp.SKColor;
@@ -77,7 +77,7 @@ public class DashedLineArrowSymbol : DrawingSymbol, IDrawingSymbol
     {
         get
         {
-            return GetProperty("Color").Value;
+            return (SKColor)GetProperty("Color").Value;
         }
         set
         {

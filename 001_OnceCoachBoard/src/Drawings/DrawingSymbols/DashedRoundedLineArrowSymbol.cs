@@ -1,6 +1,5 @@
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using Once.CoachBoard.Drawings.Tools;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using SkiaSharp;
 using System;

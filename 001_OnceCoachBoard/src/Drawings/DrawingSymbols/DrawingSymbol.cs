@@ -1,13 +1,10 @@
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Infrastructure.Entities;
 using Once.CoachBoard.Drawings.Symbols.Enums;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using static Once.CoachBoard.Drawings.DrawingSymbols.TextSymbol;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
 namespace Once.CoachBoard.Drawings.DrawingSymbols
 {
     public class DrawingSymbol : SymbolAnimationBase, IDrawingSymbol
@@ -32,10 +29,10 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
         {
             get
             {
-                if (Element?.GetValueOrDefault<string>(DBDrawingElement.Properties.PlayerDesign) == SymbolNames.PlayerCircleAnimation)
+                if (Element?.GetValueOrDefault<string>("PlayerDesign") == SymbolNames.PlayerCircleAnimation)
                     return true;
                 if(Children.Count == 0)
-                    return !string.IsNullOrEmpty(Element?.GetValueOrDefault<string>(DBDrawingElement.Properties.Pulsate));
+                    return !string.IsNullOrEmpty(Element?.GetValueOrDefault<string>("Pulsate"));
                 else
                     return false;
             }
@@ -214,22 +211,22 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
             {
                 // Returns SKColor.Empty when there is no view model. Setting the color with no
                 // view model does nothing.
-                return ViewModel?.Element.GetColorOrDefault(DBDrawingElement.Properties.Color) ?? SKColor.Empty;
+                return ViewModel?.Element.GetColorOrDefault("Color") ?? SKColor.Empty;
             }
             set
             {
-                ViewModel?.Element.SetColor(DBDrawingElement.Properties.Color, value);
+                ViewModel?.Element.SetColor("Color", value);
             }
         }
         public SKColor SymbolFillColor
         {
             get
             {
-                return ViewModel?.Element.GetColorOrDefault(DBDrawingElement.Properties.FillColor) ?? SKColor.Empty;
+                return ViewModel?.Element.GetColorOrDefault("FillColor") ?? SKColor.Empty;
             }
             set
             {
-                ViewModel?.Element.SetColor(DBDrawingElement.Properties.FillColor, value);
+                ViewModel?.Element.SetColor("FillColor", value);
             }
         }
         #endregion

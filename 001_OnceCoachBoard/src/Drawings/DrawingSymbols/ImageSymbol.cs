@@ -3,12 +3,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Avalonia.Rendering;
 using Avalonia.Skia.Helpers;
-using Once.CoachBoard.Drawings.DBSerialization;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Helpers;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.ViewModels;
-using Once.VideoAnalyser.Helpers;
 using SkiaSharp;
 
 namespace Once.CoachBoard.Drawings.DrawingSymbols;

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Reactive;
 using System.Runtime.CompilerServices;
-using Once.VideoAnalyser.Helpers;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using SkiaSharp;
 

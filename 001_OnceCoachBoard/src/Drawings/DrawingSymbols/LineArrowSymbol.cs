@@ -1,10 +1,7 @@
 using System;
 using Avalonia.Media;
-using Once.CoachBoard.Drawings.DBSerialization;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Helpers;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.ViewModels;
 using SkiaSharp;
 
 namespace Once.CoachBoard.Drawings.DrawingSymbols;

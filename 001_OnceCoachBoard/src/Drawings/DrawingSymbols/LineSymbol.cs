@@ -1,10 +1,7 @@
 using System;
 using SkiaSharp;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Drawings.DBSerialization;
-using Once.CoachBoard.ViewModels;
 using Avalonia.Media;
-using Once.CoachBoard.Helpers;
 
 namespace Once.CoachBoard.Drawings.DrawingSymbols;
 

@@ -1,5 +1,4 @@
 using Avalonia.Threading;
-using Once.CoachBoard.Core.Services;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using SkiaSharp;
 using System;

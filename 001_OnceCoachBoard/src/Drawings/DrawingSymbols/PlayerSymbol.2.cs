@@ -1,15 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Media;
-using Mi.Logger;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Infrastructure.DrawingModels;
-using Once.CoachBoard.UI.Consts;
 using Once.CoachBoard.UI.Helper;
-using Once.CoachBoard.UI.Helper.Filter;
-using Once.CoachBoard.UI.Helpers.Converter;
-using Once.CoachBoard.UI.Presentation;
-using Once.CoachBoard.UI.Presentation.ViewModels;
 using SkiaSharp;
 
 namespace Once.CoachBoard.Drawings.DrawingSymbols

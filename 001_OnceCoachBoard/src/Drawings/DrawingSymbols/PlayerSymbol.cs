@@ -1,6 +1,4 @@
 using SkiaSharp;
-using Once.CoachBoard.Infrastructure.Models.ViewModels;
-using Once.CoachBoard.StorageAccess;
 using Once.CoachBoard.UI.Helper;
 using System;
 using System.Collections.Generic;

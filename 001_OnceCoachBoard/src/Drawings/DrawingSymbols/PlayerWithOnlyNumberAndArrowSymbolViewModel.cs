@@ -1,5 +1,4 @@
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using Once.CoachBoard.Models;
 using SkiaSharp;
 
 namespace Once.CoachBoard.Drawings.DrawingSymbols;

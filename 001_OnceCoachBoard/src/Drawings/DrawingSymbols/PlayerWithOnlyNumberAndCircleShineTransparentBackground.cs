@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Media;
-using Once.CoachBoard.Drawings.Path;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Helper;
 using SkiaSharp;

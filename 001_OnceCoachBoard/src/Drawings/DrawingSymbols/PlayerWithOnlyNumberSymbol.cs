@@ -1,4 +1,3 @@
-using Once.CoachBoard.Drawings.Path;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Helper;
 using SkiaSharp;

@@ -1,4 +1,3 @@
-using Once.CoachBoard.Drawings.Path;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Helper;
 using SkiaSharp;
@@ -312,38 +311,5 @@ public class PlayerWithOnlyNumberWithinSquareSymbol : DrawingSymbol, IDrawingSym
             DrawPulsatingSquare(canvas);
 
         DrawSquareWithNumber(canvas);
-    }
-}
-
-public class PlayerWithOnlyNumberWithinSquareSymbolViewModel : DrawingSymbolViewModelBase
-{
-    public SKColor Color
-    {
-        get { return this.Element.GetColorOrDefault("Color"); }
-        set { this.Element.SetColor("Color", value); }
-    }
-    public SKColor BackgroundColor
-    {
-        get { return this.Element.GetColorOrDefault("BackgroundColor"); }
-        set { this.Element.SetColor("BackgroundColor", value); }
-    }
-    public double FontSize
-    {
-        get { return this.Element.GetValueOrDefault<double>("FontSize"); }
-        set { this.Element.SetValue<double>("FontSize", value); }
-    }
-    public string Text
-    {
-        get { return this.Element.GetValueOrDefault<string>("Text"); }
-        set { this.Element.SetValue<string>("Text", value); }
-    }
-    public string Pulsate
-    {
-        get { return this.Element.GetValueOrDefault<string>("Pulsate"); }
-        set { this.Element.SetValue<string>("Pulsate", value); }
-    }
-    public PlayerWithOnlyNumberWithinSquareSymbolViewModel(DBDrawingElement element)
-    {
-        this.Element = element;
     }
 }

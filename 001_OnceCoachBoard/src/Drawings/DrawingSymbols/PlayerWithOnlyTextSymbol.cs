@@ -1,3 +1,4 @@
+using Avalonia.Media;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Helper;
 using SkiaSharp;

@@ -1,5 +1,4 @@
 using Once.CoachBoard.Drawings;
-using Once.CoachBoard.Drawings.ViewModels;
 using Once.CoachBoard.Infrastructure;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Helper;

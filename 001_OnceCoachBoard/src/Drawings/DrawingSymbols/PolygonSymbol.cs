@@ -1,6 +1,5 @@
 using Once.CoachBoard.Drawings;
 using Once.CoachBoard.Drawings.DrawingSymbols;
-using Once.CoachBoard.Drawings.ViewModels;
 using Once.CoachBoard.Infrastructure;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using SkiaSharp;

@@ -88,8 +88,8 @@ public class RectangleSymbol : DrawingSymbol, IDrawingSymbol
             int end = currentIndex < vertices.Length - 1 ? currentIndex + 1 : 0;
             // Clicks within Thickness of any edge count; the wrap to index 0 closes the last edge,
             // and a single vertex is measured against a short diagonal through itself.
-            float distance = vertices.Length > 1 ? DistanceFromPointToLine(vertices[currentIndex], vertices[end], ConvertToAbsolutePoint(point))
-                : DistanceFromPointToLine(vertices[currentIndex], new SKPoint(vertices[currentIndex].X - 1f, vertices[currentIndex].Y - 1f), ConvertToAbsolutePoint(point));
+            float distance = vertices.Length > 1 ? (float)DistanceFromPointToLine(vertices[currentIndex], vertices[end], ConvertToAbsolutePoint(point))
+                : (float)DistanceFromPointToLine(vertices[currentIndex], new SKPoint(vertices[currentIndex].X - 1f, vertices[currentIndex].Y - 1f), ConvertToAbsolutePoint(point));
             if (distance < Thickness)
             {
                 return true;

@@ -7,9 +7,7 @@ using Once.CoachBoard.Drawings.Paths;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using SkiaSharp;
-using Once.CoachBoard.UI.DrawingSymbols.DrawingSymbols;
 using Once.CoachBoard.Fields;
-using Once.CoachBoard.UI.Extensions;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Once.CoachBoard.UI.ViewModels;
 namespace Once.CoachBoard.Drawings.Renderers;
@@ -411,7 +409,7 @@ public class DynamicRenderer
             return;
         }
 
-        using var pen = MovementPathOverlay.CreatePaint(dashed: true);
+        using var pen = MovementPathOverlay.CreatePaint(highlighted: false);
         foreach (var polyPx in paths)
         {
             MovementPathOverlay.Draw(canvas, polyPx, width, height, pen);

@@ -4,7 +4,6 @@ using Once.CoachBoard.Drawings.DrawingSymbols;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.DrawingSymbols.Tools;
 using SkiaSharp;
-using Once.CoachBoard.UI.DrawingSymbols.DrawingSymbols;
 using Once.CoachBoard.UI.ViewModels;
 using Once.CoachBoard.UI.Views.CoachBoard;
 namespace Once.CoachBoard.Drawings.Renderers;
