@@ -20,7 +20,7 @@ namespace Once.CoachBoard.UI.Controls
     /// as two-way bindable properties, each edited by a slider laid out in XAML. Setting <see cref="CameraType"/>
     /// updates <see cref="IsCamera3D"/>, which is true only for camera type 0.
     /// </remarks>
-    public class FieldMappingControl : UserControl
+    public partial class FieldMappingControl : UserControl
     {
         // ── Styled properties ────────────────────────────────────────────────
 
