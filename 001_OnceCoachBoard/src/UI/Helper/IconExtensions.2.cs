@@ -8,6 +8,24 @@ namespace Once.CoachBoard.UI.Helper
         /// <summary>Placeholder path data: a square outline.</summary>
         private const string PlaceholderIconPath = "M4,4 H20 V20 H4 Z M6,6 V18 H18 V6 Z";
 
+        // Declared before IconDictionary: static fields initialise in text order.
+        private static readonly string[] PlayerDesignNames =
+        {
+            "PlayerWithJerseySymbol",
+            "PlayerWithJerseyAndTextSymbol",
+            "PlayerWithOnlyTextSymbol",
+            "PlayerWithNumberAndTextSymbol",
+            "PlayerWithNumberAndTextWithoutTextBackgroundSymbol",
+            "PlayerWithOnlyNumberSymbol",
+            "PlayerWithOnlyNumberAndCircleShineSymbol",
+            "PlayerWithOnlyNumberAndCircleShineTransparentBackgroundSymbol",
+            "PlayerCircleAnimationSymbol",
+            "PlayerWithSleevesSymbol",
+            "PlayerWithOnlyNumberAndArrowSymbol",
+            "PlayerWithOnlyNumberWithinSquareSymbol",
+            "PlayerWithOnlyNumberWithinTriangleSymbol",
+        };
+
         private static readonly Dictionary<string, string> IconDictionary = BuildIconDictionary();
 
         private static Dictionary<string, string> BuildIconDictionary()
@@ -62,22 +80,6 @@ namespace Once.CoachBoard.UI.Helper
             return dictionary;
         }
 
-        private static readonly string[] PlayerDesignNames =
-        {
-            "PlayerWithJerseySymbol",
-            "PlayerWithJerseyAndTextSymbol",
-            "PlayerWithOnlyTextSymbol",
-            "PlayerWithNumberAndTextSymbol",
-            "PlayerWithNumberAndTextWithoutTextBackgroundSymbol",
-            "PlayerWithOnlyNumberSymbol",
-            "PlayerWithOnlyNumberAndCircleShineSymbol",
-            "PlayerWithOnlyNumberAndCircleShineTransparentBackgroundSymbol",
-            "PlayerCircleAnimationSymbol",
-            "PlayerWithSleevesSymbol",
-            "PlayerWithOnlyNumberAndArrowSymbol",
-            "PlayerWithOnlyNumberWithinSquareSymbol",
-            "PlayerWithOnlyNumberWithinTriangleSymbol",
-        };
 
         /// <summary>Player design name → icon (an IconDictionary key with its colour).</summary>
         public static readonly Dictionary<string, string> PlayerDesignIcons =
