@@ -152,12 +152,12 @@ namespace Once.CoachBoard.UI.Controls
             {
                 Name = "image",
                 HorizontalAlignment = HorizontalAlignment.Center,
-                [ImageControl.SourceProperty] = new Avalonia.Data.Binding("Image") { Source = this }
+                [!ImageControl.SourceProperty] = new Avalonia.Data.Binding("Image") { Source = this }
             };
 
             var imageViewbox = new Viewbox
             {
-                [Viewbox.MarginProperty] = new Avalonia.Data.Binding("ImageMargin") { Source = this },
+                [!Viewbox.MarginProperty] = new Avalonia.Data.Binding("ImageMargin") { Source = this },
                 Child = _image
             };
 
@@ -165,7 +165,7 @@ namespace Once.CoachBoard.UI.Controls
             {
                 Name = "label",
                 VerticalAlignment = VerticalAlignment.Center,
-                [TextBlock.TextProperty] = new Avalonia.Data.Binding("Text") { Source = this }
+                [!TextBlock.TextProperty] = new Avalonia.Data.Binding("Text") { Source = this }
             };
 
             // The grid is disabled so it never takes input itself; presses reach this control's
