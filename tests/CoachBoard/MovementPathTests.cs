@@ -6,6 +6,12 @@ using Xunit;
 
 namespace Once.Tests.CoachBoard;
 
+/// <summary>
+/// Tests that switch MovementPathFeature.CurvedMovementEnabled, which is process-wide, run alone.
+/// </summary>
+[CollectionDefinition(nameof(MovementPathFeature), DisableParallelization = true)]
+public class MovementPathFeatureCollection { }
+
 [Collection(nameof(MovementPathFeature))]
 public class MovementPathTests
 {
