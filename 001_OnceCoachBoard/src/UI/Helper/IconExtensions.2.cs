@@ -81,9 +81,24 @@ namespace Once.CoachBoard.UI.Helper
         }
 
 
-        /// <summary>Player design name → icon (an IconDictionary key with its colour).</summary>
-        public static readonly Dictionary<string, string> PlayerDesignIcons =
-            PlayerDesignNames.ToDictionary(name => name, name => name + "|OnceColor-GreyLight");
+        /// <summary>Player design name → its picture (the player design keys of TacticalBoardViewStyles);
+        /// the sidebar's ToolbarToggleButton loads it by URI.</summary>
+        public static readonly Dictionary<string, string> PlayerDesignIcons = new Dictionary<string, string>
+        {
+            ["PlayerWithJerseySymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithJersey.png",
+            ["PlayerWithJerseyAndTextSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithJerseyAndText.png",
+            ["PlayerWithOnlyTextSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerOnlyTextIcon.png",
+            ["PlayerWithNumberAndTextSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithNumberAndTextIcon.png",
+            ["PlayerWithNumberAndTextWithoutTextBackgroundSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithNumberAndWithoutTextBackgroundIcon.png",
+            ["PlayerWithOnlyNumberSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerOnlyNumberIcon.png",
+            ["PlayerWithOnlyNumberAndCircleShineSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithOnlyNumberAndCircleShine.png",
+            ["PlayerWithOnlyNumberAndCircleShineTransparentBackgroundSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithOnlyNumberAndCircleShineTransparentBackground.png",
+            ["PlayerCircleAnimationSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/player-circle-animation.png",
+            ["PlayerWithSleevesSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithSleeves.png",
+            ["PlayerWithOnlyNumberAndArrowSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerWithOnlyNumberAndArrow.png",
+            ["PlayerWithOnlyNumberWithinSquareSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerOnlyNumberSquareIcon.png",
+            ["PlayerWithOnlyNumberWithinTriangleSymbol"] = "avares://Once.CoachBoard/UI/Resources/Views/Icons/playerOnlyNumberTriangleIcon.png",
+        };
 
         /// <summary>Equipment name → its picture (the equipment keys of TacticalBoardViewStyles).</summary>
         public static readonly Dictionary<string, string> EquipmentIcons = new Dictionary<string, string>
