@@ -119,7 +119,9 @@ public partial class CoachBoardView : UserControl
         ConstructSidebar();
         SetSidebarExpanded(true);
 
-        Initialized += TacticalBoardView_Initialized;
+        // Subscribed here, not on Initialized: a view built in code is initialised when it joins the
+        // tree, after its first attach has already asked for the hotkeys.
+        TacticalBoardView_Initialized(this, EventArgs.Empty);
         animationTimer.Tick += AnimationTimer_Tick;
         colourSaveTimer.Tick += ColourSaveTimer_Tick;
         txtDuration.KeyDown += TxtDuration_KeyDown;
@@ -131,6 +133,8 @@ public partial class CoachBoardView : UserControl
         AttachedToVisualTree += (_, _) =>
         {
             vm.OnViewAttached();
+            // The view on screen is the one navigated to: its key bindings are enabled.
+            vm.OnNavigatedTo();
             RestoreColourSaveOnAttach();
             animationTimer.Start();
         };
