@@ -1,0 +1,194 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Once.CoachBoard.DAL.Repositories;
+using Once.CoachBoard.Drawings.DrawingSymbols;
+using Once.CoachBoard.Infrastructure.DatabaseModels;
+using Once.CoachBoard.UI.ViewModels;
+using Once.CoachBoard.UI.Controls;
+using Once.CoachBoard.UI.Views.CoachBoard;
+using SkiaSharp;
+using Xunit;
+
+namespace Once.Tests.CoachBoard;
+
+/// <summary>
+/// Board editing driven the way a user does it: the board's tools, keys, pointer and menus, in
+/// the started App. Points are given as fractions of the board.
+/// </summary>
+[Collection("DataDirectory")]
+public class EditingTests
+{
+    [AvaloniaFact]
+    public void Every_kind_of_tool_draws_its_symbol_with_the_pointer()
+    {
+        using var board = new Board();
+        var vm = board.Vm;
+
+        board.Tool("LineArrowSymbol");
+        board.Drag(0.10, 0.10, 0.25, 0.20);
+        board.Tool("FreehandSymbol");
+        board.Drag(0.30, 0.10, 0.40, 0.25);
+        board.Tool("PolygonSymbol");
+        board.Click(0.50, 0.10); board.Click(0.60, 0.10); board.Click(0.55, 0.25, doubleClick: true);
+        board.Tool("PlayerFormationSymbol");
+        board.Click(0.70, 0.10); board.Click(0.80, 0.10); board.Click(0.80, 0.25, doubleClick: true);
+        board.Tool("EllipseSymbol");
+        board.Drag(0.10, 0.40, 0.20, 0.50);
+        board.Tool("PlayerSymbol-7T2");
+        board.Click(0.30, 0.45);
+        board.Tool("EquipmentSymbol>cone");
+        board.Click(0.40, 0.45);
+        board.Tool("TextSymbol");
+        board.Click(0.50, 0.45);
+        vm.SetDesignPlayerCommand.Execute("PlayerWithJerseySymbol");
+        board.Pump();
+        board.Click(0.60, 0.45);
+        var kinds = vm.DrawingSymbols.Select(s => s.GetType()).ToList();
+        Assert.Equal(new[]
+        {
+            typeof(LineArrowSymbol), typeof(FreehandSymbol), typeof(PolygonSymbol), typeof(PlayerFormationSymbol),
+            typeof(EllipseSymbol), typeof(PlayerSymbol), typeof(EquipmentSymbol), typeof(TextSymbol),
+            typeof(PlayerWithJerseySymbol),
+        }, kinds);
+        // Each symbol is where the pointer put it and is kept in the frame.
+        var arrow = (LineArrowSymbol)vm.DrawingSymbols[0];
+        Assert.Equal(0.10f, arrow.StartPoint.X, 0.01f);
+        Assert.Equal(0.25f, arrow.EndPoint.X, 0.01f);
+        Assert.Equal(3, ((PolygonSymbol)vm.DrawingSymbols[2]).Centers.Count);
+        Assert.Equal(0.30f, vm.DrawingSymbols[5].Position.X, 0.01f);
+        Assert.Equal("cone", ((EquipmentSymbol)vm.DrawingSymbols[6]).EquipmentName);
+        Assert.Equal(9, vm.SelectedFrame.DrawingElements.Count);
+    }
+
+    [AvaloniaFact]
+    public void An_image_file_is_imported_onto_the_board_of_the_desktop_program()
+    {
+        // The web App picks the image through the browser; the desktop program passes a path.
+        using var board = new Board(web: false);
+        var vm = board.Vm;
+        string image = Path.Combine(Path.GetTempPath(), $"board-image-{Guid.NewGuid():N}.png");
+        using (var bitmap = new SKBitmap(40, 30))
+        {
+            bitmap.Erase(SKColors.Orange);
+            using var file = File.OpenWrite(image);
+            bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+        }
+        try
+        {
+            vm.ImportImageCommand.Execute(image);
+            board.Pump(20);
+        }
+        finally
+        {
+            File.Delete(image);
+        }
+
+
+        var symbol = Assert.IsType<ImageSymbol>(Assert.Single(vm.DrawingSymbols));
+        Assert.Equal(new SKPoint(0.5f, 0.5f), symbol.Position);
+        Assert.Same(symbol, Assert.Single(board.Canvas.SelectedDrawingSymbols));
+    }
+}
+
+/// <summary>The started App's board in a window, with pointer and key helpers.</summary>
+internal sealed class Board : IDisposable
+{
+    private readonly CoachBoardAppTests.StartedApp? started;
+    public Window Window { get; }
+    public CoachBoardViewModel Vm { get; }
+    public SKCanvasViewControl Canvas => Vm.CanvasViewControl;
+
+    public Board(bool web = true)
+    {
+        // The App is started in both cases: it lends the board its styles and resources.
+        started = new CoachBoardAppTests.StartedApp();
+        var view = started.View;
+        if (!web)
+        {
+            var training = DBTraining.CreateNew();
+            training.Title = "Desktop training";
+            training.Sport = "Football";
+            training.SportIndex = "0";
+            training.FieldLines = "00";
+            training.SetBackground("design", "default");
+            view = new CoachBoardView(new CommonViewModel(training, false, new TrainingRepository(null)));
+        }
+        Vm = (CoachBoardViewModel)view.DataContext!;
+        Window = new Window { Width = 1800, Height = 1100, Content = view };
+        Window.Show();
+        Pump();
+    }
+
+    public Point At(double fx, double fy) =>
+        Canvas.TranslatePoint(new Point(Canvas.Bounds.Width * fx, Canvas.Bounds.Height * fy), Window)!.Value;
+
+    /// <summary>A point given in the board's pixels.</summary>
+    public Point AtPixel(SKPoint p) => Canvas.TranslatePoint(new Point(p.X, p.Y), Window)!.Value;
+
+    public void Pump(int rounds = 5)
+    {
+        for (int i = 0; i < rounds; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(20);
+        }
+    }
+
+    public void Tool(string name)
+    {
+        Vm.ToggleDrawingToolCommand.Execute(name);
+        Pump();
+    }
+
+    /// <summary>A click; presses further apart than the double-click time stay single clicks.</summary>
+    public void Click(double fx, double fy, bool doubleClick = false, MouseButton button = MouseButton.Left) =>
+        ClickAt(At(fx, fy), doubleClick, button);
+
+    public void ClickAt(Point p, bool doubleClick = false, MouseButton button = MouseButton.Left)
+    {
+        Window.MouseDown(p, button);
+        Window.MouseUp(p, button);
+        if (doubleClick)
+        {
+            Window.MouseDown(p, button);
+            Window.MouseUp(p, button);
+        }
+        Pump();
+        Thread.Sleep(300);
+        Pump(1);
+    }
+
+    public void Drag(double fx0, double fy0, double fx1, double fy1) => DragAt(At(fx0, fy0), At(fx1, fy1));
+
+    public void DragAt(Point from, Point to, RawInputModifiers modifiers = RawInputModifiers.None)
+    {
+        Window.MouseDown(from, MouseButton.Left, modifiers);
+        for (int i = 1; i <= 8; i++)
+        {
+            Window.MouseMove(from + (to - from) * (i / 8.0), modifiers | RawInputModifiers.LeftMouseButton);
+            Dispatcher.UIThread.RunJobs();
+        }
+        Window.MouseUp(to, MouseButton.Left, modifiers);
+        Pump();
+        Thread.Sleep(300);
+        Pump(1);
+    }
+
+    public void Key(Key key, RawInputModifiers modifiers = RawInputModifiers.None)
+    {
+        Window.KeyPress(key, modifiers, PhysicalKey.None, null);
+        Window.KeyRelease(key, modifiers, PhysicalKey.None, null);
+        Pump(10);
+    }
+
+    public void Dispose()
+    {
+        Window.Close();
+        started?.Dispose();
+    }
+}
