@@ -93,6 +93,119 @@ public class EditingTests
         Assert.Equal(new SKPoint(0.5f, 0.5f), symbol.Position);
         Assert.Same(symbol, Assert.Single(board.Canvas.SelectedDrawingSymbols));
     }
+
+    [AvaloniaFact]
+    public void A_click_selects_one_symbol_and_a_rubber_band_several()
+    {
+        using var board = new Board();
+        var (player, cone, rectangle) = board.PlaceThree();
+
+        board.Key(Key.S);
+        Assert.IsType<Once.CoachBoard.UI.DrawingSymbols.Tools.SelectionTool>(board.Canvas.CurrentDrawingTool);
+        board.Click(0.05, 0.05);
+        Assert.Empty(board.Canvas.SelectedDrawingSymbols);
+        board.Click(0.40, 0.40);
+        Assert.Same(player, Assert.Single(board.Canvas.SelectedDrawingSymbols));
+
+        board.Click(0.05, 0.05);
+        board.Drag(0.30, 0.30, 0.70, 0.50);
+        Assert.Equal(new DrawingSymbol[] { player, cone }, board.Canvas.SelectedDrawingSymbols.OrderBy(s => s.Position.X));
+    }
+
+    [AvaloniaFact]
+    public void Dragging_moves_the_selected_symbol_or_the_whole_selection()
+    {
+        using var board = new Board();
+        var (player, cone, rectangle) = board.PlaceThree();
+        board.Key(Key.S);
+
+        board.Click(0.40, 0.40);
+        board.Drag(0.40, 0.40, 0.45, 0.45);
+        Assert.Equal(0.45f, player.Position.X, 0.005f);
+        Assert.Equal(0.45f, player.Position.Y, 0.005f);
+
+        board.Click(0.05, 0.05);
+        board.Drag(0.30, 0.30, 0.70, 0.55);
+        board.Drag(0.60, 0.40, 0.65, 0.30);
+        Assert.Equal(0.50f, player.Position.X, 0.005f);
+        Assert.Equal(0.35f, player.Position.Y, 0.005f);
+        Assert.Equal(0.65f, cone.Position.X, 0.005f);
+        Assert.Equal(0.30f, cone.Position.Y, 0.005f);
+
+        // A shape and a line move with their own overlays.
+        board.Click(0.05, 0.05);
+        board.Click(0.35, 0.65);
+        board.Drag(0.35, 0.65, 0.25, 0.75);
+        Assert.Equal(0.25f, rectangle.Position.X, 0.005f);
+        Assert.Equal(0.75f, rectangle.Position.Y, 0.005f);
+        Assert.Equal(new[] { 0.50f, 0.35f, 0.65f, 0.30f, 0.25f, 0.75f },
+            board.Vm.SelectedFrame.DrawingElements.SelectMany(e => new[] { e.GetPointOrDefault("Position").X, e.GetPointOrDefault("Position").Y })
+                .Select(v => MathF.Round(v, 2)).ToArray());
+    }
+
+    [AvaloniaFact]
+    public void A_corner_handle_resizes_and_the_knob_rotates_the_selected_symbol()
+    {
+        using var board = new Board();
+        var (player, _, _) = board.PlaceThree();
+        board.Key(Key.S);
+        board.Click(0.40, 0.40);
+        var size = player.AbsoluteSize;
+
+        var corner = player.AbsolutePosition + new SKPoint(size.X / 2, size.Y / 2);
+        board.DragAt(board.AtPixel(corner), board.AtPixel(corner + new SKPoint(size.X / 2, size.Y / 2)));
+        Assert.True(player.AbsoluteSize.X > size.X * 1.3f, $"{player.AbsoluteSize} from {size}");
+
+        var center = player.AbsolutePosition;
+        float radius = board.Canvas.GetRotateHandleRadius(player);
+        board.DragAt(board.AtPixel(new SKPoint(center.X, center.Y - radius)), board.AtPixel(new SKPoint(center.X + radius, center.Y)));
+        Assert.Equal(90, player.ViewModel.Rotation, 5);
+    }
+
+    [AvaloniaFact]
+    public void Delete_removes_and_copy_paste_duplicates_the_selection_from_the_keyboard()
+    {
+        using var board = new Board();
+        var (player, cone, rectangle) = board.PlaceThree();
+        board.Key(Key.S);
+        board.Drag(0.30, 0.30, 0.70, 0.55);
+
+        board.Key(Key.C, RawInputModifiers.Control);
+        board.Window.MouseMove(board.At(0.50, 0.20));
+        board.Key(Key.V, RawInputModifiers.Control);
+        Assert.Equal(5, board.Vm.DrawingSymbols.Count);
+        Assert.Equal(5, board.Vm.SelectedFrame.DrawingElements.Count);
+        var pasted = board.Vm.DrawingSymbols.Skip(3).ToList();
+        Assert.Equal(new[] { typeof(PlayerSymbol), typeof(EquipmentSymbol) }, pasted.Select(s => s.GetType()).OrderBy(t => t.Name).Reverse());
+        Assert.All(pasted, s => Assert.True(s.Position.Y < 0.3f, s.Position.ToString()));
+
+        board.Click(0.05, 0.05);
+        board.Click(0.35, 0.65);
+        board.Key(Key.Delete);
+        Assert.DoesNotContain(rectangle, board.Vm.DrawingSymbols);
+        Assert.Equal(4, board.Vm.SelectedFrame.DrawingElements.Count);
+    }
+
+    [AvaloniaFact]
+    public void The_symbol_menu_groups_and_ungroups_the_selection()
+    {
+        using var board = new Board();
+        var (player, cone, _) = board.PlaceThree();
+        board.Key(Key.S);
+        board.Drag(0.30, 0.30, 0.70, 0.55);
+
+        board.MenuItem(0.40, 0.40, "groupMI");
+        var group = Assert.Single(board.Vm.SelectedFrame.Groups);
+        Assert.Equal(new[] { player.Id, cone.Id }.Order(), group.Order());
+
+        // A click on one member selects the group, which moves as one.
+        board.Click(0.05, 0.05);
+        board.Click(0.40, 0.40);
+        Assert.Equal(2, board.Canvas.SelectedDrawingSymbols.Count);
+
+        board.MenuItem(0.40, 0.40, "ungroupMI");
+        Assert.Empty(board.Vm.SelectedFrame.Groups);
+    }
 }
 
 /// <summary>The started App's board in a window, with pointer and key helpers.</summary>
@@ -184,6 +297,29 @@ internal sealed class Board : IDisposable
         Window.KeyPress(key, modifiers, PhysicalKey.None, null);
         Window.KeyRelease(key, modifiers, PhysicalKey.None, null);
         Pump(10);
+    }
+
+    /// <summary>A player, a cone and a rectangle, drawn with their tools.</summary>
+    public (DrawingSymbol Player, DrawingSymbol Cone, DrawingSymbol Rectangle) PlaceThree()
+    {
+        Tool("PlayerSymbol-5T1");
+        Click(0.40, 0.40);
+        Tool("EquipmentSymbol>cone");
+        Click(0.60, 0.40);
+        Tool("RectangleSymbol");
+        Drag(0.30, 0.60, 0.40, 0.70);
+        Assert.Equal(3, Vm.DrawingSymbols.Count);
+        return (Vm.DrawingSymbols[0], Vm.DrawingSymbols[1], Vm.DrawingSymbols[2]);
+    }
+
+    /// <summary>Opens the symbol menu with a right click and clicks the named item.</summary>
+    public void MenuItem(double fx, double fy, string name)
+    {
+        Click(fx, fy, button: MouseButton.Right);
+        var item = Window.GetVisualDescendants().OfType<MenuItem>()
+            .First(m => m.Name == name && m.IsEffectivelyVisible);
+        var center = item.TranslatePoint(new Point(item.Bounds.Width / 2, item.Bounds.Height / 2), Window)!.Value;
+        ClickAt(center);
     }
 
     public void Dispose()
