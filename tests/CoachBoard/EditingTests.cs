@@ -206,6 +206,61 @@ public class EditingTests
         board.MenuItem(0.40, 0.40, "ungroupMI");
         Assert.Empty(board.Vm.SelectedFrame.Groups);
     }
+
+    [AvaloniaFact]
+    public void A_double_click_opens_the_text_editor_where_text_and_font_are_edited()
+    {
+        using var board = new Board();
+        board.Tool("TextSymbol");
+        board.Click(0.40, 0.40);
+        var text = Assert.IsType<TextSymbol>(Assert.Single(board.Vm.DrawingSymbols));
+        // The toolbar's selection button (a new text's editor has the keyboard).
+        board.Tool("Selection");
+
+        board.Click(0.05, 0.05);
+        // A text is placed by its top left corner.
+        board.Click(0.41, 0.42, doubleClick: true);
+        var overlay = board.Window.GetVisualDescendants().OfType<Once.CoachBoard.Text2DEditElement>().Single();
+        var editor = overlay.GetVisualDescendants().OfType<TextBox>().Single(t => t.IsEffectivelyVisible);
+        Assert.True(editor.IsFocused);
+        board.Pump(10);
+        board.Window.KeyTextInput("Press high");
+        board.Pump();
+        Assert.Equal("Press high", editor.Text);
+        Assert.Equal("Press high", text.Text);
+        var picker = overlay.GetVisualDescendants().OfType<Once.CoachBoard.FontPickerControl>().Single(t => t.IsEffectivelyVisible);
+        var bold = picker.GetVisualDescendants().OfType<Avalonia.Controls.Primitives.ToggleButton>().Single(b => b.Name == "boldToggleButton");
+        board.ClickAt(bold.TranslatePoint(new Point(bold.Bounds.Width / 2, bold.Bounds.Height / 2), board.Window)!.Value);
+        picker.GetVisualDescendants().OfType<ComboBox>().Single(b => b.Name == "fontSize").SelectedItem = 36;
+        board.Pump();
+        board.Click(0.05, 0.05);
+
+        Assert.Equal("Press high", text.Text);
+        Assert.Equal(36, text.FontSize);
+        Assert.True(text.IsBold);
+        var element = Assert.Single(board.Vm.SelectedFrame.DrawingElements);
+        Assert.Equal("Press high", element.Properties["Text"]);
+    }
+
+    [AvaloniaFact]
+    public void A_colour_picked_in_the_sidebar_recolours_the_selected_symbol()
+    {
+        using var board = new Board();
+        var (_, _, rectangle) = board.PlaceThree();
+        board.Key(Key.S);
+        board.Click(0.05, 0.05);
+        board.Click(0.35, 0.65);
+        var before = (SKColor)rectangle.GetProperty("Color").Value;
+
+        var palette = board.Window.GetVisualDescendants().OfType<Once.CoachBoard.UI.Controls.Color.ColorList>().First(c => c.IsEffectivelyVisible);
+        var swatches = palette.GetVisualDescendants().OfType<Once.CoachBoard.UI.Controls.Color.SkiaCanvas>().First();
+        board.ClickAt(swatches.TranslatePoint(new Point(swatches.Bounds.Width * 0.3, swatches.Bounds.Height / 2), board.Window)!.Value);
+
+        var after = (SKColor)rectangle.GetProperty("Color").Value;
+        Assert.NotEqual(before, after);
+        board.Pump(40);
+        Assert.Equal(after, (SKColor)board.Vm.SelectedFrame.DrawingElements.Last().Properties["Color"]);
+    }
 }
 
 /// <summary>The started App's board in a window, with pointer and key helpers.</summary>
@@ -281,9 +336,9 @@ internal sealed class Board : IDisposable
     public void DragAt(Point from, Point to, RawInputModifiers modifiers = RawInputModifiers.None)
     {
         Window.MouseDown(from, MouseButton.Left, modifiers);
-        for (int i = 1; i <= 8; i++)
+        for (int i = 1; i <= 4; i++)
         {
-            Window.MouseMove(from + (to - from) * (i / 8.0), modifiers | RawInputModifiers.LeftMouseButton);
+            Window.MouseMove(from + (to - from) * (i / 4.0), modifiers | RawInputModifiers.LeftMouseButton);
             Dispatcher.UIThread.RunJobs();
         }
         Window.MouseUp(to, MouseButton.Left, modifiers);
