@@ -252,14 +252,20 @@ public class EditingTests
         board.Click(0.35, 0.65);
         var before = (SKColor)rectangle.GetProperty("Color").Value;
 
-        var palette = board.Window.GetVisualDescendants().OfType<Once.CoachBoard.UI.Controls.Color.ColorList>().First(c => c.IsEffectivelyVisible);
+        // A swatch of the first colour palette, hovered and then clicked.
+        var palette = board.Window.GetVisualDescendants().OfType<Once.CoachBoard.UI.Controls.Color.ColorList>().First(c => c.IsEffectivelyVisible && c.Tag is int);
         var swatches = palette.GetVisualDescendants().OfType<Once.CoachBoard.UI.Controls.Color.SkiaCanvas>().First();
-        board.ClickAt(swatches.TranslatePoint(new Point(swatches.Bounds.Width * 0.3, swatches.Bounds.Height / 2), board.Window)!.Value);
+        var shapes = (SKPath[])typeof(Once.CoachBoard.UI.Controls.Color.ColorList)
+            .GetField("colorShape", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(palette)!;
+        var red = shapes[3].Bounds;
+        var swatch = swatches.TranslatePoint(new Point(red.MidX, red.MidY), board.Window)!.Value;
+        board.Window.MouseMove(swatch);
+        board.ClickAt(swatch);
 
         var after = (SKColor)rectangle.GetProperty("Color").Value;
         Assert.NotEqual(before, after);
         board.Pump(40);
-        Assert.Equal(after, (SKColor)board.Vm.SelectedFrame.DrawingElements.Last().Properties["Color"]);
+        Assert.Equal(after, board.Vm.SelectedFrame.DrawingElements.Last().GetColorOrDefault("Color"));
     }
 }
 
