@@ -267,6 +267,37 @@ public class EditingTests
         board.Pump(40);
         Assert.Equal(after, board.Vm.SelectedFrame.DrawingElements.Last().GetColorOrDefault("Color"));
     }
+
+    [AvaloniaFact]
+    public void Dragging_a_point_of_a_line_or_an_area_reshapes_it()
+    {
+        using var board = new Board();
+        board.Tool("LineSymbol");
+        board.Drag(0.20, 0.20, 0.40, 0.20);
+        board.Tool("PolygonSymbol");
+        board.Click(0.20, 0.50); board.Click(0.40, 0.50); board.Click(0.30, 0.70, doubleClick: true);
+        var line = (LineSymbol)board.Vm.DrawingSymbols[0];
+        var polygon = (PolygonSymbol)board.Vm.DrawingSymbols[1];
+        board.Tool("Selection");
+        board.Click(0.05, 0.05);
+
+        // A line's end point is dragged on its own.
+        board.Click(0.30, 0.20);
+        board.Drag(0.20, 0.20, 0.20, 0.30);
+        Assert.Equal(new SKPoint(0.20f, 0.30f), Round(line.StartPoint));
+        Assert.Equal(new SKPoint(0.40f, 0.20f), Round(line.EndPoint));
+
+        // So is a corner of an area, which is kept in the frame.
+        board.Click(0.05, 0.05);
+        board.Click(0.40, 0.50);
+        board.Drag(0.40, 0.50, 0.45, 0.45);
+        Assert.Equal(new SKPoint(0.45f, 0.45f), Round(polygon.Centers[1]));
+        Assert.Equal(new SKPoint(0.20f, 0.50f), Round(polygon.Centers[0]));
+        Assert.Contains(line.Element, board.Vm.SelectedFrame.DrawingElements);
+        Assert.Equal(new SKPoint(0.20f, 0.30f), Round(line.Element.GetPointOrDefault("StartPoint")));
+    }
+
+    private static SKPoint Round(SKPoint p) => new(MathF.Round(p.X, 2), MathF.Round(p.Y, 2));
 }
 
 /// <summary>The started App's board in a window, with pointer and key helpers.</summary>
