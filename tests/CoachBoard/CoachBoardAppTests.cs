@@ -14,6 +14,8 @@ using Xunit;
 
 namespace Once.Tests.CoachBoard;
 
+// The App's start saves its new training into the data directory.
+[Collection("DataDirectory")]
 public class CoachBoardAppTests
 {
     [AvaloniaFact]
