@@ -324,7 +324,7 @@ internal sealed class Board : IDisposable
             view = new CoachBoardView(new CommonViewModel(training, false, new TrainingRepository(null)));
         }
         Vm = (CoachBoardViewModel)view.DataContext!;
-        Window = new Window { Width = 1800, Height = 1100, Content = view };
+        Window = new Window { Width = 960, Height = 600, Content = view };
         Window.Show();
         Pump();
     }
