@@ -73,7 +73,7 @@ public class CoachBoardAppTests
     /// framework start. The test run's application is not the App, so the App's theme, styles and
     /// resources are lent to the running application until disposal.
     /// </summary>
-    private sealed class StartedApp : IDisposable
+    internal sealed class StartedApp : IDisposable
     {
         private readonly Application current = Application.Current!;
         private readonly List<Avalonia.Styling.IStyle> styles;

@@ -1,0 +1,132 @@
+using System.Diagnostics;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Once.CoachBoard.DAL.Repositories;
+using Once.CoachBoard.Infrastructure.DatabaseModels;
+using Once.CoachBoard.UI.Views.CoachBoard;
+using SkiaSharp;
+using Xunit;
+
+namespace Once.Tests.CoachBoard;
+
+/// <summary>
+/// The board's frame, animation, presentation and training-notes jobs, run through its own commands
+/// on the App's board in a window; each change is checked in the training's saved XML file.
+/// </summary>
+[Collection("DataDirectory")]
+public class FramesTests
+{
+    [AvaloniaFact]
+    public void Frames_are_added_inserted_and_removed_and_each_change_is_saved()
+    {
+        using var board = new Board();
+        var vm = board.Vm;
+        var boards = vm.CommonViewModel.Training.TacticalBoards;
+        var first = boards[0];
+
+        vm.AddNewFrameCommand.Execute(null);
+        var second = boards[1];
+        Assert.Same(second, vm.SelectedFrame);
+
+        vm.InsertBeforeNewFrameCommand.Execute(first);
+        vm.InsertAfterNewFrameCommand.Execute(second);
+        Assert.Equal(4, boards.Count);
+        Assert.Same(first, boards[1]);
+        Assert.Same(second, boards[2]);
+        Assert.Same(second, vm.SelectedFrame);
+        board.WaitForSave(t => t.TacticalBoards.Count == 4);
+
+        vm.RightClickDeleteFrameCommand.Execute(boards[0]);
+        Assert.Equal(new[] { first, second }, boards.Take(2));
+        Assert.Same(second, vm.SelectedFrame);
+        vm.RemoveCurrentFrameCommand.Execute(null);
+        Assert.Equal(2, boards.Count);
+        Assert.Same(first, boards[0]);
+
+        var saved = board.WaitForSave(t => t.TacticalBoards.Count == 2);
+        Assert.Equal(boards.Select(b => b.Id), saved.TacticalBoards.Select(b => b.Id));
+    }
+
+    /// <summary>
+    /// The App's board in a 1280×800 window, with the training file it saves to.
+    /// </summary>
+    internal sealed class Board : IDisposable
+    {
+        private readonly CoachBoardAppTests.StartedApp started = new();
+        public Window Window { get; }
+        public CoachBoardViewModel Vm { get; }
+
+        public Board()
+        {
+            Vm = (CoachBoardViewModel)started.View.DataContext!;
+            Window = new Window { Width = 1280, Height = 800, Content = started.View };
+            Window.Show();
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        public string SavedFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "Once", "Database", "trainings", Vm.CommonViewModel.Training.Id + ".xml");
+
+        /// <summary>A point of the canvas given as fractions of its size, in window coordinates.</summary>
+        public Point At(double fx, double fy)
+        {
+            var canvas = Vm.CanvasViewControl;
+            return canvas.TranslatePoint(new Point(canvas.Bounds.Width * fx, canvas.Bounds.Height * fy), Window)!.Value;
+        }
+
+        public void Click(double fx, double fy)
+        {
+            var p = At(fx, fy);
+            Window.MouseDown(p, MouseButton.Left);
+            Window.MouseUp(p, MouseButton.Left);
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        public void Drag(double fx0, double fy0, double fx1, double fy1)
+        {
+            var from = At(fx0, fy0);
+            var to = At(fx1, fy1);
+            Window.MouseDown(from, MouseButton.Left);
+            for (int i = 1; i <= 8; i++)
+            {
+                Window.MouseMove(from + (to - from) * (i / 8.0));
+                Dispatcher.UIThread.RunJobs();
+            }
+            Window.MouseUp(to, MouseButton.Left);
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        /// <summary>Runs the UI until the condition holds or the time is up.</summary>
+        public static bool RunUntil(Func<bool> condition, double seconds = 10)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
+            {
+                Dispatcher.UIThread.RunJobs();
+                Thread.Sleep(10);
+            }
+            return condition();
+        }
+
+        /// <summary>Reads the training's file until it holds what the condition asks for.</summary>
+        public DBTraining WaitForSave(Func<DBTraining, bool> condition)
+        {
+            DBTraining? saved = null;
+            var repository = new TrainingRepository(_ => { });
+            RunUntil(() => File.Exists(SavedFile) && (saved = repository.LoadTrainingFromPath(SavedFile)) != null && condition(saved));
+            Assert.NotNull(saved);
+            Assert.True(condition(saved!), "the saved file does not show the change");
+            return saved!;
+        }
+
+        public void Dispose()
+        {
+            Window.Close();
+            started.Dispose();
+        }
+    }
+}
