@@ -51,6 +51,40 @@ public class FramesTests
         Assert.Equal(boards.Select(b => b.Id), saved.TacticalBoards.Select(b => b.Id));
     }
 
+    [AvaloniaFact]
+    public void A_player_moved_on_a_new_frame_keeps_its_place_on_each_frame_when_stepping()
+    {
+        using var board = new Board();
+        var vm = board.Vm;
+        var boards = vm.CommonViewModel.Training.TacticalBoards;
+        var player = board.PlacePlayer(0.42, 0.30);
+
+        vm.AddNewFrameCommand.Execute(null);
+        board.Drag(0.42, 0.30, 0.60, 0.50);
+        var moved = board.Position(1, player.Id);
+        Assert.Equal(0.60, moved.X, 0.02);
+        Assert.Equal(0.50, moved.Y, 0.02);
+        Assert.Equal(0.42, board.Position(0, player.Id).X, 0.02);
+
+        vm.StepBackwardCommand.Execute(null);
+        Assert.Same(boards[0], vm.SelectedFrame);
+        var shown = Assert.Single(vm.CanvasViewControl.DrawingSymbols);
+        Assert.Equal(0.42, shown.Position.X, 0.02);
+        // The shown symbols carry the index of the frame they belong to.
+        Assert.Equal(0, shown.Index);
+
+        vm.StepForwardCommand.Execute(null);
+        Assert.Same(boards[1], vm.SelectedFrame);
+        Assert.Equal(0.60, Assert.Single(vm.CanvasViewControl.DrawingSymbols).Position.X, 0.02);
+
+        vm.SelectFrameCommand.Execute(boards[0]);
+        Assert.Same(boards[0], vm.SelectedFrame);
+        Assert.Equal(0.42, Assert.Single(vm.CanvasViewControl.DrawingSymbols).Position.X, 0.02);
+
+        var saved = board.WaitForSave(t => t.TacticalBoards.Count == 2 && t.TacticalBoards[1].DrawingElements.Count == 1);
+        Assert.Equal(player.Id, saved.TacticalBoards[1].DrawingElements[0].Id);
+    }
+
     /// <summary>
     /// The App's board in a 1280×800 window, with the training file it saves to.
     /// </summary>
@@ -85,6 +119,21 @@ public class FramesTests
             Window.MouseUp(p, MouseButton.Left);
             Dispatcher.UIThread.RunJobs();
         }
+
+        /// <summary>Places a team-1 player with the player tool; returns its element on the selected frame.</summary>
+        public DBDrawingElement PlacePlayer(double fx, double fy)
+        {
+            int before = Vm.SelectedFrame!.DrawingElements.Count;
+            Vm.ToggleDrawingToolCommand.Execute("PlayerSymbol-5T1");
+            Click(fx, fy);
+            Vm.ToggleDrawingToolCommand.Execute("Selection");
+            Assert.Equal(before + 1, Vm.SelectedFrame.DrawingElements.Count);
+            return Vm.SelectedFrame.DrawingElements[^1];
+        }
+
+        /// <summary>The stored position of an element on a frame of the training.</summary>
+        public SKPoint Position(int frame, string id) =>
+            Vm.CommonViewModel.Training.TacticalBoards[frame].DrawingElements.Single(e => e.Id == id).GetPointOrDefault("Position");
 
         public void Drag(double fx0, double fy0, double fx1, double fy1)
         {

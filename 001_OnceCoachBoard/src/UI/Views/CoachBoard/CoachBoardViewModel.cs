@@ -512,10 +512,8 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             // Draw frame drawing elements
             foreach (var drawingSymbol in CanvasViewControl.DrawingSymbols)
             {
-                // Each symbol takes the index of the frame being left (selectedFrameOrder), not
-                // the new one at selectedFrameOrder - 1. Stepping back from index 3 to index 2
-                // tags the symbols with 3.
-                drawingSymbol.Index = selectedFrameOrder;
+                // Each symbol takes the index of the new frame, selectedFrameOrder - 1.
+                drawingSymbol.Index = selectedFrameOrder - 1;
                 drawingSymbol.Duration = SelectedFrame.TransitionDuration;
                 CanvasViewControl.AddElement(drawingSymbol, true, false);
             }
