@@ -7,6 +7,7 @@ using Avalonia.Input;
 using Avalonia.Threading;
 using Once.CoachBoard.DAL.Repositories;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
+using Once.CoachBoard.Infrastructure.Enums;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using SkiaSharp;
 using Xunit;
@@ -85,6 +86,46 @@ public class FramesTests
         Assert.Equal(player.Id, saved.TacticalBoards[1].DrawingElements[0].Id);
     }
 
+    [AvaloniaFact]
+    public void Play_runs_through_the_frames_at_their_durations_and_pause_holds_the_frame()
+    {
+        using var board = new Board();
+        var vm = board.Vm;
+        var boards = vm.CommonViewModel.Training.TacticalBoards;
+        board.PlacePlayer(0.30, 0.30);
+        vm.AddNewFrameCommand.Execute(null);
+        board.Drag(0.30, 0.30, 0.70, 0.70);
+        vm.SelectFrameCommand.Execute(boards[0]);
+        for (int i = 0; i < 5; i++)
+            vm.DecreaseTransitionDurationCommand.Execute(null);
+        Assert.Equal("0.5", vm.DurationText);
+
+        var clock = Stopwatch.StartNew();
+        vm.PlayAnimationCommand.Execute(null);
+        Assert.Equal(VideoPlayerState.PLAYING, vm.VideoPlayerState);
+        Assert.True(Board.RunUntil(() => vm.SelectedFrame == boards[1]), $"{vm.VideoPlayerState} {vm.CurrentVideoTime} {boards.IndexOf(vm.SelectedFrame!)} {vm.DispatcherTimer.IsEnabled}");
+        Assert.InRange(clock.Elapsed.TotalSeconds, 0.4, 1.0);
+
+        // While playing, the board still shows the field and the player of the frame reached.
+        Dispatcher.UIThread.RunJobs();
+        using (var frame = board.Window.CaptureRenderedFrame()!)
+        {
+            Assert.True(board.IsFieldLine(frame, 0.5, 0.45), "the halfway line is drawn while playing");
+            Assert.False(board.IsGrass(frame, 0.70, 0.70), "the player is drawn where frame 2 has it");
+        }
+
+        vm.PauseAnimationCommand.Execute(null);
+        Assert.Equal(VideoPlayerState.PAUSED, vm.VideoPlayerState);
+        Board.RunUntil(() => false, 1.2);
+        Assert.Equal(VideoPlayerState.PAUSED, vm.VideoPlayerState);
+        Assert.Same(boards[1], vm.SelectedFrame);
+
+        // The durations are saved with the next frame change.
+        vm.StepBackwardCommand.Execute(null);
+        var saved = board.WaitForSave(t => t.TacticalBoards.Count == 2 && Math.Abs(t.TacticalBoards[0].TransitionDuration - 0.5) < 1e-6);
+        Assert.Equal(1.0, saved.TacticalBoards[1].TransitionDuration);
+    }
+
     /// <summary>
     /// The App's board in a 1280×800 window, with the training file it saves to.
     /// </summary>
@@ -135,6 +176,37 @@ public class FramesTests
         public SKPoint Position(int frame, string id) =>
             Vm.CommonViewModel.Training.TacticalBoards[frame].DrawingElements.Single(e => e.Id == id).GetPointOrDefault("Position");
 
+        /// <summary>The rendered pixel at a canvas point given as fractions of its size.</summary>
+        public (byte R, byte G, byte B) Pixel(Avalonia.Media.Imaging.WriteableBitmap frame, double fx, double fy)
+        {
+            var p = At(fx, fy);
+            using var buffer = frame.Lock();
+            unsafe
+            {
+                byte* px = (byte*)buffer.Address + (int)p.Y * buffer.RowBytes + (int)p.X * 4;
+                return buffer.Format == Avalonia.Platform.PixelFormat.Rgba8888 ? (px[0], px[1], px[2]) : (px[2], px[1], px[0]);
+            }
+        }
+
+        public bool IsGrass(Avalonia.Media.Imaging.WriteableBitmap frame, double fx, double fy)
+        {
+            var c = Pixel(frame, fx, fy);
+            return c.G > c.R + 30 && c.G > c.B + 30;
+        }
+
+        /// <summary>A white field line passes within a few pixels left or right of the point.</summary>
+        public bool IsFieldLine(Avalonia.Media.Imaging.WriteableBitmap frame, double fx, double fy)
+        {
+            var canvas = Vm.CanvasViewControl;
+            for (int dx = -3; dx <= 3; dx++)
+            {
+                var c = Pixel(frame, fx + dx / canvas.Bounds.Width, fy);
+                if (c.R > 170 && c.G > 170 && c.B > 170)
+                    return true;
+            }
+            return false;
+        }
+
         public void Drag(double fx0, double fy0, double fx1, double fy1)
         {
             var from = At(fx0, fy0);
@@ -149,15 +221,22 @@ public class FramesTests
             Dispatcher.UIThread.RunJobs();
         }
 
-        /// <summary>Runs the UI until the condition holds or the time is up.</summary>
+        /// <summary>
+        /// Runs the UI's main loop (its timers tick only there) until the condition holds or the
+        /// time is up.
+        /// </summary>
         public static bool RunUntil(Func<bool> condition, double seconds = 10)
         {
-            var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
+            using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(seconds));
+            var check = new DispatcherTimer(TimeSpan.FromMilliseconds(10), DispatcherPriority.Background, (_, _) =>
             {
-                Dispatcher.UIThread.RunJobs();
-                Thread.Sleep(10);
-            }
+                if (condition())
+                    stop.Cancel();
+            });
+            check.Start();
+            if (!condition())
+                Dispatcher.UIThread.MainLoop(stop.Token);
+            check.Stop();
             return condition();
         }
 

@@ -57,10 +57,16 @@ namespace Once.CoachBoard.UI.Controls
                     return false;
                 var layers = new List<(SKBitmap? bitmap, DrawingSymbol? symbol)>();
                 var info = new SKImageInfo(w, h, SKImageInfo.PlatformColorType, SKAlphaType.Premul);
-                SKBitmap? still = null;
-                tmpCanvas!.DrawBitmap(field, fieldDestRect);
-                DrawFieldMarkings(tmpCanvas!, fieldDestRect, FieldRenderer.PickLineColor(field));
-                DrawMovementTraces(tmpCanvas!);
+                // The backdrop (field, markings, movement traces) is the first baked layer.
+                SKBitmap? still = new SKBitmap(info);
+                using (var stillCanvas = new SKCanvas(still))
+                {
+                    stillCanvas.DrawBitmap(field, fieldDestRect);
+                    DrawFieldMarkings(stillCanvas, fieldDestRect, FieldRenderer.PickLineColor(field));
+                    DrawMovementTraces(stillCanvas);
+                }
+                layers.Add((still, null));
+                still = null;
                 var run = new List<IDrawingSymbol>();
                 // The trailing null acts as a sentinel, so the last run of non-animated symbols is
                 // flushed after the loop reaches the end.
@@ -75,12 +81,14 @@ namespace Once.CoachBoard.UI.Controls
                     // their relative draw order.
                     if (run.Count > 0)
                     {
-                        Renderer.RenderToCanvas(tmpCanvas!, null, run, frame, currentDrawingTool);
+                        still = new SKBitmap(info);
+                        using (var stillCanvas = new SKCanvas(still))
+                            Renderer.RenderToCanvas(stillCanvas, null, run, frame, currentDrawingTool);
+                        layers.Add((still, null));
+                        still = null;
                         run = new List<IDrawingSymbol>();
                     }
                     if (symbol is null) break;
-                    still?.Dispose();
-                    still = null;
                     
                     // An animated symbol gets a layer with no bitmap, so its picture is recorded
                     // again every frame.
