@@ -126,6 +126,44 @@ public class FramesTests
         Assert.Equal(1.0, saved.TacticalBoards[1].TransitionDuration);
     }
 
+    [AvaloniaFact]
+    public void The_presentation_window_shows_the_selected_frame_and_toggles_full_screen()
+    {
+        using var board = new Board();
+        var vm = board.Vm;
+        var boards = vm.CommonViewModel.Training.TacticalBoards;
+        var player = board.PlacePlayer(0.30, 0.30);
+        vm.AddNewFrameCommand.Execute(null);
+        board.Drag(0.30, 0.30, 0.70, 0.70);
+
+        vm.PresentationWindowCommand.Execute(null);
+        var window = Assert.IsType<Once.CoachBoard.WndPresentationWindow>(vm.WndPresentationWindow);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(window.IsVisible);
+        var shown = Assert.IsType<CoachBoardView>(Assert.Single(window.PresentationGrid.Children));
+        var presentation = Assert.IsType<CoachBoardViewModel>(shown.DataContext);
+        Assert.NotSame(vm, presentation);
+        Assert.Same(boards[1], presentation.SelectedFrame);
+
+        vm.StepBackwardCommand.Execute(null);
+        Assert.Same(boards[0], presentation.SelectedFrame);
+        Assert.Equal(0.30, Assert.Single(presentation.CanvasViewControl.DrawingSymbols).Position.X, 0.02);
+
+        // Full screen from the presentation board toggles its own window, and back to Normal.
+        presentation.ToggleFullScren.Execute(null);
+        Assert.Equal(WindowState.FullScreen, window.WindowState);
+        presentation.ToggleFullScren.Execute(null);
+        Assert.Equal(WindowState.Normal, window.WindowState);
+
+        // Leaving the board closes its presentation window and saves.
+        vm.OnNavigatedFrom();
+        Dispatcher.UIThread.RunJobs();
+        Assert.False(window.IsVisible);
+        Assert.Null(vm.WndPresentationWindow);
+        Assert.True(Board.RunUntil(() => PendingBoardSaves.IsEmpty));
+        Assert.Equal(player.Id, board.WaitForSave(t => t.TacticalBoards.Count == 2).TacticalBoards[0].DrawingElements.Single().Id);
+    }
+
     /// <summary>
     /// The App's board in a 1280×800 window, with the training file it saves to.
     /// </summary>

@@ -296,7 +296,7 @@ public partial class CoachBoardViewModel : ViewModelBase
     {
         // The presentation window is bound to this content; close it
         // because the content is leaving.
-        this.PresentationWindow?.Close();
+        this.WndPresentationWindow?.Close();
 
         // Commit in-flight edits and settle the player before saving.
         SettleBeforeSave();

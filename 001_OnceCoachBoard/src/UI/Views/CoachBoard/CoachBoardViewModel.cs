@@ -380,7 +380,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             var parentWindow = tlb?.Parent?.Parent is WndPresentationWindow ?
             (tlb?.Parent?.Parent as Window) : (tlb?.Parent?.Parent?.Parent?.Parent as Window);
 
-            var isFromPresentation = tlb?.Parent is global::Once.CoachBoard.WndPresentationWindow;
+            var isFromPresentation = tlb?.Parent?.Parent is global::Once.CoachBoard.WndPresentationWindow;
 
             if (parentWindow != null)
             {
