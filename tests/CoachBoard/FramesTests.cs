@@ -9,6 +9,9 @@ using Once.CoachBoard.DAL.Repositories;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.Infrastructure.Enums;
 using Once.CoachBoard.UI.Views.CoachBoard;
+using Once.CoachBoard.UI.Dialogs.NewTrainingDialog;
+using Avalonia.VisualTree;
+using Once.VideoAnalyser.Localization;
 using SkiaSharp;
 using Xunit;
 
@@ -162,6 +165,39 @@ public class FramesTests
         Assert.Null(vm.WndPresentationWindow);
         Assert.True(Board.RunUntil(() => PendingBoardSaves.IsEmpty));
         Assert.Equal(player.Id, board.WaitForSave(t => t.TacticalBoards.Count == 2).TacticalBoards[0].DrawingElements.Single().Id);
+    }
+
+    [AvaloniaFact]
+    public void Training_notes_edited_in_the_notes_dialog_are_saved_and_the_dialog_closes()
+    {
+        using var board = new Board();
+        var vm = board.Vm;
+
+        vm.ShowEditTrainingCommand.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        var dialog = Assert.IsType<TrainingNotesDialog>(Assert.Single(vm.ModalContainer!.Children));
+        var notes = Assert.IsType<Once.CoachBoard.NewProjectDialogViewModel>(dialog.DataContext);
+        Assert.Equal("Northwind training", notes.Title);
+
+        foreach (var expander in dialog.GetVisualDescendants().OfType<Expander>())
+            expander.IsExpanded = true;
+        Dispatcher.UIThread.RunJobs();
+        var boxes = dialog.GetVisualDescendants().OfType<TextBox>().ToList();
+        // A notes box is the one in the row labelled with the key's label.
+        TextBox Box(string labelKey) => boxes.Single(t => t.Parent?.Parent is Grid row
+            && row.Children.OfType<Grid>().SelectMany(g => g.Children.OfType<TextBlock>()).Any(l => l.Text == Labels.GetLabel(labelKey)));
+        boxes.Single(t => t.Text == "Northwind training").Text = "Pressing after loss";
+        Box("NewTrainingDialog_Description").Text = "Win the ball back within five seconds.";
+        Box("NewTrainingDialog_MainPart").Text = "6v6 on half a pitch";
+        var save = dialog.GetVisualDescendants().OfType<Button>().Single(b => b.Command == notes.CreateTrainingCommand);
+        save.Command!.Execute(save.CommandParameter);
+
+        Assert.True(Board.RunUntil(() => vm.ModalContainer.Children.Count == 0), "the notes dialog closes");
+        var training = vm.CommonViewModel.Training;
+        Assert.Equal(("Pressing after loss", "Win the ball back within five seconds.", "6v6 on half a pitch"),
+            (training.Title, training.Description, training.MainPart));
+        var saved = board.WaitForSave(t => t.Title == "Pressing after loss");
+        Assert.Equal((training.Description, training.MainPart), (saved.Description, saved.MainPart));
     }
 
     /// <summary>
