@@ -8,6 +8,7 @@ using Avalonia.Threading;
 using Once.CoachBoard.DAL.Repositories;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.Infrastructure.Enums;
+using Once.CoachBoard.Drawings.Paths;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Once.CoachBoard.UI.Dialogs.NewTrainingDialog;
 using Avalonia.VisualTree;
@@ -200,6 +201,72 @@ public class FramesTests
         Assert.Equal((training.Description, training.MainPart), (saved.Description, saved.MainPart));
     }
 
+    [AvaloniaFact]
+    public async Task A_training_saved_by_the_board_opens_again_with_its_frames_symbols_path_and_notes()
+    {
+        bool curved = MovementPathFeature.CurvedMovementEnabled;
+        try
+        {
+            using var board = new Board();
+            var vm = board.Vm;
+            var training = vm.CommonViewModel.Training;
+            var player = board.PlacePlayer(0.30, 0.30);
+            vm.CurvedMovementEnabled = true;
+            vm.AddNewFrameCommand.Execute(null);
+            board.Drag(0.30, 0.30, 0.50, 0.40, 0.70, 0.30);
+            Assert.True(training.TacticalBoards[1].DrawingElements[0].Properties.ContainsKey("EntryPath"));
+            vm.ShowEditTrainingCommand.Execute(null);
+            var notes = (Once.CoachBoard.NewProjectDialogViewModel)vm.ModalContainer!.Children[0].DataContext!;
+            notes.Introduction = "Rondo 4v2";
+            notes.CreateTrainingCommand.Execute(notes);
+            board.WaitForSave(t => t.Introduction == "Rondo 4v2" && t.TacticalBoards.Count == 2);
+
+            var repository = new TrainingRepository(_ => { });
+            DBTraining? reloaded = null;
+            await foreach (var t in repository.GetAll(TestContext.Current.CancellationToken))
+                if (t.Id == training.Id)
+                    reloaded = t;
+            Assert.NotNull(reloaded);
+            Assert.Equal("Rondo 4v2", reloaded!.Introduction);
+            Assert.Equal(training.TacticalBoards.Select(b => (b.Id, b.TransitionDuration)), reloaded.TacticalBoards.Select(b => (b.Id, b.TransitionDuration)));
+            for (int f = 0; f < 2; f++)
+            {
+                var element = Assert.Single(reloaded.TacticalBoards[f].DrawingElements);
+                Assert.Equal((player.Id, player.Type), (element.Id, element.Type));
+                Assert.Equal(board.Position(f, player.Id), element.GetPointOrDefault("Position"));
+            }
+            Assert.Equal(EntryPath(training.TacticalBoards[1].DrawingElements[0]), EntryPath(reloaded.TacticalBoards[1].DrawingElements[0]));
+
+            // The reloaded training opens on a board that shows the moved player on its second frame.
+            var reopened = (CoachBoardViewModel)new CoachBoardView(new Once.CoachBoard.UI.ViewModels.CommonViewModel(reloaded, true, repository)).DataContext!;
+            Assert.Equal(2, reopened.TacticalBoards!.Count);
+            reopened.SelectFrameCommand.Execute(reopened.TacticalBoards[1]);
+            Assert.Equal(board.Position(1, player.Id), Assert.Single(reopened.CanvasViewControl.DrawingSymbols).Position);
+        }
+        finally
+        {
+            MovementPathFeature.CurvedMovementEnabled = curved;
+        }
+    }
+
+    private static string EntryPath(DBDrawingElement element) =>
+        string.Join(";", ((List<double[]>)element.Properties["EntryPath"]).Select(p => string.Join(" ", p.Select(v => v.ToString("F4")))));
+
+    [Fact]
+    public void A_file_whose_root_is_not_a_training_is_not_read_as_one()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"analysis-{Guid.NewGuid():N}.xml");
+        File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?><analysis dbVersion=\"3\" id=\"a1\" title=\"Match\"></analysis>");
+        try
+        {
+            Assert.Null(new TrainingRepository(_ => { }).LoadTrainingFromPath(path));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
     /// <summary>
     /// The App's board in a 1280×800 window, with the training file it saves to.
     /// </summary>
@@ -281,17 +348,22 @@ public class FramesTests
             return false;
         }
 
-        public void Drag(double fx0, double fy0, double fx1, double fy1)
+        /// <summary>Drags with the left button through the given canvas points (x, y fractions).</summary>
+        public void Drag(params double[] points)
         {
-            var from = At(fx0, fy0);
-            var to = At(fx1, fy1);
+            var from = At(points[0], points[1]);
             Window.MouseDown(from, MouseButton.Left);
-            for (int i = 1; i <= 8; i++)
+            for (int k = 2; k < points.Length; k += 2)
             {
-                Window.MouseMove(from + (to - from) * (i / 8.0));
-                Dispatcher.UIThread.RunJobs();
+                var to = At(points[k], points[k + 1]);
+                for (int i = 1; i <= 8; i++)
+                {
+                    Window.MouseMove(from + (to - from) * (i / 8.0));
+                    Dispatcher.UIThread.RunJobs();
+                }
+                from = to;
             }
-            Window.MouseUp(to, MouseButton.Left);
+            Window.MouseUp(from, MouseButton.Left);
             Dispatcher.UIThread.RunJobs();
         }
 

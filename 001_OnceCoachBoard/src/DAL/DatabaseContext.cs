@@ -1089,7 +1089,7 @@ public class DatabaseContext
 
     /// <summary>
     /// Reads a training written by SaveToStream. Returns null when the content does not start with
-    /// an element or has no dbVersion attribute. With loadAllData false only the attributes of the
+    /// a training element or has no dbVersion attribute. With loadAllData false only the attributes of the
     /// root element are read and no board is loaded.
     /// </summary>
     public DBTraining LoadFromStream(Stream stream, bool loadAllData = true)
@@ -1100,7 +1100,7 @@ public class DatabaseContext
 
 		if (xmlReader == null) return null!;
 		if (xmlReader.MoveToContent() != XmlNodeType.Element) return null!;
-        if (xmlReader.Name != "training" && xmlReader.NodeType != XmlNodeType.Element) return null!;
+        if (xmlReader.Name != "training" || xmlReader.NodeType != XmlNodeType.Element) return null!;
 
         DBTraining training = new()
         {
