@@ -5,16 +5,17 @@ using Once.VideoAnalyser.Infrastructure.Resources;
 namespace Once.VideoAnalyser;
 
 /// <summary>
-/// The program's settings, kept as a JSON object of string values in settings.json in the data
-/// directory. Set writes the file at once. A key never set gives its default (see Defaults) or null.
-/// Values read with GetEncrypted are stored as base64 of a 16-byte IV followed by the AES-CBC
+/// The program's settings (CurrentLanguageCode, DefaultActionConfigurationId, DefaultSportType,
+/// the licence server settings, StorageInterface_N, ...), kept as a JSON object of string values in
+/// settings.json in the data directory; read on first use or by Load. Set writes the file at once.
+/// A key never set gives its default (see Defaults) or null. Values read with GetEncrypted are stored as base64 of a 16-byte IV followed by the AES-CBC
 /// ciphertext (Crypto.Encrypt); the AES key is the base64 text in settings.key beside
 /// settings.json, which belongs to the user's installation and is never shipped.
 /// </summary>
 public static class AppSettings
 {
     private static readonly object sync = new();
-    private static Dictionary<string, string?> values = new();
+    private static Dictionary<string, string?>? values;
 
     /// <summary>
     /// Values used while a key is not in the settings file. The licence server address points at
@@ -28,12 +29,12 @@ public static class AppSettings
         { "LicencePublicKey", "" },
     };
 
-    public static string GetFilePath() => Path.Combine(new ResourceManager().GetDataDirectory(), "settings.json");
+    private static string GetFilePath() => Path.Combine(new ResourceManager().GetDataDirectory(), "settings.json");
 
     private static string GetKeyFilePath() => Path.Combine(new ResourceManager().GetDataDirectory(), "settings.key");
 
     /// <summary>
-    /// Reads the settings file; a missing or unreadable file gives empty settings.
+    /// (Re)reads the settings file; a missing or unreadable file gives empty settings.
     /// </summary>
     public static void Load()
     {
@@ -56,7 +57,8 @@ public static class AppSettings
     {
         lock (sync)
         {
-            if (values.TryGetValue(key, out var v)) return v;
+            if (values == null) Load();
+            if (values!.TryGetValue(key, out var v)) return v;
             return Defaults.TryGetValue(key, out var d) ? d : null;
         }
     }
@@ -65,7 +67,8 @@ public static class AppSettings
     {
         lock (sync)
         {
-            values[key] = value;
+            if (values == null) Load();
+            values![key] = value;
             File.WriteAllText(GetFilePath(), JsonSerializer.Serialize(values, new JsonSerializerOptions { WriteIndented = true }));
         }
     }
