@@ -9,7 +9,7 @@ namespace Once.Tests.App;
 /// <summary>
 /// Runs a test as a new user would: an empty data directory (XDG_DATA_HOME points at a temp folder),
 /// fresh settings and a fresh navigation service; records every window opened meanwhile. Dispose
-/// puts the environment, the settings and VideoAnalyserApplication's state back.
+/// puts the environment, the loaded settings and VideoAnalyserApplication's state back.
 /// </summary>
 sealed class AppStartEnvironment : IDisposable
 {
@@ -22,6 +22,8 @@ sealed class AppStartEnvironment : IDisposable
     private readonly global::Once.UserBase.Manager? oldManager = VideoAnalyserApplication.UserBaseManager;
     private readonly VideoAnalyser.Infrastructure.Repositories.IActionConfigurationRepository? oldRepo = VideoAnalyserApplication.ActionConfigRepo;
     private readonly IDisposable windowOpened;
+    private static readonly System.Reflection.FieldInfo settings = typeof(AppSettings).GetField("values", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+    private readonly object? oldSettings = settings.GetValue(null);
 
     public AppStartEnvironment()
     {
@@ -47,7 +49,7 @@ sealed class AppStartEnvironment : IDisposable
     {
         windowOpened.Dispose();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldXdg);
-        AppSettings.Load();
+        settings.SetValue(null, oldSettings);
         VideoAnalyserApplication.NavigationService = oldNavigation;
         VideoAnalyserApplication.UserBaseManager = oldManager;
         VideoAnalyserApplication.ActionConfigRepo = oldRepo;
