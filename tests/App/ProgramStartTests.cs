@@ -28,7 +28,18 @@ public class ProgramStartTests
             Dispatcher.UIThread.Post(() => throw new EndOfTest());
         });
 
+        // Should the exception not end the loop, closing the licence window does (that ends the
+        // program), so the test fails instead of hanging.
+        var timedOut = false;
+        using var guard = DispatcherTimer.RunOnce(() =>
+        {
+            timedOut = true;
+            env.Opened.OfType<WndLicenceActivation>().ToList().ForEach(w => w.Close());
+        }, TimeSpan.FromSeconds(30));
+
         AppStartEnvironment.CallProgram("AppMain", new VideoAnalyser.App(), Array.Empty<string>());
+
+        Assert.False(timedOut);
 
         AppSettings.Load();
         Assert.Equal("en-GB", AppSettings.Get("CurrentLanguageCode"));
