@@ -35,7 +35,7 @@ public static class CoachBoardLog
                 using var sw = new StreamWriter(fs);
                 sw.Write(line);
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
             {
                 // The log is best effort; a file held by another writer must not stop the board.
             }
