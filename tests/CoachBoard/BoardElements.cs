@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Once.CoachBoard.Drawings.DrawingSymbols;
+using Once.CoachBoard.Drawings.Renderers;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using SkiaSharp;
 
@@ -46,7 +47,8 @@ internal static class BoardElements
     }
 
     /// <summary>
-    /// Builds the element's symbol as the board does and draws it alone on a black 400 x 300 canvas.
+    /// Builds the element's symbol as the board does and has the Renderer draw it alone on a black
+    /// 400 x 300 canvas.
     /// </summary>
     public static SKBitmap Draw(DBDrawingElement element, out DrawingSymbol symbol)
     {
@@ -62,9 +64,7 @@ internal static class BoardElements
         var bitmap = new SKBitmap(400, 300);
         using var canvas = new SKCanvas(bitmap);
         canvas.Clear(SKColors.Black);
-        symbol.SetDrawingCanvas(canvas);
-        symbol.SetAnimationFrame(0);
-        symbol.Draw(canvas);
+        Renderer.RenderToCanvas(canvas, null, new List<IDrawingSymbol> { symbol }, 0);
         canvas.Flush();
         return bitmap;
     }
