@@ -21,6 +21,8 @@ partial class Program
         if (args.Length > 0 && args[0] == "--export")
         {
             JustExport(args);
+            // JustExport returns only when the export has not ended the process in 5 minutes.
+            Environment.ExitCode = 1;
             return;
         }
 

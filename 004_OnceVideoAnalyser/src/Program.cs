@@ -27,14 +27,16 @@ partial class Program
     {
         var vem = new VideoManager.VideoExportManager();
         DAL.DatabaseContext.Log = Console.WriteLine;
-        var content = File.ReadAllText(args[1], System.Text.Encoding.UTF8);
-        using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content));
-        using var sr = new StreamReader(stream);
-        DBVideoAnalysis? va = DAL.AnalysisRW.AnalysisRW.Load(sr.BaseStream);
         Task.Run(async () =>
         {
             try
             {
+                // Read inside the try, so a missing or unreadable analysis file also ends with 1;
+                // loadAllData, because the header alone holds no actions.
+                var content = File.ReadAllText(args[1], System.Text.Encoding.UTF8);
+                using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content));
+                using var sr = new StreamReader(stream);
+                DBVideoAnalysis? va = DAL.AnalysisRW.AnalysisRW.Load(sr.BaseStream, loadAllData: true);
                 await vem.ExportToSingleFile(va.VideoActions.ToList(), 25, "8M", false, args[2], 3, start: true, reEncode: true);
                 Console.WriteLine("Export finished.");
                 Environment.Exit(0);
