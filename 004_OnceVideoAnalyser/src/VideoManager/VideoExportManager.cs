@@ -18,10 +18,11 @@ public class VideoExportManager
     /// Encodes the actions' parts, in list order, into the one file outputFilePath (the container
     /// follows its extension). The output takes the size of the first action's video, and later
     /// parts are scaled to it; the frames are set on the framerate grid, so a source with more
-    /// frames per second loses the extra ones. Sound is kept only when every action's video has sound. bitrate is given as ffmpeg writes it ("8M", "800k" or a plain number). Drawings are
-    /// not drawn into the video (withDrawings; the headless export passes false), and the parts
-    /// are always decoded and encoded again (reEncode). Throws when there is no action or a video
-    /// cannot be opened.
+    /// frames per second loses the extra ones. Sound is kept only when every action's video has
+    /// sound. bitrate is given as ffmpeg writes it ("8M", "800k" or a plain number), and a key
+    /// frame comes every gopSeconds. Drawings are not drawn into the video (withDrawings; the
+    /// headless export passes false), and the parts are always decoded and encoded again
+    /// (reEncode). Throws when there is no action or a video cannot be opened.
     /// </summary>
     public Task ExportToSingleFile(List<DBVideoAction> actions, double framerate, string bitrate, bool withDrawings, string outputFilePath, int gopSeconds, bool start, bool reEncode)
     {
