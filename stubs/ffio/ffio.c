@@ -430,6 +430,9 @@ static int write_packets(FrameWriter *w, AVCodecContext *enc, AVStream *st)
 {
     int ret;
     while ((ret = avcodec_receive_packet(enc, w->pkt)) >= 0) {
+        /* a video packet lasts one frame, so the file's duration counts the last frame too */
+        if (!w->pkt->duration && enc == w->venc)
+            w->pkt->duration = av_rescale_q(1, av_inv_q(enc->framerate), enc->time_base);
         av_packet_rescale_ts(w->pkt, enc->time_base, st->time_base);
         w->pkt->stream_index = st->index;
         if ((ret = av_interleaved_write_frame(w->fmt, w->pkt)) < 0) {

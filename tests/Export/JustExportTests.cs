@@ -55,8 +55,7 @@ public class JustExportTests : IDisposable
         Assert.Equal(0, Export(analysisPath, output));
 
         var (_, duration) = Run("ffprobe", $"-v error -show_entries format=duration -of csv=p=0 \"{output}\"");
-        // Within a frame: the stand-in writer gives the last frame no length of its own.
-        Assert.Equal(1.0 + 1.2, double.Parse(duration.Trim(), CultureInfo.InvariantCulture), 0.06);
+        Assert.Equal(1.0 + 1.2, double.Parse(duration.Trim(), CultureInfo.InvariantCulture), 0.02);
     }
 
     [Fact]

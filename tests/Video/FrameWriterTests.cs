@@ -61,7 +61,7 @@ public class FrameWriterTests
 
         var reader = ReadBack(path);
         Assert.Equal((H, W), reader.GetResolution());
-        Assert.Equal((Frames - 1) / Fps, reader.GetDuration(), 1);
+        Assert.Equal(Frames / Fps, reader.GetDuration(), 1);
         Assert.False(reader.HasAudio());
         reader.Close();
     }
