@@ -14,6 +14,9 @@ using Xunit;
 
 namespace Once.Tests.CoachBoard;
 
+// Once.Tests.App (the program start tests) would otherwise hide the board app here.
+using App = Once.CoachBoard.App;
+
 public class CoachBoardAppTests
 {
     [AvaloniaFact]
