@@ -33,6 +33,8 @@ def parts(handler):
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"  # keep-alive, as the client expects
+
     def reply(self, code, data=b"", ctype="text/plain"):
         self.send_response(code)
         self.send_header("Content-Type", ctype)
@@ -69,6 +71,7 @@ class Handler(BaseHTTPRequestHandler):
         m = re.match(r"^/(upload|upload-chunk)/([^/]+)$", self.path)
         folder = self.token_dir(m.group(2)) if m else None
         if folder is None:
+            self.rfile.read(int(self.headers.get("Content-Length", "0")))  # keep the connection usable
             return self.reply(404, b"unknown token")
         if m.group(1) == "upload":
             found = [data for name, _, data in parts(self) if name == "file"]
