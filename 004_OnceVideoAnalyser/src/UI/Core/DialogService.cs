@@ -5,6 +5,8 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
+using Once.CoachBoard;
+using Once.CoachBoard.UI.Dialogs.NewTrainingDialog;
 using Once.VideoAnalyser.Infrastructure.UI;
 using Once.VideoAnalyser.UI.Windows.Main;
 
@@ -228,6 +230,16 @@ public class DialogService : IDialogService
         return (await OpenFiles(title, "Image files", ImagePatterns, false)).FirstOrDefault() ?? string.Empty;
     }
 
+    /// <summary>
+    /// The tactics board's training dialog for a NewProjectDialogViewModel: a new training, or the
+    /// notes of the training it edits.
+    /// </summary>
+    public Task<object> ShowNewTrainingDialog(object viewModel)
+    {
+        var vm = (NewProjectDialogViewModel)viewModel;
+        return ShowDialogTask(new TrainingNotesDialog(isEdit: vm.TrainingViewModel != null) { DataContext = vm });
+    }
+
     public Task<string> ShowSaveVideostreamDialog(string title) => SaveFile(title, "", "Video files", "mp4");
 
     public async Task<string> ShowFolderBrowserDialog(string title)
@@ -262,7 +274,6 @@ public class DialogService : IDialogService
 
     public void ShowMessageBoxWithGeneratedLinkAndCopyButtonDialog(object viewModel) => throw NotSupported("MessageBoxWithGeneratedLinkAndCopyButtonDialog");
 
-    public Task<object> ShowNewTrainingDialog(object viewModel) => throw NotSupported("NewTrainingDialog");
 
     public void ShowVideoExportProgressWindow(object viewModel = null) => throw NotSupported("VideoExportProgressWindow");
 

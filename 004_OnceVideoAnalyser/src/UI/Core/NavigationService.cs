@@ -1,7 +1,12 @@
 using Avalonia.Controls;
+using Once.CoachBoard.UI.Common;
+using Once.CoachBoard.UI.ViewModels;
+using Once.CoachBoard.UI.Views.CoachBoard;
+using Once.VideoAnalyser.Infrastructure.Enums;
 using Once.VideoAnalyser.Infrastructure.UI;
 using Once.VideoAnalyser.UI.Windows.LanguageSelection;
 using Once.VideoAnalyser.UI.Windows.LicenceActivation;
+using Once.VideoAnalyser.UI.Views.Draw;
 using Once.VideoAnalyser.UI.Windows.Main;
 
 namespace Once.VideoAnalyser.UI.Core;
@@ -24,7 +29,21 @@ public class NavigationService : INavigationService
 
     private readonly Stack<(string Name, object Parameters)> history = new();
     private (string Name, object Parameters)? currentView;
+    private DrawView? drawView;
 
+    /// <summary>
+    /// The main window's views: the draw view (ViewType's only one), kept while the program runs,
+    /// and the tactics board it opens, given [CommonViewModel].
+    /// </summary>
+    public NavigationService()
+    {
+        Views[nameof(ViewType.DrawView)] = _ => drawView ??= new DrawView { DataContext = new DrawViewModel() };
+        Views["CoachBoard"] = p => new CoachBoardView((CommonViewModel)((List<object>)p)[0]);
+    }
+
+    /// <summary>
+    /// Binds to the main window and shows its first view, the draw view.
+    /// </summary>
     public void Init(object container)
     {
         mainWindow = container as Window;
@@ -33,6 +52,7 @@ public class NavigationService : INavigationService
         {
             mainWindow.Closing += (s, e) => h(s, e);
         }
+        ShowView(nameof(ViewType.DrawView), null);
     }
 
     public int ShowWindow(Type window, string windowTitle = null)
@@ -119,12 +139,19 @@ public class NavigationService : INavigationService
         throw new NotSupportedException("StopAllProcesses: nothing in this program starts processes through the navigation service.");
     }
 
+    /// <summary>
+    /// The view left and the view shown hear of it through their view models (OnNavigatedFrom,
+    /// OnNavigatedTo).
+    /// </summary>
     private void Show(string viewName, object parameters)
     {
         if (!Views.TryGetValue(viewName, out var build))
             throw new ArgumentException($"Unknown view {viewName}", nameof(viewName));
-        if (mainWindow is WndMain main) main.ViewHost.Content = build(parameters);
+        (GetViewModelBase() as ViewModelBase)?.OnNavigatedFrom();
+        var view = build(parameters);
+        if (mainWindow is WndMain main) main.ViewHost.Content = view;
         currentView = (viewName, parameters);
+        (view.DataContext as ViewModelBase)?.OnNavigatedTo(parameters);
     }
 
     private int Open(Window w)
