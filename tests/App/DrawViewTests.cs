@@ -20,6 +20,7 @@ using CoachBoardView = Once.CoachBoard.UI.Views.CoachBoard.CoachBoardView;
 using CoachBoardViewModel = Once.CoachBoard.UI.Views.CoachBoard.CoachBoardViewModel;
 using NewProjectDialogViewModel = Once.CoachBoard.NewProjectDialogViewModel;
 using PendingBoardSaves = Once.CoachBoard.DAL.Repositories.PendingBoardSaves;
+using TrainingNotesDialog = Once.CoachBoard.UI.Dialogs.NewTrainingDialog.TrainingNotesDialog;
 using PlayerSymbol = Once.CoachBoard.Drawings.DrawingSymbols.PlayerSymbol;
 using ProgramApp = Once.VideoAnalyser.App;
 
@@ -27,7 +28,7 @@ using ProgramApp = Once.VideoAnalyser.App;
 public class DrawViewTests
 {
     [AvaloniaFact]
-    public void New_training_is_drawn_on_listed_after_Back_and_reopened_with_its_drawing_on_the_next_start()
+    public void New_training_is_drawn_on_listed_after_Back_and_reopened_with_its_drawing_and_notes_on_the_next_start()
     {
         using var program = new StartedProgram();
         var main = program.Start();
@@ -63,6 +64,17 @@ public class DrawViewTests
         var reopened = (CoachBoardViewModel)Assert.IsType<CoachBoardView>(next.ViewHost.Content).DataContext!;
         Until(() => reopened.DrawingSymbols.Count > 0);
         Assert.IsType<PlayerSymbol>(Assert.Single(reopened.DrawingSymbols));
+
+        // The board's training notes are edited in the draw view's dialog, over the board.
+        reopened.CommonViewModel.EditTraining();
+        var notes = (NewProjectDialogViewModel)Assert.IsType<TrainingNotesDialog>(next.DialogContainer.Children.Single()).DataContext!;
+        Assert.Equal("Passing drill", notes.Title);
+        notes.Title = "Renamed drill";
+        notes.CreateTrainingCommand.Execute(null);
+        Until(() => !notes.IsDirty);
+        Assert.False(next.DialogContainer.IsVisible);
+        Assert.Same(reopened, ((Control)next.ViewHost.Content!).DataContext);
+        Assert.Equal("Renamed drill", drawNext.Trainings.Single(t => t.Training.Id == reopened.CommonViewModel.Training.Id).Name);
     }
 
     [AvaloniaFact]
