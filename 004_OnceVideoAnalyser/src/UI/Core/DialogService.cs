@@ -274,7 +274,6 @@ public class DialogService : IDialogService
 
     public void ShowMessageBoxWithGeneratedLinkAndCopyButtonDialog(object viewModel) => throw NotSupported("MessageBoxWithGeneratedLinkAndCopyButtonDialog");
 
-
     public void ShowVideoExportProgressWindow(object viewModel = null) => throw NotSupported("VideoExportProgressWindow");
 
     public void CloseVideoExportProgressWindow() => throw NotSupported("VideoExportProgressWindow");
