@@ -70,6 +70,8 @@ public class FramesTests
         Assert.Equal(0.60, moved.X, 0.02);
         Assert.Equal(0.50, moved.Y, 0.02);
         Assert.Equal(0.42, board.Position(0, player.Id).X, 0.02);
+        board.WaitForSave(t => t.TacticalBoards.Count == 2
+            && Math.Abs(t.TacticalBoards[1].DrawingElements[0].GetPointOrDefault("Position").X - 0.60) < 0.02);
 
         vm.StepBackwardCommand.Execute(null);
         Assert.Same(boards[0], vm.SelectedFrame);

@@ -749,6 +749,8 @@ namespace Once.CoachBoard.UI.Controls
                     Avalonia.Threading.DispatcherTimer.RunOnce(
                         RequestRedraw,
                         TimeSpan.FromMilliseconds(3050));
+                    // The moved geometry (and its entry path) is saved like any other change.
+                    BoardViewModel?.SaveChanges();
                 }
             }
             else
