@@ -11,6 +11,8 @@ using Once.CoachBoard.Infrastructure.Enums;
 using Once.CoachBoard.Drawings.Paths;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Once.CoachBoard.UI.Dialogs.NewTrainingDialog;
+using Once.CoachBoard.UI.Dialogs.VideoExportProgressDialog;
+using Once.CoachBoard.UI.Core;
 using Avalonia.VisualTree;
 using Once.VideoAnalyser.Localization;
 using SkiaSharp;
@@ -249,6 +251,29 @@ public class FramesTests
         {
             MovementPathFeature.CurvedMovementEnabled = curved;
         }
+    }
+
+    [AvaloniaFact]
+    public void A_dialog_left_open_on_the_desktop_board_is_closed_by_the_next_board_command()
+    {
+        using var lent = new CoachBoardAppTests.StartedApp();
+        var dialogs = new DialogService();
+        var common = new Once.CoachBoard.UI.ViewModels.CommonViewModel(DBTraining.CreateNew(), false, new TrainingRepository(_ => { }), null, dialogs);
+        var view = new CoachBoardView(common);
+        var container = new Panel();
+        var window = new Window { Width = 1280, Height = 800, Content = new Grid { Children = { view, container } } };
+        dialogs.SetViewHolder(window);
+        dialogs.SetDialogContainer(container);
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+
+        dialogs.ShowVideoExportProgressDialog(new VideoExportProgressDialogViewModel("Export"));
+        Assert.True(dialogs.IsPreviousDialogSelected());
+        ((CoachBoardViewModel)view.DataContext!).DeleteSymbolCommand.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Empty(container.Children);
+        Assert.False(dialogs.IsPreviousDialogSelected());
+        window.Close();
     }
 
     private static string EntryPath(DBDrawingElement element) =>

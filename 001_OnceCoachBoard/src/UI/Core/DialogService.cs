@@ -149,6 +149,8 @@ namespace Once.CoachBoard.UI.Core
                 return;
             }
 
+            this.tcs?.TrySetResult(dataContext);
+            this.tcs = null;
             this.CloseDialogCore(dataContext);
         }
 
@@ -266,6 +268,8 @@ namespace Once.CoachBoard.UI.Core
             var topLevel = TopLevel.GetTopLevel(this._viewHolder);
             prevFocus = topLevel.FocusManager.GetFocusedElement();
 
+            // The dialog stays the "previous dialog" until it is closed.
+            this.tcs = new TaskCompletionSource<object?>();
             this._dialogContainer?.Children.Add(dialog);
             if (this._dialogContainer is not null)
             {
