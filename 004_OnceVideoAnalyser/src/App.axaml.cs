@@ -55,6 +55,7 @@ public class App : Application
             sw.WriteLine("Cannot find buildinfo at " + buildInfoPath + "\n");
         }
 
+        sw.Dispose(); // the header is written before the logger appends, or its flush would overwrite the logger's lines
 
         var Logger = new DefaultLogger<App>();
         DatabaseContext.GlobalInit();
