@@ -1,4 +1,5 @@
 using Avalonia;
+using Avalonia.Dialogs;
 using Avalonia.Headless;
 
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(Once.Tests.HeadlessApp))]
@@ -11,5 +12,8 @@ public class HeadlessApp : Application
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<HeadlessApp>()
             .UseSkia()
-            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+            // The headless platform has no file pickers: Avalonia's managed ones open as windows
+            // that tests can answer.
+            .UseManagedSystemDialogs();
 }

@@ -1,0 +1,154 @@
+using System.Diagnostics;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Dialogs.Internal;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Once.CoachBoard;
+using Once.CoachBoard.DAL.Repositories;
+using Once.CoachBoard.Infrastructure.DatabaseModels;
+using Once.CoachBoard.UI.Core;
+using Once.CoachBoard.UI.ViewModels;
+using Once.CoachBoard.UI.Views.CoachBoard;
+using Once.VideoAnalyser.Localization;
+using SkiaSharp;
+using Xunit;
+
+namespace Once.Tests.CoachBoard;
+
+/// <summary>
+/// A desktop board as the host opens it (NewProjectDialogViewModel): a training with two frames
+/// and several symbols, a DialogService on the window and its dialog container, and the feature
+/// list given to the CommonViewModel. Disposal closes the window and restores the static feature
+/// list.
+/// </summary>
+internal sealed class ExportBoard : IDisposable
+{
+    private readonly List<string> previousFeatures = CommonViewModel.EnabledFeatures;
+    private readonly Application current = Application.Current!;
+    private readonly List<Avalonia.Styling.IStyle> styles;
+    private readonly IResourceDictionary resources;
+
+    public string Folder { get; } = Directory.CreateTempSubdirectory("board-export-").FullName;
+    public DBTraining Training { get; }
+    public Window Window { get; }
+    public CoachBoardView View { get; }
+    public CoachBoardViewModel Vm { get; }
+
+    public ExportBoard(params string[] features)
+    {
+        // The board's theme, styles and resources come from the App; they are lent to the
+        // running test application until disposal.
+        var app = new App();
+        app.Initialize();
+        styles = app.Styles.ToList();
+        app.Styles.Clear();
+        resources = app.Resources;
+        app.Resources = new ResourceDictionary();
+        current.Styles.AddRange(styles);
+        current.Resources.MergedDictionaries.Add(resources);
+
+
+        Training = DBTraining.CreateNew();
+        Training.Title = "Pressing drill";
+        Training.Sport = "Football";
+        Training.SportIndex = "0";
+        Training.FieldLines = "00";
+        Training.SetBackground("design", "default");
+        Training.TrainingObjectives = "Win the ball high";
+        Training.Players = "10 players";
+        Training.Space = "Half pitch";
+        Training.Duration = "20 min";
+        Training.Intensity = "High";
+        Training.Description = "Two teams press in turn";
+        Training.TacticalBoards.Add(DBTraining.CreateTacticalBoard(Training));
+        Training.TacticalBoards[0].TransitionDuration = 1.0;
+        Training.TacticalBoards[1].TransitionDuration = 1.5;
+        for (int frame = 0; frame < 2; frame++)
+        {
+            foreach (var type in new[] { "PlayerSymbol", "LineArrowSymbol", "CircleSymbol" })
+            {
+                var element = BoardElements.Create(type);
+                element.Id = type;
+                element.SetPoint("Position", new SKPoint(0.3f + 0.2f * frame, 0.5f));
+                Training.TacticalBoards[frame].DrawingElements.Add(element);
+            }
+        }
+        var repository = new TrainingRepository();
+        repository.AddOrUpdate(Training).GetAwaiter().GetResult();
+
+        var dialogContainer = new Panel { IsVisible = false };
+        var host = new Grid();
+        Window = new Window { Width = 1280, Height = 800, Content = host };
+        var dialogService = new DialogService();
+        dialogService.SetViewHolder(Window);
+        dialogService.SetDialogContainer(dialogContainer);
+        var common = new CommonViewModel(Training, false, repository, () => { }, dialogService, features);
+        View = new CoachBoardView(common);
+        Vm = (CoachBoardViewModel)View.DataContext!;
+        host.Children.Add(View);
+        host.Children.Add(dialogContainer);
+        Window.Show();
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>Opens the toolbar's export options and presses the sidebar entry with this label.</summary>
+    public void PressExportOption(string labelKey)
+    {
+        if (ExportOption(labelKey) == null)
+        {
+            Click(Window.GetVisualDescendants().OfType<Border>().Single(b => Equals(b.Tag, "Export")));
+        }
+        Click(ExportOption(labelKey) ?? throw new InvalidOperationException(labelKey + " not offered"));
+    }
+
+    private void Click(Control control)
+    {
+        var centre = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), Window)!.Value;
+        Window.MouseDown(centre, MouseButton.Left);
+        Window.MouseUp(centre, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    public Border? ExportOption(string labelKey) => Window.GetVisualDescendants().OfType<Border>()
+        .FirstOrDefault(b => b.IsEffectivelyVisible && Equals(ToolTip.GetTip(b), Labels.GetLabel(labelKey)));
+
+    /// <summary>Runs the UI until the condition holds (or fails after the timeout).</summary>
+    public static void RunUntil(Func<bool> condition, int seconds = 60)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(clock.Elapsed < TimeSpan.FromSeconds(seconds), "timed out");
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+    }
+
+    public void Dispose()
+    {
+        Window.Close();
+        foreach (var style in styles)
+            current.Styles.Remove(style);
+        current.Resources.MergedDictionaries.Remove(resources);
+        CommonViewModel.EnabledFeatures = previousFeatures;
+        Directory.Delete(Folder, true);
+    }
+
+    /// <summary>
+    /// Answers the save picker the export opened: Avalonia's managed file chooser (the test
+    /// application's pickers, see HeadlessApp), shown as a dialog of the board's window, is given
+    /// the folder and file name and confirmed.
+    /// </summary>
+    public void AnswerSavePicker(string path)
+    {
+        ManagedFileChooserViewModel? chooser = null;
+        RunUntil(() => (chooser = Window.OwnedWindows.Select(w => w.DataContext).OfType<ManagedFileChooserViewModel>().FirstOrDefault()) != null);
+        chooser!.Navigate(System.IO.Path.GetDirectoryName(path)!, null);
+        chooser.FileName = System.IO.Path.GetFileName(path);
+        chooser.Ok();
+        Dispatcher.UIThread.RunJobs();
+    }
+}
