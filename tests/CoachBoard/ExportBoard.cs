@@ -6,7 +6,7 @@ using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using Once.CoachBoard;
+
 using Once.CoachBoard.DAL.Repositories;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Core;
@@ -41,7 +41,7 @@ internal sealed class ExportBoard : IDisposable
     {
         // The board's theme, styles and resources come from the App; they are lent to the
         // running test application until disposal.
-        var app = new App();
+        var app = new global::Once.CoachBoard.App();
         app.Initialize();
         styles = app.Styles.ToList();
         app.Styles.Clear();
@@ -72,7 +72,9 @@ internal sealed class ExportBoard : IDisposable
             {
                 var element = BoardElements.Create(type);
                 element.Id = type;
-                element.SetPoint("Position", new SKPoint(0.3f + 0.2f * frame, 0.5f));
+                // The second frame moves everything a fifth of the width to the right.
+                foreach (var point in new[] { "Position", "StartPoint", "EndPoint" })
+                    element.SetPoint(point, element.GetPointOrDefault(point) + new SKPoint(0.2f * frame, 0));
                 Training.TacticalBoards[frame].DrawingElements.Add(element);
             }
         }

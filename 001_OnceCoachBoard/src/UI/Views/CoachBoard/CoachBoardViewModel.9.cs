@@ -470,6 +470,10 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             {
                 GlobalFontSettings.FontResolver = new FailsafeFontResolver();
             }
+            // MigraDocCore reads images through an implementation set once; ImageSharp's is used
+            // unless one is set already.
+            MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.ImageSourceImpl ??=
+                new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
         }
 
         private void AddTrainingDataPage(Document document)
@@ -516,8 +520,10 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             section.PageSetup.Orientation = Orientation.Landscape;
 
             // The PNG is embedded from memory through MigraDocCore's binary image source, so no
-            // temporary file is written.
-            var image = section.AddImage(MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromBinary("board.png", () => imageBytes));
+            // temporary file is written. The renderer keeps images by name, so each page's image
+            // is named after its section.
+            var image = section.AddImage(MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource.FromBinary(
+                $"board{document.Sections.Count}.png", () => imageBytes));
             image.RelativeHorizontal = RelativeHorizontal.Margin;
             image.Left = ShapePosition.Center;
             image.RelativeVertical = RelativeVertical.Margin;
