@@ -7,6 +7,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Once.CoachBoard.UI.Dialogs.MessageBox;
 using Once.CoachBoard.VideoManager;
+using Once.VideoAnalyser.Localization;
 using SkiaSharp;
 using Xunit;
 
@@ -118,8 +119,8 @@ public class BoardExportTests
     public void Mp4_export_plays_for_the_frames_total_duration()
     {
         var previousProvider = VideoExportManager.FFmpegPathProvider;
-        var previousCulture = CultureInfo.CurrentCulture;
-        VideoExportManager.FFmpegPathProvider = () => "/usr/bin/ffmpeg";
+        // As the desktop program sets it (Once.VideoAnalyser.App).
+        VideoExportManager.FFmpegPathProvider = () => "ffmpeg";
         try
         {
             using var board = new ExportBoard("CoachBoardPRO_ExportToVideo");
@@ -145,7 +146,30 @@ public class BoardExportTests
         finally
         {
             VideoExportManager.FFmpegPathProvider = previousProvider;
-            CultureInfo.CurrentCulture = previousCulture;
+        }
+    }
+
+    [AvaloniaFact]
+    public void Mp4_export_whose_encoder_fails_closes_the_progress_dialog_and_reports_the_error()
+    {
+        var previousProvider = VideoExportManager.FFmpegPathProvider;
+        VideoExportManager.FFmpegPathProvider = () => "false";
+        try
+        {
+            using var board = new ExportBoard("CoachBoardPRO_ExportToVideo");
+
+            board.PressExportOption(Mp4);
+            board.AnswerSavePicker(Path.Combine(board.Folder, "drill.mp4"));
+            MessageBoxCard? box = null;
+            ExportBoard.RunUntil(() => (box = board.Window.GetVisualDescendants().OfType<MessageBoxCard>().FirstOrDefault()) != null);
+
+            Assert.Equal(Labels.GetLabel("CoachBoard_Export_ErrorDuringExport_Title"), box!.Title);
+            Assert.False(board.Vm.ProgressDialogViewModel!.ExportFinished);
+            Assert.DoesNotContain(board.Window.GetVisualDescendants(), v => v.DataContext == board.Vm.ProgressDialogViewModel);
+        }
+        finally
+        {
+            VideoExportManager.FFmpegPathProvider = previousProvider;
         }
     }
 

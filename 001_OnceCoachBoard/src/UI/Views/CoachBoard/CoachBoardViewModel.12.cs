@@ -60,15 +60,14 @@ public partial class CoachBoardViewModel : ViewModelBase
 
         var exportManager = new VideoExportManager(Console.WriteLine);
         exportManager.ProgressChanged += (_, percent) => progressVm.Progress = percent;
+        exportManager.ExportCompleted += (_, _) => progressVm.Complete(filePath);
         bool success = await exportManager.ExportToSingleFile(CanvasViewControl.GetDrawingBitmap(), GetDrawingSymbols(),
             30, "default", filePath, this, BackgroundTextureGeneratorForFrame);
-        if (success)
+        if (!success)
         {
-            progressVm.Complete(filePath);
-        }
-        else
-        {
-            CommonViewModel.DialogService.CloseDialogIf(progressVm);
+            // A failed encode goes the way of any export error: RunExportSafelyAsync closes the
+            // progress dialog and tells the user.
+            throw new IOException("Video export to " + filePath + " failed");
         }
     }
 
