@@ -5,6 +5,8 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Once.CoachBoard.DAL.Repositories;
+using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Dialogs.MessageBox;
 using Once.CoachBoard.VideoManager;
 using Once.VideoAnalyser.Localization;
@@ -147,6 +149,21 @@ public class BoardExportTests
         {
             VideoExportManager.FFmpegPathProvider = previousProvider;
         }
+    }
+
+    [AvaloniaFact]
+    public void Web_board_saves_its_training_as_an_xml_project_the_user_picks()
+    {
+        using var board = new ExportBoard(web: true);
+        string path = Path.Combine(board.Folder, "drill.xml");
+
+        board.PressExportOption("CoachBoard_ExportOptionsDialog_SaveAsXmlProject");
+        board.AnswerSavePicker(path);
+        DBTraining? saved = null;
+        ExportBoard.RunUntil(() => File.Exists(path) && (saved = new TrainingRepository().ImportTraining(path)) != null);
+
+        Assert.Equal("Pressing drill", saved!.Title);
+        Assert.Equal(new[] { 3, 3 }, saved.TacticalBoards.Select(b => b.DrawingElements.Count));
     }
 
     [AvaloniaFact]

@@ -37,7 +37,10 @@ internal sealed class ExportBoard : IDisposable
     public CoachBoardView View { get; }
     public CoachBoardViewModel Vm { get; }
 
-    public ExportBoard(params string[] features)
+    public ExportBoard(params string[] features) : this(false, features) { }
+
+    /// <summary>A web board, like the App's, has no DialogService.</summary>
+    public ExportBoard(bool web, params string[] features)
     {
         // The board's theme, styles and resources come from the App; they are lent to the
         // running test application until disposal.
@@ -87,7 +90,7 @@ internal sealed class ExportBoard : IDisposable
         var dialogService = new DialogService();
         dialogService.SetViewHolder(Window);
         dialogService.SetDialogContainer(dialogContainer);
-        var common = new CommonViewModel(Training, false, repository, () => { }, dialogService, features);
+        var common = new CommonViewModel(Training, web, repository, () => { }, web ? null : dialogService, features);
         View = new CoachBoardView(common);
         Vm = (CoachBoardViewModel)View.DataContext!;
         host.Children.Add(View);
