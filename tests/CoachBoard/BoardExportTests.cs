@@ -195,9 +195,9 @@ public class BoardExportTests
     {
         using var board = new ExportBoard();
 
-        board.PressExportOption("CoachBoard_ExportOptionsDialog_ExportToPNG_Tooltip");
-        board.Window.OwnedWindows.ToList().ForEach(w => w.Close());
+        board.OpenExportOptions();
 
+        Assert.NotNull(board.ExportOption("CoachBoard_ExportOptionsDialog_ExportToPNG_Tooltip"));
         Assert.Null(board.ExportOption(Pdf));
         Assert.Null(board.ExportOption(Mp4));
         Assert.False(board.Vm.CanExportPdf);
@@ -205,14 +205,17 @@ public class BoardExportTests
     }
 
     /// <summary>
-    /// The first frame as the board draws it, 1554 px wide: the red player at 30 % of the width,
-    /// grass in the corner.
+    /// The first frame as the board draws it, 1554 px wide: the red player in the middle, its red
+    /// arrow from 30 % of the width, grass in the corner.
     /// </summary>
     private static void AssertBoardPicture(SKBitmap picture)
     {
         Assert.Equal(1554, picture.Width);
-        var player = picture.GetPixel(466, 437);
-        Assert.True(player.Red > 150 && player.Green < 80, $"player {player}");
+        foreach (var (x, y) in new[] { (727, 437), (466, 437) })
+        {
+            var red = picture.GetPixel(x, y);
+            Assert.True(red.Red > 150 && red.Green < 80, $"({x}, {y}) {red}");
+        }
         var grass = picture.GetPixel(40, 40);
         Assert.True(grass.Green > grass.Red + 30 && grass.Green > grass.Blue + 30, $"grass {grass}");
     }

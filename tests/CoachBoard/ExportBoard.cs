@@ -6,7 +6,6 @@ using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-
 using Once.CoachBoard.DAL.Repositories;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Core;
@@ -104,10 +103,14 @@ internal sealed class ExportBoard : IDisposable
     {
         if (ExportOption(labelKey) == null)
         {
-            Click(Window.GetVisualDescendants().OfType<Border>().Single(b => Equals(b.Tag, "Export")));
+            OpenExportOptions();
         }
         Click(ExportOption(labelKey) ?? throw new InvalidOperationException(labelKey + " not offered"));
     }
+
+    /// <summary>Presses the toolbar's export button, which opens the export sidebar.</summary>
+    public void OpenExportOptions() =>
+        Click(Window.GetVisualDescendants().OfType<Border>().Single(b => Equals(b.Tag, "Export")));
 
     private void Click(Control control)
     {
