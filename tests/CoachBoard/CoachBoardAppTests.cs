@@ -14,6 +14,9 @@ using Xunit;
 
 namespace Once.Tests.CoachBoard;
 
+// Once.Tests.App (the program start tests) would otherwise hide the board app here.
+using App = Once.CoachBoard.App;
+
 // The App's start saves its new training into the data directory.
 [Collection("DataDirectory")]
 public class CoachBoardAppTests
