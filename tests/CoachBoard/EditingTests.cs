@@ -298,6 +298,41 @@ public class EditingTests
     }
 
     private static SKPoint Round(SKPoint p) => new(MathF.Round(p.X, 2), MathF.Round(p.Y, 2));
+
+    [AvaloniaFact]
+    public void A_double_click_edits_the_number_of_a_player_and_the_name_of_a_designed_player()
+    {
+        using var board = new Board();
+        board.Tool("PlayerSymbol-5T1");
+        board.Click(0.30, 0.40);
+        board.Vm.SetDesignPlayerCommand.Execute("PlayerWithNumberAndTextSymbol");
+        board.Pump();
+        board.Click(0.60, 0.40);
+        var player = (PlayerSymbol)board.Vm.DrawingSymbols[0];
+        var designed = (PlayerWithNumberAndTextSymbol)board.Vm.DrawingSymbols[1];
+        board.Tool("Selection");
+        board.Click(0.05, 0.05);
+
+        board.Click(0.30, 0.40);
+        board.Click(0.30, 0.40, doubleClick: true);
+        var box = board.Until(() => board.Window.GetVisualDescendants().OfType<TextBox>().SingleOrDefault(t => t.IsEffectivelyVisible && t.IsFocused));
+        box.SelectAll();
+        board.Window.KeyTextInput("9");
+        board.Key(Key.Enter);
+        board.Click(0.05, 0.05);
+        Assert.Equal("9", player.PlayerNumber);
+
+        // The designed player's editor opens on its number; its name is the second box.
+        board.Click(0.60, 0.40);
+        board.Click(0.60, 0.40, doubleClick: true);
+        var name = board.Until(() => board.Window.GetVisualDescendants().OfType<TextBox>().SingleOrDefault(t => t.IsEffectivelyVisible && t.Text == "Player"));
+        board.ClickAt(name.TranslatePoint(new Point(name.Bounds.Width / 2, name.Bounds.Height / 2), board.Window)!.Value);
+        name.SelectAll();
+        board.Window.KeyTextInput("Keeper");
+        // A name may have several lines, so Return stays in the box; a click outside commits.
+        board.Click(0.05, 0.05);
+        Assert.Equal("Keeper", designed.Text);
+    }
 }
 
 /// <summary>The started App's board in a window, with pointer and key helpers.</summary>
@@ -342,6 +377,18 @@ internal sealed class Board : IDisposable
             Dispatcher.UIThread.RunJobs();
             Thread.Sleep(20);
         }
+    }
+
+    /// <summary>Runs the UI until the probe finds something (an editor opens after a short delay).</summary>
+    public T Until<T>(Func<T?> probe) where T : class
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            if (probe() is { } found)
+                return found;
+            Pump(1);
+        }
+        throw new Xunit.Sdk.XunitException("not found in time");
     }
 
     public void Tool(string name)
