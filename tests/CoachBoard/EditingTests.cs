@@ -132,7 +132,7 @@ public class EditingTests
         Assert.Equal(0.65f, cone.Position.X, 0.005f);
         Assert.Equal(0.30f, cone.Position.Y, 0.005f);
 
-        // A shape and a line move with their own overlays.
+        // A shape moves with its own overlay; every move is kept in the frame.
         board.Click(0.05, 0.05);
         board.Click(0.35, 0.65);
         board.Drag(0.35, 0.65, 0.25, 0.75);
