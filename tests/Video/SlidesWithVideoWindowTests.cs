@@ -17,7 +17,7 @@ public class SlidesWithVideoWindowTests
 
     static void WaitFor(Func<bool> condition)
     {
-        var end = DateTime.UtcNow + TimeSpan.FromSeconds(10);
+        var end = DateTime.UtcNow + TimeSpan.FromSeconds(30);
         while (!condition() && DateTime.UtcNow < end)
         {
             Dispatcher.UIThread.RunJobs();

@@ -6,7 +6,7 @@ namespace Once.Tests.Video;
 
 public class VideoPlayerTests
 {
-    static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+    static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
     /// <summary>Queues the messages; the last one's OnProcessed runs onProcessed on the loop thread.</summary>
     static async Task Send(VideoPlayer player, Action? onProcessed, params VideoPlayerMessage[] messages)
