@@ -17,3 +17,32 @@ public class HeadlessApp : Application
             // that tests can answer.
             .UseManagedSystemDialogs();
 }
+
+/// <summary>
+/// The test run's application is not the program's App, so an initialized App's theme, styles and
+/// resources are lent to the running application until disposal.
+/// </summary>
+internal sealed class LentAppStyles : IDisposable
+{
+    private readonly Application current = Application.Current!;
+    private readonly List<Avalonia.Styling.IStyle> styles;
+    private readonly Avalonia.Controls.IResourceDictionary resources;
+
+    public LentAppStyles(Application app)
+    {
+        app.Initialize();
+        styles = app.Styles.ToList();
+        app.Styles.Clear();
+        resources = app.Resources;
+        app.Resources = new Avalonia.Controls.ResourceDictionary();
+        current.Styles.AddRange(styles);
+        current.Resources.MergedDictionaries.Add(resources);
+    }
+
+    public void Dispose()
+    {
+        foreach (var style in styles)
+            current.Styles.Remove(style);
+        current.Resources.MergedDictionaries.Remove(resources);
+    }
+}

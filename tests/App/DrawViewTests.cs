@@ -112,9 +112,7 @@ public class DrawViewTests
     private sealed class StartedProgram : IDisposable
     {
         public AppStartEnvironment Env { get; } = new();
-        private readonly Application current = Application.Current!;
-        private readonly List<Avalonia.Styling.IStyle> styles;
-        private readonly IResourceDictionary resources;
+        private readonly LentAppStyles lent = new(new ProgramApp());
         private readonly Once.VideoAnalyser.Infrastructure.UI.IDialogService oldDialogs = VideoAnalyserApplication.DialogService;
         private readonly Func<string, Once.VideoAnalyser.Infrastructure.Repositories.IAnalysisRepository>? oldLoader = VideoAnalyserApplication.LoadRemoteRepoFromString;
         private readonly List<Once.VideoAnalyser.Infrastructure.Repositories.IAnalysisRepository> oldRepos = VideoAnalyserApplication.AnalysisRepos.ToList();
@@ -122,18 +120,6 @@ public class DrawViewTests
         private readonly Func<IEnumerable<Once.VideoAnalyser.Database.db.DBRecentElement>>? oldLoadRecent = VideoAnalyserApplication.LoadRecentElementsGlobal;
         private readonly Action<string>? oldLog = Once.VideoAnalyser.DAL.DatabaseContext.Log;
         private readonly List<string> oldFeatures = Once.CoachBoard.UI.ViewModels.CommonViewModel.EnabledFeatures;
-
-        public StartedProgram()
-        {
-            var app = new ProgramApp();
-            app.Initialize();
-            styles = app.Styles.ToList();
-            app.Styles.Clear();
-            resources = app.Resources;
-            app.Resources = new ResourceDictionary();
-            current.Styles.AddRange(styles);
-            current.Resources.MergedDictionaries.Add(resources);
-        }
 
         public WndMain Start()
         {
@@ -147,8 +133,7 @@ public class DrawViewTests
         public void Dispose()
         {
             foreach (var w in Env.Opened.OfType<WndMain>()) w.Hide();
-            foreach (var style in styles) current.Styles.Remove(style);
-            current.Resources.MergedDictionaries.Remove(resources);
+            lent.Dispose();
             VideoAnalyserApplication.DialogService = oldDialogs;
             VideoAnalyserApplication.LoadRemoteRepoFromString = oldLoader;
             VideoAnalyserApplication.AnalysisRepos.Clear();

@@ -80,9 +80,7 @@ public class CoachBoardAppTests
     /// </summary>
     internal sealed class StartedApp : IDisposable
     {
-        private readonly Application current = Application.Current!;
-        private readonly List<Avalonia.Styling.IStyle> styles;
-        private readonly Avalonia.Controls.IResourceDictionary resources;
+        private readonly LentAppStyles lent;
 
         public CoachBoardView View { get; }
 
@@ -90,13 +88,7 @@ public class CoachBoardAppTests
         {
             var lifetime = SingleViewLifetime.Create();
             var app = new App { ApplicationLifetime = (ISingleViewApplicationLifetime)(object)lifetime };
-            app.Initialize();
-            styles = app.Styles.ToList();
-            app.Styles.Clear();
-            resources = app.Resources;
-            app.Resources = new ResourceDictionary();
-            current.Styles.AddRange(styles);
-            current.Resources.MergedDictionaries.Add(resources);
+            lent = new LentAppStyles(app);
 
             string? failure = null;
             var hostCallback = App.WebStartupFailed;
@@ -122,9 +114,7 @@ public class CoachBoardAppTests
 
         public void Dispose()
         {
-            foreach (var style in styles)
-                current.Styles.Remove(style);
-            current.Resources.MergedDictionaries.Remove(resources);
+            lent.Dispose();
         }
     }
 

@@ -26,9 +26,7 @@ namespace Once.Tests.CoachBoard;
 internal sealed class ExportBoard : IDisposable
 {
     private readonly List<string> previousFeatures = CommonViewModel.EnabledFeatures;
-    private readonly Application current = Application.Current!;
-    private readonly List<Avalonia.Styling.IStyle> styles;
-    private readonly IResourceDictionary resources;
+    private readonly LentAppStyles lent;
 
     public string Folder { get; } = Directory.CreateTempSubdirectory("board-export-").FullName;
     public DBTraining Training { get; }
@@ -43,14 +41,7 @@ internal sealed class ExportBoard : IDisposable
     {
         // The board's theme, styles and resources come from the App; they are lent to the
         // running test application until disposal.
-        var app = new global::Once.CoachBoard.App();
-        app.Initialize();
-        styles = app.Styles.ToList();
-        app.Styles.Clear();
-        resources = app.Resources;
-        app.Resources = new ResourceDictionary();
-        current.Styles.AddRange(styles);
-        current.Resources.MergedDictionaries.Add(resources);
+        lent = new LentAppStyles(new global::Once.CoachBoard.App());
 
 
         Training = DBTraining.CreateNew();
@@ -138,9 +129,7 @@ internal sealed class ExportBoard : IDisposable
     public void Dispose()
     {
         Window.Close();
-        foreach (var style in styles)
-            current.Styles.Remove(style);
-        current.Resources.MergedDictionaries.Remove(resources);
+        lent.Dispose();
         CommonViewModel.EnabledFeatures = previousFeatures;
         Directory.Delete(Folder, true);
     }
