@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
@@ -8,6 +7,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
+using CoachBoardHost;
 using Once.CoachBoard;
 using Once.CoachBoard.UI.Views.CoachBoard;
 using Xunit;
@@ -136,30 +136,4 @@ public class CoachBoardAppTests
     private static bool IsBright((byte R, byte G, byte B) c) => c.R > 170 && c.G > 170 && c.B > 170;
 
     private static bool IsGrass((byte R, byte G, byte B) c) => c.G > c.R + 30 && c.G > c.B + 30;
-
-    /// <summary>
-    /// The single-view lifetime a browser host gives the App. Avalonia keeps the interface for its
-    /// own platform hosts, so the test's lifetime is a runtime proxy of it.
-    /// </summary>
-    public class SingleViewLifetime : DispatchProxy
-    {
-        public Control? MainView { get; private set; }
-
-        public static SingleViewLifetime Create() =>
-            (SingleViewLifetime)(object)DispatchProxy.Create<ISingleViewApplicationLifetime, SingleViewLifetime>();
-
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
-        {
-            switch (targetMethod?.Name)
-            {
-                case "get_MainView":
-                    return MainView;
-                case "set_MainView":
-                    MainView = (Control?)args![0];
-                    return null;
-                default:
-                    throw new NotSupportedException(targetMethod?.Name);
-            }
-        }
-    }
 }
