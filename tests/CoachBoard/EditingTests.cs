@@ -314,8 +314,7 @@ public class EditingTests
         board.Click(0.05, 0.05);
 
         board.Click(0.30, 0.40);
-        board.Click(0.30, 0.40, doubleClick: true);
-        var box = board.Until(() => board.Window.GetVisualDescendants().OfType<TextBox>().SingleOrDefault(t => t.IsEffectivelyVisible && t.IsFocused));
+        var box = board.DoubleClickUntil(0.30, 0.40, () => board.Window.GetVisualDescendants().OfType<TextBox>().SingleOrDefault(t => t.IsEffectivelyVisible && t.IsFocused));
         box.SelectAll();
         board.Window.KeyTextInput("9");
         board.Key(Key.Enter);
@@ -324,8 +323,7 @@ public class EditingTests
 
         // The designed player's editor opens on its number; its name is the second box.
         board.Click(0.60, 0.40);
-        board.Click(0.60, 0.40, doubleClick: true);
-        var name = board.Until(() => board.Window.GetVisualDescendants().OfType<TextBox>().SingleOrDefault(t => t.IsEffectivelyVisible && t.Text == "Player"));
+        var name = board.DoubleClickUntil(0.60, 0.40, () => board.Window.GetVisualDescendants().OfType<TextBox>().SingleOrDefault(t => t.IsEffectivelyVisible && t.Text == "Player"));
         board.ClickAt(name.TranslatePoint(new Point(name.Bounds.Width / 2, name.Bounds.Height / 2), board.Window)!.Value);
         name.SelectAll();
         board.Window.KeyTextInput("Keeper");
@@ -389,6 +387,25 @@ internal sealed class Board : IDisposable
             Pump(1);
         }
         throw new Xunit.Sdk.XunitException("not found in time");
+    }
+
+    /// <summary>
+    /// Double-clicks until the probe finds what the double click opens. The canvas takes two presses
+    /// within 250 ms as a double click, and a headless re-render between them can take longer.
+    /// </summary>
+    public T DoubleClickUntil<T>(double fx, double fy, Func<T?> probe) where T : class
+    {
+        for (int attempt = 1; ; attempt++)
+        {
+            Click(fx, fy, doubleClick: true);
+            try
+            {
+                return Until(probe);
+            }
+            catch (Xunit.Sdk.XunitException) when (attempt < 3)
+            {
+            }
+        }
     }
 
     public void Tool(string name)
