@@ -30,18 +30,25 @@ partial class Program
     }
 
     /// <summary>
-    /// Builds the licence manager from the settings (licence server address, API key, public key)
-    /// with its payload file licence.payload in the data directory. A stored licence that verifies
-    /// and has not expired starts the application at once; otherwise the activation window opens,
-    /// and the application starts only after the server has given a licence for the token entered
-    /// there. Closing that window without a licence ends the program.
+    /// The licence server's RSA public key (a .NET XML key string) that verifies stored licences. It
+    /// belongs to the program, not to the settings; the real key can't be had and is not shipped, so
+    /// it is empty and no stored licence verifies.
+    /// </summary>
+    const string LicencePublicKey = "";
+
+    /// <summary>
+    /// Builds the licence manager from the settings (licence server address, API key) and the
+    /// program's own public key, with its payload file licence.payload in the data directory. A
+    /// stored licence that verifies and has not expired starts the application at once; otherwise
+    /// the activation window opens, and the application starts only after the server has given a
+    /// licence for the token entered there. Closing that window without a licence ends the program.
     /// </summary>
     static void CheckLicence()
     {
         var manager = new Manager(
             AppSettings.Get("LicenceServerAddress"),
             AppSettings.Get("LicenceApiKey"),
-            AppSettings.Get("LicencePublicKey"),
+            LicencePublicKey,
             Path.Combine(new ResourceManager().GetDataDirectory(), "licence.payload"),
             m => Logger.LogInfo("UserBase|" + m));
         VideoAnalyserApplication.UserBaseManager = manager;

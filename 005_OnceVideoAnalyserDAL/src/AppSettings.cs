@@ -19,14 +19,13 @@ public static class AppSettings
 
     /// <summary>
     /// Values used while a key is not in the settings file. The licence server address points at
-    /// the local licence server stand-in (stubs/licence-server); API key and public key are
-    /// empty, so no licence can be verified until real ones are set.
+    /// the local licence server stand-in (stubs/licence-server); the API key is empty. The key that
+    /// verifies licences is the program's own, not a setting.
     /// </summary>
     private static readonly Dictionary<string, string> Defaults = new()
     {
         { "LicenceServerAddress", "http://127.0.0.1:5088" },
         { "LicenceApiKey", "" },
-        { "LicencePublicKey", "" },
     };
 
     private static string GetFilePath() => Path.Combine(new ResourceManager().GetDataDirectory(), "settings.json");

@@ -35,19 +35,21 @@ public class CheckLicenceTests : IClassFixture<LicenceServerFixture>
         using var env = new AppStartEnvironment();
         if (storeForeignPayload)
         {
-            // A well-formed envelope whose signature is not the licence server's.
+            // A well-formed envelope signed with a key of the test's own, which is also written into
+            // the settings: only the program's own key verifies a licence.
             using var rsa = RSA.Create(2048);
             AppSettings.Set("LicencePublicKey", rsa.ToXmlString(false));
             const string iv = "0123456789abcdef";
             var licence = """{"Licence":{"Id":"L1","Token":"T1","EndTime":"2999-01-01T00:00:00Z","Product":{"Name":"P","Features":[]}},"DownloadedExpirationTime":"2999-01-01T00:00:00Z"}""";
             var data = Convert.ToBase64String(Crypto.Encrypt(licence, Encoding.UTF8.GetBytes("REPLACE_ME_16BYT"), Encoding.UTF8.GetBytes(iv)));
-            var signature = Convert.ToBase64String(RandomNumberGenerator.GetBytes(256));
+            var signature = Crypto.SignData(licence, rsa.ToXmlString(true));
             File.WriteAllText(Path.Combine(env.DataDirectory, "licence.payload"), JsonSerializer.Serialize(new { data, iv, signature, protocol = "v1" }));
         }
 
         AppStartEnvironment.CallProgram("CheckLicence");
 
         OnlyTheActivationWindow(env);
+        Assert.Equal("", VideoAnalyserApplication.UserBaseManager!.LicenceId);
     }
 
     [AvaloniaFact]
