@@ -587,7 +587,7 @@ static int encode_fifo(FrameWriter *w, int flush)
         int n = FFMIN(fs, av_audio_fifo_size(w->fifo));
         AVFrame *f = w->aframe;
         av_frame_unref(f);
-        f->nb_samples = w->aenc->frame_size > 0 && !(w->aenc->codec->capabilities & AV_CODEC_CAP_VARIABLE_FRAME_SIZE) ? fs : n;
+        f->nb_samples = n;
         f->format = w->aenc->sample_fmt;
         f->sample_rate = w->aenc->sample_rate;
         av_channel_layout_copy(&f->ch_layout, &w->aenc->ch_layout);

@@ -43,10 +43,10 @@ public class JustExportTests : IDisposable
     public void Export_WritesBothActionPartsIntoOneVideo()
     {
         var clip = Path.Combine(dir, "clip.mp4");
-        Assert.Equal(0, Run("ffmpeg", $"-v error -y -f lavfi -i testsrc=size=160x120:rate=25 -t 4 -c:v mpeg4 \"{clip}\"").Item1);
+        Assert.Equal(0, Run("ffmpeg", $"-v error -y -f lavfi -i testsrc=size=160x120:rate=25 -f lavfi -i sine=frequency=440 -t 4 -c:v mpeg4 \"{clip}\"").Item1);
         var analysis = new DBVideoAnalysis { Id = "a", DbVersion = "4", Title = "Export", VideoFilePath = clip, CreationDate = DateTime.UtcNow };
         analysis.VideoActions.Add(new DBVideoAction { Id = "1", ActionName = "First", VideoFilepath = clip, StartTime = 0.4, EndTime = 1.4 });
-        analysis.VideoActions.Add(new DBVideoAction { Id = "2", ActionName = "Second", VideoFilepath = clip, StartTime = 2.0, EndTime = 3.2 });
+        analysis.VideoActions.Add(new DBVideoAction { Id = "2", ActionName = "Second", VideoFilepath = clip, StartTime = 1.8, EndTime = 3.0 });
         var analysisPath = Path.Combine(dir, "analysis.xml");
         using (var file = File.Create(analysisPath))
             AnalysisRW.Save(file, analysis);
@@ -56,6 +56,9 @@ public class JustExportTests : IDisposable
 
         var (_, duration) = Run("ffprobe", $"-v error -show_entries format=duration -of csv=p=0 \"{output}\"");
         Assert.Equal(1.0 + 1.2, double.Parse(duration.Trim(), CultureInfo.InvariantCulture), 0.02);
+        // Each part's sound is its picture's span, so the sound ends with the picture.
+        double StreamDuration(string stream) => double.Parse(Run("ffprobe", $"-v error -select_streams {stream} -show_entries stream=duration -of csv=p=0 \"{output}\"").Item2.Trim(), CultureInfo.InvariantCulture);
+        Assert.Equal(StreamDuration("v:0"), StreamDuration("a:0"), 0.005);
     }
 
     [Fact]

@@ -11,6 +11,8 @@ namespace Once.VideoAnalyser.VideoManager;
 public class VideoExportManager
 {
     private const string PixFmt = "rgb24";
+    // Sound travels as interleaved S16 48 kHz stereo: 4 bytes a sample.
+    private const int SampleRate = 48000, SampleBytes = 4;
 
     private readonly Action<string> log = Console.WriteLine;
 
@@ -84,6 +86,8 @@ public class VideoExportManager
     /// in frames at framerate, and returns that length in seconds. Each source frame takes the
     /// frame slot nearest its time; a second frame for the same slot is left out. The reader loops
     /// back at the end of the file, so a frame earlier than the last one also ends the part.
+    /// The writer lays the sound down back to back, so the part gives exactly the samples of that
+    /// length: the chunk over StartTime loses its head and the one over the end its tail.
     /// </summary>
     private double ExportPart(DBVideoAction action, FrameWriter writer, double offset, double framerate, int height, int width, bool hasAudio)
     {
@@ -93,7 +97,8 @@ public class VideoExportManager
         try
         {
             double last = double.MinValue;
-            long lastIndex = -1;
+            long lastIndex = -1, written = 0;
+            long samples = (long)Math.Round((offset + frames / framerate) * SampleRate) - (long)Math.Round(offset * SampleRate);
             reader.Seek(startTime);
             reader.StartLoop(height, width, PixFmt, null, null,
                 (data, size, t) =>
@@ -119,9 +124,12 @@ public class VideoExportManager
                 },
                 (data, size, t) =>
                 {
-                    if (hasAudio && t >= startTime && t < endTime)
+                    long skip = written == 0 ? Math.Max(0, (long)Math.Round((startTime - t) * SampleRate)) : 0;
+                    long count = Math.Min((long)size / SampleBytes - skip, samples - written);
+                    if (hasAudio && count > 0)
                     {
-                        writer.EncodeAudioSample(data, size, offset + t - startTime);
+                        writer.EncodeAudioSample(data + (nint)(skip * SampleBytes), (nuint)(count * SampleBytes), offset + (double)written / SampleRate);
+                        written += count;
                     }
                 });
         }

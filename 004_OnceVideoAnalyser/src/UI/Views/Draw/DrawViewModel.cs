@@ -86,7 +86,8 @@ public class DrawViewModel : ViewModelBase, ITrainingDialogHost
     }
 
     /// <summary>
-    /// Lists the repository's trainings, the last changed first; the selection is kept by Id.
+    /// Lists the repository's trainings by ModifiedDate, newest first (the date set when a training is
+    /// created or saved in the training dialog; a board save leaves it); the selection is kept by Id.
     /// </summary>
     public async Task RefreshTrainingList()
     {
