@@ -124,7 +124,7 @@ public class VideoExportManager
                 },
                 (data, size, t) =>
                 {
-                    long skip = written == 0 ? Math.Max(0, (long)Math.Round((startTime - t) * SampleRate)) : 0;
+                    long skip = Math.Max(0, (long)Math.Round((startTime - t) * SampleRate));
                     long count = Math.Min((long)size / SampleBytes - skip, samples - written);
                     if (hasAudio && count > 0)
                     {
