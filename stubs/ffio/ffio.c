@@ -592,7 +592,6 @@ static int encode_fifo(FrameWriter *w, int flush)
         f->sample_rate = w->aenc->sample_rate;
         av_channel_layout_copy(&f->ch_layout, &w->aenc->ch_layout);
         if ((ret = av_frame_get_buffer(f, 0)) < 0) return ret;
-        av_samples_set_silence(f->extended_data, 0, f->nb_samples, FFIO_CHANNELS, f->format);
         av_audio_fifo_read(w->fifo, (void **)f->extended_data, n);
         f->pts = w->next_apts;
         w->next_apts += f->nb_samples;
