@@ -8,6 +8,7 @@ using Avalonia.VisualTree;
 using Once.CoachBoard.DAL.Repositories;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Dialogs.MessageBox;
+using Once.CoachBoard.UI.Dialogs.VideoExportProgressDialog;
 using Once.CoachBoard.VideoManager;
 using Once.VideoAnalyser.Localization;
 using SkiaSharp;
@@ -128,17 +129,27 @@ public class BoardExportTests
             using var board = new ExportBoard("CoachBoardPRO_ExportToVideo");
             string path = Path.Combine(board.Folder, "drill.mp4");
             var progress = new List<double>();
+            VideoExportProgressDialogViewModel? shown = null;
+            // The progress is followed from the moment the DialogService adds the dialog, before
+            // the first frame is encoded, however fast the export then runs.
+            board.DialogContainer.Children.CollectionChanged += (_, e) =>
+            {
+                foreach (var vm in e.NewItems?.OfType<Control>().Select(c => c.DataContext).OfType<VideoExportProgressDialogViewModel>() ?? [])
+                {
+                    shown = vm;
+                    vm.PropertyChanged += (_, p) =>
+                    {
+                        if (p.PropertyName == "Progress") progress.Add(vm.Progress);
+                    };
+                }
+            };
 
             board.PressExportOption(Mp4);
             board.AnswerSavePicker(path);
-            ExportBoard.RunUntil(() => board.Vm.ProgressDialogViewModel != null);
-            board.Vm.ProgressDialogViewModel!.PropertyChanged += (_, e) =>
-            {
-                if (e.PropertyName == "Progress") progress.Add(board.Vm.ProgressDialogViewModel.Progress);
-            };
-            ExportBoard.RunUntil(() => board.Vm.ProgressDialogViewModel.ExportFinished, 120);
+            ExportBoard.RunUntil(() => shown?.ExportFinished == true, 120);
 
-            Assert.Equal(path, board.Vm.ProgressDialogViewModel.ExportedFilePath);
+            Assert.Same(board.Vm.ProgressDialogViewModel, shown);
+            Assert.Equal(path, shown!.ExportedFilePath);
             string duration = Run("ffprobe", $"-v error -select_streams v:0 -show_entries stream=duration,codec_name -of default=nw=1 \"{path}\"");
             Assert.Contains("codec_name=mpeg4", duration);
             double seconds = double.Parse(duration.Split('\n').Single(l => l.StartsWith("duration=")).Split('=')[1], CultureInfo.InvariantCulture);

@@ -33,6 +33,8 @@ internal sealed class ExportBoard : IDisposable
     public Window Window { get; }
     public CoachBoardView View { get; }
     public CoachBoardViewModel Vm { get; }
+    /// <summary>The panel the DialogService shows the board's dialogs in.</summary>
+    public Panel DialogContainer { get; } = new Panel { IsVisible = false };
 
     public ExportBoard(params string[] features) : this(false, features) { }
 
@@ -74,17 +76,16 @@ internal sealed class ExportBoard : IDisposable
         var repository = new TrainingRepository();
         repository.AddOrUpdate(Training).GetAwaiter().GetResult();
 
-        var dialogContainer = new Panel { IsVisible = false };
         var host = new Grid();
         Window = new Window { Width = 1280, Height = 800, Content = host };
         var dialogService = new DialogService();
         dialogService.SetViewHolder(Window);
-        dialogService.SetDialogContainer(dialogContainer);
+        dialogService.SetDialogContainer(DialogContainer);
         var common = new CommonViewModel(Training, web, repository, () => { }, web ? null : dialogService, features);
         View = new CoachBoardView(common);
         Vm = (CoachBoardViewModel)View.DataContext!;
         host.Children.Add(View);
-        host.Children.Add(dialogContainer);
+        host.Children.Add(DialogContainer);
         Window.Show();
         Dispatcher.UIThread.RunJobs();
     }
