@@ -321,12 +321,17 @@ public class FramesTests
             return canvas.TranslatePoint(new Point(canvas.Bounds.Width * fx, canvas.Bounds.Height * fy), Window)!.Value;
         }
 
+        /// <summary>
+        /// A click; the double-click time (250 ms) passes before it returns, so the next press on
+        /// the same spot, as a drag's, stays a single press however fast the machine.
+        /// </summary>
         public void Click(double fx, double fy)
         {
             var p = At(fx, fy);
             Window.MouseDown(p, MouseButton.Left);
             Window.MouseUp(p, MouseButton.Left);
             Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(300);
         }
 
         /// <summary>Places a team-1 player with the player tool; returns its element on the selected frame.</summary>
