@@ -20,7 +20,9 @@ namespace Nornevia.Controls
         /// <summary>
         /// Opens the source, builds the control and starts the player's loop on a worker thread.
         /// The loop starts paused on the first frame unless autoPlay is set; onLoopExit runs on
-        /// the UI thread when the loop ends. Returns (null, null) when the source cannot be opened.
+        /// the UI thread when the loop ends. Returns once the loop has processed its start seek (or
+        /// rejected it, or ended), so a message queued then is acted on, not rejected; returns
+        /// (null, null) when the source cannot be opened.
         /// </summary>
         public static async Task<(Control?, VideoPlayer?)> ConstructVideoPlayerControlWithSlider(
             string source,
@@ -84,14 +86,22 @@ namespace Nornevia.Controls
                     player.QueueMessages(new VideoPlayerMessage_Seek { Time = player.SourceStartTime + slider.Value }, new VideoPlayerMessage_Continue());
             };
 
-            var startMessages = new List<VideoPlayerMessage> { new VideoPlayerMessage_Seek { Time = player.SourceStartTime } };
+            var loopTakesMessages = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            var startMessages = new List<VideoPlayerMessage> { new VideoPlayerMessage_Seek
+            {
+                Time = player.SourceStartTime,
+                OnProcessed = () => loopTakesMessages.TrySetResult(),
+                OnRejected = _ => loopTakesMessages.TrySetResult(),
+            } };
             if (autoPlay)
                 startMessages.Add(new VideoPlayerMessage_Play());
             _ = Task.Run(() =>
             {
                 player.StartLoop(startMessages);
+                loopTakesMessages.TrySetResult();
                 Dispatcher.UIThread.Post(onLoopExit);
             });
+            await loopTakesMessages.Task;
 
             return (grid, player);
         }
