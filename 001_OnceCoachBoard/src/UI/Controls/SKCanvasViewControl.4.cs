@@ -57,16 +57,21 @@ namespace Once.CoachBoard.UI.Controls
                     return false;
                 var layers = new List<(SKBitmap? bitmap, DrawingSymbol? symbol)>();
                 var info = new SKImageInfo(w, h, SKImageInfo.PlatformColorType, SKAlphaType.Premul);
+                // Still pictures are baked into bitmap layers of their own.
+                void Bake(Action<SKCanvas> draw)
+                {
+                    var still = new SKBitmap(info);
+                    using (var stillCanvas = new SKCanvas(still))
+                        draw(stillCanvas);
+                    layers.Add((still, null));
+                }
                 // The backdrop (field, markings, movement traces) is the first baked layer.
-                SKBitmap? still = new SKBitmap(info);
-                using (var stillCanvas = new SKCanvas(still))
+                Bake(stillCanvas =>
                 {
                     stillCanvas.DrawBitmap(field, fieldDestRect);
                     DrawFieldMarkings(stillCanvas, fieldDestRect, FieldRenderer.PickLineColor(field));
                     DrawMovementTraces(stillCanvas);
-                }
-                layers.Add((still, null));
-                still = null;
+                });
                 var run = new List<IDrawingSymbol>();
                 // The trailing null acts as a sentinel, so the last run of non-animated symbols is
                 // flushed after the loop reaches the end.
@@ -81,11 +86,7 @@ namespace Once.CoachBoard.UI.Controls
                     // their relative draw order.
                     if (run.Count > 0)
                     {
-                        still = new SKBitmap(info);
-                        using (var stillCanvas = new SKCanvas(still))
-                            Renderer.RenderToCanvas(stillCanvas, null, run, frame, currentDrawingTool);
-                        layers.Add((still, null));
-                        still = null;
+                        Bake(stillCanvas => Renderer.RenderToCanvas(stillCanvas, null, run, frame, currentDrawingTool));
                         run = new List<IDrawingSymbol>();
                     }
                     if (symbol is null) break;
@@ -97,7 +98,6 @@ namespace Once.CoachBoard.UI.Controls
                 DrawDragGhost(tmpCanvas!);
                 tmpCanvas!.SetMatrix(SKMatrix.Identity);
                 currentDrawingTool?.OnDraw(tmpCanvas!);
-                still?.Dispose();
                 foreach (var layer in layers)
                     layer.bitmap?.SetImmutable();
                 _layers = layers;
