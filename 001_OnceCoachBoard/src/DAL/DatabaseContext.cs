@@ -753,8 +753,8 @@ public class DatabaseContext
 										// number of center elements in the file.
 										if (center.Count() == 2)
 										{
-											var x = ConvertStringToDouble(center[0]);
-											var y = ConvertStringToDouble(center[1]);
+											var x = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[0], anyNonNumericCoordinates));
+											var y = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[1], anyNonNumericCoordinates));
 											list.Add(new double[] { x, y });
 										}
 										if (center.Count() == 4)
@@ -819,8 +819,8 @@ public class DatabaseContext
                                     var center = centerReader.ReadInnerXml().Split(' ');
                                     if (center.Count() == 2)
                                     {
-                                        var x = ConvertStringToDouble(center[0]);
-                                        var y = ConvertStringToDouble(center[1]);
+                                        var x = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[0], anyNonNumericCoordinates, 1));
+                                        var y = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[1], anyNonNumericCoordinates, 1));
                                         list.Add(new double[] { x, y });
                                     }
                                 }
@@ -1395,9 +1395,9 @@ public class DatabaseContext
                 var actualProperties = drawingElement.Properties.ToList()!.Where(a => a.Value!.GetType().IsGenericType);
                 foreach (var property in actualProperties)
                 {
-                    // PointVectors and AreaCenters are read by the loader but are not among the
-                    // keys written here, so their lists are not saved.
-                    if (property.Value is List<double[]> && (property.Key == "Centers" || property.Key == "Points" || property.Key == "EntryPath"))
+                    // PointVectors and AreaCenters are written in the same center layout the
+                    // loader reads.
+                    if (property.Value is List<double[]> && (property.Key == "Centers" || property.Key == "Points" || property.Key == "EntryPath" || property.Key == "PointVectors" || property.Key == "AreaCenters"))
                     {
                         xmlWriter.WriteStartElement(property.Key);
                         // The count attribute is only written; the loader counts the child
