@@ -131,18 +131,31 @@ namespace Once.CoachBoard.DAL.Repositories
                         results[item.i] = LoadTrainingFromPath(item.path);
                     });
 
-                foreach (var loaded in results.Where(x => x != null))
+                List<DBTraining> loadedTrainings;
+                lock (stateLock)
                 {
-                    lock (trainings)
+                    // Another enumeration may have filled the list while these files were
+                    // loading; its instances are kept and these are dropped.
+                    if (trainings.Count <= 0)
                     {
-                        trainings.Add(loaded);
+                        trainings.AddRange(results.Where(x => x != null));
                     }
+                    loadedTrainings = trainings.ToList();
+                }
+
+                foreach (var loaded in loadedTrainings)
+                {
                     yield return loaded;
                 }
             }
             else
             {
-                foreach (var trainingObject in trainings.ToList())
+                List<DBTraining> snapshot;
+                lock (stateLock)
+                {
+                    snapshot = trainings.ToList();
+                }
+                foreach (var trainingObject in snapshot)
                 {
                     yield return trainingObject;
                 }
@@ -160,12 +173,16 @@ namespace Once.CoachBoard.DAL.Repositories
             {
                 // Once an id is in the cache, the in-memory instance is returned without reading
                 // the file again.
-                if (cache.ContainsKey(id))
+                int index;
+                lock (stateLock)
                 {
-                    return trainings.FirstOrDefault(t => t?.Id == id);
-                }
+                    if (cache.ContainsKey(id))
+                    {
+                        return trainings.FirstOrDefault(t => t?.Id == id);
+                    }
 
-                int index = trainings.FindIndex(t => t?.Id == id);
+                    index = trainings.FindIndex(t => t?.Id == id);
+                }
                 if (index < 0)
                 {
                     Console.WriteLine("-failed to find training " + id + " (FindIndex returned -1)");
@@ -231,6 +248,8 @@ namespace Once.CoachBoard.DAL.Repositories
                         }
 
                         cache[training.Id] = 1;
+                        // A re-added id is no longer pending deletion.
+                        cacheDeletedTrainings.Remove(training.Id);
                         // Keyed by instance, not by id: two instances with the same id can both be
                         // queued, and Save only writes the one still in the list.
                         cacheUnsavedTrainings[training] = 1;
@@ -293,28 +312,40 @@ namespace Once.CoachBoard.DAL.Repositories
         {
             try
             {
-                // Works on a snapshot, but Clear afterwards also drops entries added while the
-                // saves were awaited, so those are not written by this call.
-                foreach (var unsaved in cacheUnsavedTrainings.ToList())
+                // Works on a snapshot taken and cleared under the lock, so entries added while the
+                // saves are awaited stay for the next call.
+                List<KeyValuePair<DBTraining, int>> unsavedSnapshot;
+                lock (stateLock)
+                {
+                    unsavedSnapshot = cacheUnsavedTrainings.ToList();
+                    // Failed writes are swallowed in SaveTrainingAsync, so their entries are cleared
+                    // too and not retried.
+                    cacheUnsavedTrainings.Clear();
+                }
+
+                foreach (var unsaved in unsavedSnapshot)
                 {
                     var trainingObject = unsaved.Key;
 
                     // Only save the instance if it is still held by the repository.
-                    var current = trainings.FirstOrDefault(t => t != null && ReferenceEquals(t, trainingObject));
+                    DBTraining current;
+                    lock (stateLock)
+                    {
+                        current = trainings.FirstOrDefault(t => t != null && ReferenceEquals(t, trainingObject));
+                    }
                     if (current != null)
                     {
-                        string parentPath = GetTrainingsDirectoryPath();
-                        string filePath = $"{parentPath}/{current.Id}.xml";
-
-                        await SaveTrainingToPath(filePath, current, saveAllTacticalBoards);
+                        await SaveTrainingAsync(current, saveAllTacticalBoards);
                     }
                 }
 
-                // Failed writes are swallowed in SaveTrainingToPath, so their entries are cleared
-                // too and not retried.
-                cacheUnsavedTrainings.Clear();
+                List<KeyValuePair<string, int>> deletedSnapshot;
+                lock (stateLock)
+                {
+                    deletedSnapshot = cacheDeletedTrainings.ToList();
+                }
 
-                foreach (var deleted in cacheDeletedTrainings.ToList())
+                foreach (var deleted in deletedSnapshot)
                 {
                     string trainingId = deleted.Key;
 
@@ -335,16 +366,17 @@ namespace Once.CoachBoard.DAL.Repositories
                         // The move goes through the same per-path gate as the writes.
                         await WriteThroughGate<bool>(filePath, gatedPath =>
                         {
-                            // File.Move without overwrite throws if the trash already holds this
-                            // id; the exception ends the whole Save and cacheDeletedTrainings is
-                            // then not cleared.
-                            File.Move(gatedPath, filenameTrash);
+                            // An older copy of this id already in the trash is replaced.
+                            File.Move(gatedPath, filenameTrash, true);
                             return true;
                         });
                     }
                 }
 
-                cacheDeletedTrainings.Clear();
+                lock (stateLock)
+                {
+                    cacheDeletedTrainings.Clear();
+                }
             }
             catch (Exception ex)
             {
@@ -357,8 +389,8 @@ namespace Once.CoachBoard.DAL.Repositories
         {
             log("LoadTraining\n");
             log($"-filepath: {filepath}\n");
-            // wait until the file is no longer locked by another writer
-            while (IsFileLocked(filepath))
+            // wait a few times while the file is locked by another writer
+            for (int waits = 0; waits < MaxFileLockWaits && IsFileLocked(filepath); waits++)
             {
                 Thread.Sleep(100);
             }
