@@ -88,7 +88,7 @@ public class DashedRectangleSymbol : DrawingSymbol, IDrawingSymbol
     /// </summary>
     public override bool ContainsPoint(SKPoint point, bool useBoundingBoxOnly = false)
     {
-        SKPoint newPoint = ConvertToAbsolutePoint(point);
+        SKPoint newPoint = TransformationMatrix.MapPoint(ConvertToAbsolutePoint(point));
         var pathToCheck = OutlinePath?.Count > 0 ? OutlinePath[0] : null;
         if (pathToCheck == null)
         {
@@ -100,8 +100,8 @@ public class DashedRectangleSymbol : DrawingSymbol, IDrawingSymbol
         {
             var lastPoint = i < points.Length - 1 ? i + 1 : 0;
             var distanceToLine = points.Length > 1 ?
-                    DistanceFromPointToLine(points[i], points[lastPoint], ConvertToAbsolutePoint(point)) :
-                    DistanceFromPointToLine(points[i], new SKPoint(points[i].X - 1, points[i].Y - 1), ConvertToAbsolutePoint(point));
+                    DistanceFromPointToLine(points[i], points[lastPoint], newPoint) :
+                    DistanceFromPointToLine(points[i], new SKPoint(points[i].X - 1, points[i].Y - 1), newPoint);
             if (distanceToLine < Thickness)
             {
                 return true;
