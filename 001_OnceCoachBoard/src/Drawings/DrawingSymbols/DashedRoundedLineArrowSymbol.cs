@@ -378,8 +378,8 @@ public class DashedRoundedLineArrowSymbol : DrawingSymbol, IDrawingSymbol
             SelectedOutlinePath.Op(path2, SKPathOp.Difference, SelectedOutlinePath);
 
 
-            // Draw main line
-            DrawWithShadow(canvas, OutlinePath, pointPaint, Thickness / safeRadius, shadowOpacity, ShadowColor);
+            // Draw arrowhead and main line
+            DrawWithShadow(canvas, path2, pointPaint, Thickness / safeRadius, shadowOpacity, ShadowColor);
             DrawWithShadow(canvas, OutlinePath, outlinePaint, Thickness / safeRadius, shadowOpacity, ShadowColor);
         }
     }
