@@ -21,7 +21,7 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
         }
         public string Description { get; set; }
         /// <summary>
-        /// Two properties count as equal when their combined hash codes match.
+        /// Two properties count as equal when their name, type, value and description match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -30,10 +30,10 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
                 return false;
             }
 
-            var hashFirstProperty = this.GetHashCode();
-            var hashSecondProperty = otherProperty.GetHashCode();
-
-            return hashFirstProperty == hashSecondProperty;
+            return string.Equals(Name, otherProperty.Name) &&
+                Equals(Type, otherProperty.Type) &&
+                Equals(Value, otherProperty.Value) &&
+                string.Equals(Description, otherProperty.Description);
         }
 
         /// <summary>
