@@ -223,7 +223,7 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
                 icon.Height / 2
             );
             // Same size as the icon, so corners rotated past the original bounds are cut off.
-            var rotatedBitmap = new SKBitmap(icon.Width, icon.Height);
+            using var rotatedBitmap = new SKBitmap(icon.Width, icon.Height);
 
             using (SKCanvas c = new SKCanvas(rotatedBitmap))
             {
