@@ -334,8 +334,8 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
       {
          for (int i = 0; i < Centers.Count; i++)
          {
-            // Missing children are only filled while a view model exists; without one,
-            // PlayerNames[i] below needs lists that were already complete.
+            // Missing children are only filled while a view model exists; names and numbers
+            // beyond the end of their lists are skipped below.
             if (Children.Count - 1 < i)
             {
                var childSymbol = new PlayerSymbol();
@@ -395,11 +395,11 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
             playerSymbol.Color = PlayerDesign == "PlayerWithOnlyNumberAndCircleShineTransparentBackground" ? SKColors.Transparent : Color;
             playerSymbol.FillColor = PlayerDesign == "PlayerWithOnlyNumberAndCircleShineTransparentBackground" ? SKColors.Transparent : BackgroundColor;
             playerSymbol.Position = Centers[i];
-            playerSymbol.Text = PlayerNames[i];
+            if (PlayerNames != null && PlayerNames.Count > i) playerSymbol.Text = PlayerNames[i];
             playerSymbol.FontSize = FontSize;
             playerSymbol.PlayerDesign = PlayerDesign;
             playerSymbol.Pulsate = Pulsate;
-            playerSymbol.PlayerNumber = PlayerNumbers[i];
+            if (PlayerNumbers != null && PlayerNumbers.Count > i) playerSymbol.PlayerNumber = PlayerNumbers[i];
 
             // This sets the formation's own Radius (Size) on every pass, not the child's. The
             // value depends only on the design.
