@@ -1117,7 +1117,7 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
                 Color = Color == new SKColor(31, 95, 255, 255) ||
                 Color == new SKColor(0, 112, 192, 255) ? SKColors.Blue.WithAlpha((byte)(255 - ((215) * (PulseRadius / maxPulseRadius)))) :
                 Color.WithAlpha((byte)(255 - ((215) * (PulseRadius / maxPulseRadius)))),
-                Style = SKPaintStyle.StrokeAndFill,
+                Style = PlayerDesign == "PlayerWithOnlyNumberAndCircleShineTransparentBackground" ? SKPaintStyle.Stroke : SKPaintStyle.StrokeAndFill,
                 StrokeWidth = 2.0f // Set the border width
             };
 
@@ -1135,7 +1135,9 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
 
         private void DrawAnimation(SKCanvas canvas)
         {
-            var animationFrame = AnimationFrame;
+            // The renderers advance the base frame (SetAnimationFrame, wrapping at 120); the
+            // private AnimationFrame of this class is never set.
+            var animationFrame = base.AnimationFrame;
             // The animation works in coordinates mapped through the inverted total matrix,
             // matching the other shapes.
             var darkerColorAvalonia = new Avalonia.Media.Color(255, (byte)(Color.Red * 0.5f), (byte)(Color.Green * 0.5f), (byte)(Color.Blue * 0.5f));
