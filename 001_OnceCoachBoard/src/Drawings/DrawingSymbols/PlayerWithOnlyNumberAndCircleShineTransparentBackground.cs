@@ -299,7 +299,7 @@ public class PlayerWithOnlyNumberAndCircleShineTransparentBackgroundSymbol : Dra
         {
             IsAntialias = true,
             Color = (Color == new SKColor(0x1f, 0x5f, 0xff, 0xff) || Color == new SKColor(0x00, 0x70, 0xc0, 0xff))? SKColors.Blue.WithAlpha((byte)(255 - 215 * (this.PulseRadius / maxPulseRadius))): Color.WithAlpha((byte)(255 - 215 * (this.PulseRadius / maxPulseRadius))),
-            Style = SKPaintStyle.StrokeAndFill,
+            Style = SKPaintStyle.Stroke,
             StrokeWidth = 2
         };
 
