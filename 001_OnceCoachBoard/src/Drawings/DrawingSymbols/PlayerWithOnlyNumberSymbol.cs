@@ -208,7 +208,7 @@ public class PlayerWithOnlyNumberSymbol : DrawingSymbol, IDrawingSymbol
         {
             IsAntialias = true,
             Color = Color,
-            Style = SKPaintStyle.Stroke,
+            Style = SKPaintStyle.Fill,
             Shader = SKShader.CreateLinearGradient(new SKPoint(TransformationPosition.X, TransformationPosition.Y - halfWidth),
                new SKPoint(TransformationPosition.X, TransformationPosition.Y + halfWidth),
                new[] { Color, new SKColor(bodyColor.R, bodyColor.G, bodyColor.B, bodyColor.A) }, null, SKShaderTileMode.Clamp)
