@@ -265,7 +265,7 @@ public class TextSymbol : TextBaseSymbol
         // The rotation is applied only for positive angles; negative values are drawn unrotated.
         if (Rotation > 0)
         {
-            canvas.Restore();
+            canvas.Save();
             canvas.RotateDegrees((float)Rotation, AbsolutePosition.X, AbsolutePosition.Y);
         }
 
