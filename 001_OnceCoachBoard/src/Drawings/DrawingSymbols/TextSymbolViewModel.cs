@@ -66,9 +66,13 @@ public class TextSymbolViewModel : DrawingSymbolViewModelBase
     }
     public double LineSpacing
     {
-        // A missing value reads as the type default; zero spacing makes CalculateTextSize's line
-        // height zero.
-        get { return this.Element.GetValueOrDefault<double>(nameof(this.LineSpacing)); }
+        // A missing value falls back to single spacing (1.0).
+        get
+        {
+            if (this.Element.Properties.ContainsKey(nameof(this.LineSpacing)))
+                return this.Element.GetValueOrDefault<double>(nameof(this.LineSpacing));
+            return 1.0;
+        }
         set { this.Element.SetValue<double>(nameof(this.LineSpacing), value); }
     }
     public string TextAlignment
