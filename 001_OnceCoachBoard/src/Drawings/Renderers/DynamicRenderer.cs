@@ -177,13 +177,13 @@ public class DynamicRenderer
                     // A zero-length frame gives t = 0, which avoids dividing by zero. For example,
                     // 1.5 s into a 3 s frame gives t = 0.5.
                     double t = duration > 0 ? videoTime / duration : 0.0;
-                    // A failed copy returns null here, and the null-reference checks that follow
-                    // do not cover that case.
+                    // A failed copy returns null here, in which case the symbol is drawn from its
+                    // own state.
                     symbolNow = MakeInterpolatedSymbol(
                         symbolNow,
                         symbolNext,
                         t,
-                        surfaceAspect);
+                        surfaceAspect) ?? symbolNow;
                 }
             }
             else if (boardViewModel != null && symbolNow.IsPlayerSymbol)
@@ -309,7 +309,8 @@ public class DynamicRenderer
 
         using (var paint = new SKPaint { IsAntialias = true, FilterQuality = SKFilterQuality.High })
         {
-            fitCanvas.DrawBitmap(baseFieldBitmap, fieldRect, paint);
+            if (baseFieldBitmap != null)
+                fitCanvas.DrawBitmap(baseFieldBitmap, fieldRect, paint);
         }
 
         var lineColor = FieldRenderer.PickLineColor(baseFieldBitmap);
