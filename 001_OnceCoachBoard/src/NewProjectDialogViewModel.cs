@@ -1061,8 +1061,9 @@ namespace Once.CoachBoard
             training.Title = Title;
             training.TrainingObjectives = TrainingObjectives;
 
-            // CreationDate is overwritten on every save, edits included.
-            training.CreationDate = DateTime.Now;
+            // CreationDate is set only when a new training is created.
+            if (TrainingViewModel?.Training == null)
+                training.CreationDate = DateTime.Now;
             training.ModifiedDate = DateTime.Now;
 
             // content
