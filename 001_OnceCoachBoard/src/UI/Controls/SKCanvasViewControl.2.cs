@@ -248,9 +248,9 @@ public partial class SKCanvasViewControl : UserControl, IDrawingTarget
                 EditElementsList.Add(elements);
             }
         }
-        else
+        else if (SelectedDrawingSymbols.Count == 1)
         {
-            EditElements = CreateEditElement(symbol);
+            EditElements = CreateEditElement(SelectedDrawingSymbols[0]);
             if (EditElements.Count > 0)
             {
                 EditElements[0].DrawingTarget = this;
