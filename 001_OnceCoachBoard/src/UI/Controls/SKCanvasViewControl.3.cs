@@ -584,7 +584,7 @@ public partial class SKCanvasViewControl : UserControl, IDrawingTarget
 
     private void PerformWheelResize(float delta)
     {
-        if (!_selectionSnapshot.Any())
+        if (delta == 0f || !_selectionSnapshot.Any())
         {
             return;
         }
