@@ -279,8 +279,14 @@ public class ToggleButtonControl : UserControl
 		}
 		private void Command_CanExecuteChanged(object? sender, EventArgs e)
 		{
-			if (Command != null)
+			if (Command != null) {
 				IsEnabled = Command.CanExecute(CommandParameter);
+				if (!IsEnabled && !string.IsNullOrEmpty(DisabledImage)) {
+					Image.Source = DisabledImage;
+				} else if (IsEnabled && !string.IsNullOrEmpty(DisabledImage) && Image.Source == DisabledImage) {
+					Image.Source = IsChecked ? CheckedImage : UncheckedImage;
+				}
+			}
 
 		}
 
