@@ -116,9 +116,8 @@ namespace Once.CoachBoard.UI.Controls
 			}
 			tooltipPopup.Children.Add(visibleContainer);
 			Content = tooltipPopup;
-			// Reads TooltipText once, while it is still at its default; later changes to
-			// TooltipText do not update the tip.
-			ToolTip.SetTip(this, TooltipText);
+			// Follows TooltipText, so later changes to TooltipText update the tip.
+			this.Bind(ToolTip.TipProperty, this.GetObservable(TooltipTextProperty));
 		}
 
         protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change)
@@ -196,8 +195,7 @@ namespace Once.CoachBoard.UI.Controls
 			if (pointerPoint.Position.X > Bounds.Width || pointerPoint.Position.Y > Bounds.Height) {
 				return;
 			}
-			// With the one-way default binding, this local set does not reach the source and
-			// replaces the binding value.
+			// With the two-way default binding, this set is written back to the source.
 			IsChecked = !IsChecked;
         }
 
@@ -299,7 +297,7 @@ namespace Once.CoachBoard.UI.Controls
 		/// of the button.
 		/// </summary>
 		public static readonly StyledProperty<bool> IsCheckedProperty =
-			AvaloniaProperty.Register<ToolbarToggleButton, bool>("IsChecked", false, defaultBindingMode: Avalonia.Data.BindingMode.OneWay);
+			AvaloniaProperty.Register<ToolbarToggleButton, bool>("IsChecked", false, defaultBindingMode: Avalonia.Data.BindingMode.TwoWay);
 
 		public static readonly StyledProperty<string> UncheckedImageProperty =
 			AvaloniaProperty.Register<ToolbarToggleButton, string>("UncheckedImage", null);
