@@ -200,15 +200,13 @@ public abstract class DialogBase : UserControl
 
             var mousePos = e.GetPosition(parent);
             bool isMousePointerOutOfBounds = mousePos.X < 0 || mousePos.X > parent.Bounds.Width || mousePos.Y < 0 || mousePos.Y > parent.Bounds.Height;
-            // A 30-unit tolerance lets small overshoot be clamped below. Going beyond it, or
-            // moving the pointer outside the parent, hands the drag to OnDragDetachRequested and
-            // leaves the transform as it is.
+            // Going more than 30 units past an edge, or moving the pointer outside the parent,
+            // calls OnDragDetachRequested; the clamp below still pulls the dialog back inside.
             bool isControlOutOfBounds = transformedBounds.X < -30 || transformedBounds.Right > parent.Bounds.Width + 30 || transformedBounds.Y < -30 ||transformedBounds.Bottom > parent.Bounds.Height + 30;
 
             if (isMousePointerOutOfBounds || isControlOutOfBounds)
             {
                 OnDragDetachRequested();
-                return;
             }
 
             // Pushes the dialog back inside the parent. The left and top edges win over right and
@@ -232,7 +230,7 @@ public abstract class DialogBase : UserControl
     }
 
     /// <summary>
-    /// Hook for subclasses; the base does nothing, so the drag simply stops clamping for that move.
+    /// Hook for subclasses; the base does nothing, and the move is still clamped inside the parent.
     /// </summary>
     protected virtual void OnDragDetachRequested()
     {
