@@ -1113,7 +1113,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
             if (PlayerDesign != "PlayerWithOnlyText" && !SelectedDrawingSymbol.AbsoluteSize.IsEmpty)
                 EditAreaWidth = SelectedDrawingSymbol.AbsoluteSize.X;
             else
-                EditAreaWidth = SelectedDrawingSymbol.ConvertToAbsolutePoint(new SKPoint(0.036f,0.036f * CurrentSymbol.DrawingSymbol.GetCanvasAspectRatio())).X;
+                EditAreaWidth = SelectedDrawingSymbol.ConvertToAbsolutePoint(new SKPoint(0.036f,0.036f * SelectedDrawingSymbol.GetCanvasAspectRatio())).X;
             // For example, a centre of (300,200) with width 40 and height 30 puts the area's left
             // at 248 and its top at 180.
             Canvas.SetLeft(EditArea, top.X - (1.3f * EditAreaWidth));
