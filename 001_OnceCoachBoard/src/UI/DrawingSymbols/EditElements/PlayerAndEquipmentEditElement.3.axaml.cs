@@ -330,9 +330,9 @@ public partial class PlayerAndEquipmentEditElement : DrawingSymbolEditElement
         cornerElement.OutlinePath.Close();
 
         cornerRectPath.AddRect(cornerRect);
-        // Op returns a new path. Assigning it to the parameter does not change the caller's path,
-        // so the frame outline keeps its full rectangle.
-        boundingPath = boundingPath.Op(cornerRectPath, SKPathOp.Difference);
+        // The difference is written into boundingPath itself, so the frame outline loses the
+        // corner squares.
+        boundingPath.Op(cornerRectPath, SKPathOp.Difference, boundingPath);
     }
     /// <summary>
     /// Resizes a frame by moving one corner while the opposite corner (staticPoint) stays fixed.
@@ -377,7 +377,7 @@ public partial class PlayerAndEquipmentEditElement : DrawingSymbolEditElement
 
     public virtual void UpdatePosition(DrawingSymbolEditElement editelement)
     {
-        var aspectRatio = DrawingSymbol.AspectRatio;
+        var aspectRatio = editelement.DrawingSymbol.AspectRatio;
         var aspectRatioLocked = DrawingSymbol is ImageSymbol imageSymbol
            ? imageSymbol.LockedAspectRatio == (double)LockedAspectRatio.UnLocked
            : DrawingSymbol.AspectRatioLocked;
@@ -439,10 +439,10 @@ public partial class PlayerAndEquipmentEditElement : DrawingSymbolEditElement
 
 
         // Size is applied before position.
-        UpdateDrawingSymbolSize(DrawingSymbol, size);
-        UpdateDrawingSymbolPosition(DrawingSymbol, position);
+        UpdateDrawingSymbolSize(editelement.DrawingSymbol, size);
+        UpdateDrawingSymbolPosition(editelement.DrawingSymbol, position);
 
-        DrawingSymbol.Refresh();
+        editelement.DrawingSymbol.Refresh();
 
         var boundingBox = boundingList[0];
         if (boundingBox != null) { SetBoundingBoxOutlinePath(ref boundingBox, boundingList); }
@@ -543,10 +543,10 @@ public partial class PlayerAndEquipmentEditElement : DrawingSymbolEditElement
 
     private void UpdateDrawingSymbolPosition(DrawingSymbol drawingSymbol, SKPoint absolutePosition)
     {
-        // Values above 1 on both axes are treated as absolute canvas units and converted to
+        // Values above 1 on either axis are treated as absolute canvas units and converted to
         // relative ones. Anything else is stored as it is, on the assumption that it is already
         // relative.
-        drawingSymbol.Position = absolutePosition.X > 1 && absolutePosition.Y > 1 ? drawingSymbol.ConvertToRelativePoint(absolutePosition) : new SKPoint(absolutePosition.X, absolutePosition.Y);
+        drawingSymbol.Position = absolutePosition.X > 1 || absolutePosition.Y > 1 ? drawingSymbol.ConvertToRelativePoint(absolutePosition) : new SKPoint(absolutePosition.X, absolutePosition.Y);
     }
     private void UpdateDrawingSymbolSize(DrawingSymbol drawingSymbol, SKPoint absoluteSize)
     {
