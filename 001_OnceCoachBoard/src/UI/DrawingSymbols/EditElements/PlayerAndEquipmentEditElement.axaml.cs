@@ -155,9 +155,9 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 			{
 				if (SelectedEditElement is null) return;
 				var cv = getClampedValueForEditElement(SelectedEditElement, value);
-				// Empty from the clamp means no legal position, so this pointer move is dropped
+				// NaN from the clamp means no legal position, so this pointer move is dropped
 				// entirely.
-				if (cv == SKPoint.Empty) return;
+				if (float.IsNaN(cv.X) || float.IsNaN(cv.Y)) return;
 
 				// Dragging the symbol body with a selection moves every selected symbol together.
 				// Each new position is computed from its position at drag start plus the total
@@ -329,18 +329,18 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 					break;
 			}
 
-			// An inverted range has no valid position. SKPoint.Empty is returned as a "reject"
+			// An inverted range has no valid position. A NaN point is returned as a "reject"
 			// marker that the PointerPosition setter checks for.
 			if (minX > maxX)
 			{
 				Trace.WriteLine($"minX > maxX: {editElement.EditIndex.ToString()} min {minX} max {maxX}");
-				return SKPoint.Empty;
+				return new SKPoint(float.NaN, float.NaN);
 			}
 
 			if (minY > maxY)
 			{
 				Trace.WriteLine($"minY > maxY: {editElement.EditIndex.ToString()} min {minY} max {maxY}");
-				return SKPoint.Empty;
+				return new SKPoint(float.NaN, float.NaN);
 			}
 
 			return new SKPoint(Math.Clamp(value.X, minX, maxX), Math.Clamp(value.Y, minY, maxY));
