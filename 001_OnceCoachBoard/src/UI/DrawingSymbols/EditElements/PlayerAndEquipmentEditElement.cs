@@ -203,11 +203,12 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 
             if (activeTextBox != null && activeTextBox.Text != null)
             {
-                // The active box's text is always stored as PlayerNumber, even when the text box
-                // has focus.
-                if (DrawingSymbol.GetType().GetProperty("PlayerNumber")?.GetValue(DrawingSymbol)?.ToString() != activeTextBox.Text)
+                // The number box, and the text box of designs that carry the number in it, store
+                // PlayerNumber; any other text box stores Text.
+                string targetProperty = activeTextBox != EditArea.FindControl<TextBox>("txtEditNumber") && !CarriesNumberInTextBox ? "Text" : "PlayerNumber";
+                if (DrawingSymbol.GetType().GetProperty(targetProperty)?.GetValue(DrawingSymbol)?.ToString() != activeTextBox.Text)
                 {
-                    DrawingSymbol.GetType().GetProperty("PlayerNumber").SetValue(DrawingSymbol, activeTextBox.Text);
+                    DrawingSymbol.GetType().GetProperty(targetProperty).SetValue(DrawingSymbol, activeTextBox.Text);
                 }
             }
 
