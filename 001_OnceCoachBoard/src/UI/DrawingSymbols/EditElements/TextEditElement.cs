@@ -1099,9 +1099,9 @@ public class TextEditElement : DrawingSymbolEditElement
 
             var cValue = getClampedValueForEditElement(this.SelectedEditElement, value);
 
-            // The clamp returns SKPoint.Empty when no valid range exists, so the move is dropped
+            // The clamp returns a NaN point when no valid range exists, so the move is dropped
             // rather than collapsing the box.
-            if (cValue == SKPoint.Empty)
+            if (float.IsNaN(cValue.X) || float.IsNaN(cValue.Y))
             {
                 return;
             }
@@ -1281,18 +1281,18 @@ public class TextEditElement : DrawingSymbolEditElement
             }
 
             // An empty range means the handles are already too close for a valid position.
-            // SKPoint.Empty is returned as a "skip this move" sentinel, which the PointerPosition
+            // A NaN point is returned as a "skip this move" sentinel, which the PointerPosition
             // setter checks for.
             if (minX > maxX)
             {
                 Trace.WriteLine($"minX > maxX: {editElement.EditIndex.ToString()} min {minX} max {maxX}");
-                return SKPoint.Empty;
+                return new SKPoint(float.NaN, float.NaN);
             }
 
             if (minY > maxY)
             {
                 Trace.WriteLine($"minY > maxY: {editElement.EditIndex.ToString()} min {minY} max {maxY}");
-                return SKPoint.Empty;
+                return new SKPoint(float.NaN, float.NaN);
             }
 
             var point = new SKPoint(Math.Clamp(value.X, minX, maxX), Math.Clamp(value.Y, minY, maxY));
@@ -2075,9 +2075,9 @@ public class TextEditElement : DrawingSymbolEditElement
 
         cornerPathToSubtract.AddRect(rect);
 
-        // Op returns a new path that is assigned only to the local parameter. The caller's
-        // OutlinePath keeps the full rectangle.
-        boundingPath = boundingPath.Op(cornerPathToSubtract, SKPathOp.Difference);
+        // The difference is written into boundingPath itself, so the frame outline loses the
+        // corner squares.
+        boundingPath.Op(cornerPathToSubtract, SKPathOp.Difference, boundingPath);
     }
 
     private enum CornerType
@@ -2541,12 +2541,12 @@ public class TextEditElement : DrawingSymbolEditElement
     }
 
     /// <summary>
-    /// Values at or below 1 in either axis are treated as already relative and stored as-is. Larger
-    /// values are converted from absolute canvas coordinates.
+    /// Values at or below 1 on both axes are treated as already relative and stored as-is. A larger
+    /// value on either axis is converted from absolute canvas coordinates.
     /// </summary>
     private void UpdateDrawingSymbolPosition(DrawingSymbol drawingSymbol, SKPoint absolutePosition)
     {
-        drawingSymbol.Position = (absolutePosition.X > 1 && absolutePosition.Y > 1)
+        drawingSymbol.Position = (absolutePosition.X > 1 || absolutePosition.Y > 1)
                                     ? drawingSymbol.ConvertToRelativePoint(absolutePosition)
                                     : new SKPoint(absolutePosition.X, absolutePosition.Y);
     }
@@ -2751,7 +2751,8 @@ public class TextEditElement : DrawingSymbolEditElement
     /// </summary>
     public virtual void UpdatePosition(DrawingSymbolEditElement editelement)
     {
-        var aspectRatio = DrawingSymbol.AspectRatio;
+        var symbol = editelement.DrawingSymbol ?? DrawingSymbol;
+        var aspectRatio = symbol.AspectRatio;
 
         var editElementList = EditElementsList.FirstOrDefault(list => list[0].DrawingSymbol == editelement.DrawingSymbol) ?? this.EditElements;
         var newUpLeftPoint = editElementList[1];
@@ -2802,9 +2803,9 @@ public class TextEditElement : DrawingSymbolEditElement
         // absolute differences, so a flipped corner still gives a positive size.
         var newPosition = new SKPoint((newUpLeftPoint.Position.X + newUpRightPoint.Position.X) / 2, (newUpLeftPoint.Position.Y + newDownLeftPoint.Position.Y) / 2);
         var newAbsoluteSize = new SKPoint(Math.Abs(newUpRightPoint.Position.X - newUpLeftPoint.Position.X), Math.Abs(newDownLeftPoint.Position.Y - newUpLeftPoint.Position.Y));
-        UpdateDrawingSymbolSize(DrawingSymbol, newAbsoluteSize);
-        UpdateDrawingSymbolPosition(DrawingSymbol, newPosition);
-        DrawingSymbol?.Refresh();
+        UpdateDrawingSymbolSize(symbol, newAbsoluteSize);
+        UpdateDrawingSymbolPosition(symbol, newPosition);
+        symbol?.Refresh();
         var outlinePath = editElementList[0];
         if (outlinePath != null)
         {
@@ -2816,7 +2817,7 @@ public class TextEditElement : DrawingSymbolEditElement
 
         // Head size is copied only while the symbol has positive size, so a zero-size symbol does
         // not shrink the hit area to nothing.
-        if (DrawingSymbol.Width > 0 && DrawingSymbol.Height > 0)
+        if (symbol.Width > 0 && symbol.Height > 0)
         {
             editElementList[0].Width = newAbsoluteSize.X;
             editElementList[0].Height = newAbsoluteSize.Y;
