@@ -64,9 +64,9 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
             }
 
             SKPoint clampedValue = getClampedValueForEditElement(SelectedEditElement, value);
-            // An empty range from the clamp is reported as SKPoint.Empty; for image symbols the
-            // move is then dropped entirely.
-            if (clampedValue == SKPoint.Empty && isImageSymbolSelected)
+            // An empty range from the clamp is reported as a NaN point; the move is then
+            // dropped entirely.
+            if (float.IsNaN(clampedValue.X) || float.IsNaN(clampedValue.Y))
             {
                 return;
             }
@@ -77,7 +77,7 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
             {
                 // New positions come from the snapshot taken at press plus the total delta, not
                 // from the previous move, so repeated moves do not accumulate error.
-                SKPoint delta = clampedValue - dragStartPoint;
+                SKPoint delta = clampedValue - (dragStartPoint - pointPositionDifference);
 
                 var validTransforms = new List<(DrawingSymbol Symbol, SKPoint NewAbsolutePosition, SKPoint NewRelativePosition)>(initialSymbolPositions.Count);
                 // Every target is computed and checked first. If any value is not finite, nothing
@@ -815,7 +815,7 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
     /// two handle widths from the adjacent corners, and its far edge stays limitOffset short of the
     /// opposite canvas edge. For example, with canvas width 1000, the upper-right corner at 500 and
     /// a handle width of 8, the upper-left X is limited to [0, 484]; with upper-right at 1000 the
-    /// bound 984 is lowered to 940. When a range comes out empty, SKPoint.Empty is returned instead
+    /// bound 984 is lowered to 940. When a range comes out empty, a NaN point is returned instead
     /// of a point.
     /// </summary>
     private SKPoint getClampedValueForEditElement(DrawingSymbolEditElement editElement, SKPoint value)
@@ -909,13 +909,13 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
         if (minX > maxX)
         {
             Trace.WriteLine($"minX > maxX: {editElement.EditIndex.ToString()} min {minX} max {maxX}");
-            return SKPoint.Empty;
+            return new SKPoint(float.NaN, float.NaN);
         }
 
         if (minY > maxY)
         {
             Trace.WriteLine($"minY > maxY: {editElement.EditIndex.ToString()} min {minY} max {maxY}");
-            return SKPoint.Empty;
+            return new SKPoint(float.NaN, float.NaN);
         }
 
 
@@ -1017,9 +1017,9 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
         SKPoint newOrigo = new((upperLeft.Position.X + upperRight.Position.X) / 2f, (upperLeft.Position.Y + bottomLeft.Position.Y) / 2f);
         SKPoint newSize = new(Math.Abs(upperRight.Position.X - upperLeft.Position.X), Math.Abs(bottomLeft.Position.Y - upperLeft.Position.Y));
 
-        UpdateDrawingSymbolSize(DrawingSymbol, newSize);
-        UpdateDrawingSymbolPosition(DrawingSymbol, newOrigo);
-        DrawingSymbol.Refresh();
+        UpdateDrawingSymbolSize(editelement.DrawingSymbol, newSize);
+        UpdateDrawingSymbolPosition(editelement.DrawingSymbol, newOrigo);
+        editelement.DrawingSymbol.Refresh();
 
         DrawingSymbolEditElement? outlinePathSource = group[(int)BoundingBoxPoints.Center];
         if (outlinePathSource != null)
@@ -1134,7 +1134,7 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
         cornerElement.OutlinePath.Close();
 
         cornerPath.AddRect(rect);
-        boundingPath = boundingPath.Op(cornerPath, SKPathOp.Difference);
+        boundingPath.Op(cornerPath, SKPathOp.Difference, boundingPath);
     }
 
     /// <summary>
