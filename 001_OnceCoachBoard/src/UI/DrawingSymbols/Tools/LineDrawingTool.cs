@@ -1055,7 +1055,7 @@ public class LineDrawingTool : DrawingTool
     /// <summary>
     /// Places the handle of a curved line a fixed 0.1 to one side of the chord, measured along the
     /// perpendicular. Example: start (0.2, 0.5) and end (0.6, 0.5) give an angle of about -π/2, so
-    /// cos ≈ 0 and sin ≈ -1. That yields centerX = 0.4 and centerY = 1.0 / 2.8 - 0.1 ≈ 0.257. The
+    /// cos ≈ 0 and sin ≈ -1. That yields centerX = 0.4 and centerY = 1.0 / 2 - 0.1 ≈ 0.4. The
     /// result is clamped so X stays within 0..1 and Y is never below 0.
     /// </summary>
     private SKPoint CalculateCenterPoint(SKPoint startPoint, SKPoint endPoint)
@@ -1067,7 +1067,7 @@ public class LineDrawingTool : DrawingTool
 
         // A chord drawn right to left has its perpendicular pointing the opposite way, so the sign
         // is flipped to keep the handle on the same screen side. Example: start (0.6, 0.5) and end
-        // (0.2, 0.5) give angle ≈ π/2 and sin ≈ 1. With h = -0.1, centerY is again ≈ 0.257, the
+        // (0.2, 0.5) give angle ≈ π/2 and sin ≈ 1. With h = -0.1, centerY is again ≈ 0.4, the
         // same as when drawing left to right.
         if (endPoint.X < startPoint.X)
         {
@@ -1079,9 +1079,9 @@ public class LineDrawingTool : DrawingTool
         // 1.57075 is subtracted from the chord direction to turn it by roughly a quarter turn, so
         // cos and sin of the result point across the chord rather than along it.
         var centerX = (startPoint.X + endPoint.X) / 2f + h * Math.Cos(angle);
-        // Y divides the summed coordinates by 2.8, not 2. For points at equal height y, the base
-        // value is therefore y * 2 / 2.8 before the offset is added. Example: y = 0.5 gives 0.357.
-        var centerY = (startPoint.Y + endPoint.Y) / 2.8f + h * Math.Sin(angle);
+        // Y divides the summed coordinates by 2, like X. For points at equal height y, the base
+        // value is therefore y before the offset is added. Example: y = 0.5 gives 0.5.
+        var centerY = (startPoint.Y + endPoint.Y) / 2f + h * Math.Sin(angle);
         // The difference of a coordinate with itself is always 0, so any negative X becomes 0. The
         // handle is pinned to the left edge rather than left off the board.
         if (centerX < 0)
