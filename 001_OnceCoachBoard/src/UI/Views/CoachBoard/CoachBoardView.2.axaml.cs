@@ -137,9 +137,9 @@ public partial class CoachBoardView : UserControl
             Spacing = 1,
             Background = SeparatorBrush
         });
-        // The final true turns on recycling, so a built control can be reused for another frame.
+        // The final false turns off recycling, so each frame gets its own built control.
         // CreateFrameTemplate binds every value straight to its frame.
-        thumbnailList.ItemTemplate = new FuncDataTemplate<DBCoachBoard>((DBCoachBoard frame, INameScope _) => CreateFrameTemplate(frame), true);
+        thumbnailList.ItemTemplate = new FuncDataTemplate<DBCoachBoard>((DBCoachBoard frame, INameScope _) => CreateFrameTemplate(frame), false);
         frameScrollViewer.Content = thumbnailList;
 
         ApplyThinFrameScrollbarStyle(frameScrollViewer);
