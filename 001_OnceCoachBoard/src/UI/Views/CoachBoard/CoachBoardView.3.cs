@@ -547,17 +547,16 @@ public partial class CoachBoardView : UserControl
 
     private void TxtDuration_KeyDown(object sender, KeyEventArgs e)
     {
-        e.Handled = IsTextAllowed(e.Key.ToString());
+        e.Handled = e.KeySymbol is { Length: > 0 } symbol && !char.IsControl(symbol[0]) && !IsTextAllowed(symbol);
     }
 
     private void TxtDuration_KeyUp(object sender, KeyEventArgs e)
     {
-        e.Handled = IsTextAllowed(e.Key.ToString());
+        e.Handled = e.KeySymbol is { Length: > 0 } symbol && !char.IsControl(symbol[0]) && !IsTextAllowed(symbol);
     }
 
     /// <summary>
-    /// Checks the key name, not typed text. Digit keys are named like "D1", so only names matching
-    /// the pattern, such as an empty string, match.
+    /// Checks the text a key types. Only digits with an optional decimal point match.
     /// </summary>
     private static bool IsTextAllowed(string text)
     {
