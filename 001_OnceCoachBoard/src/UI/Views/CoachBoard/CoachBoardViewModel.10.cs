@@ -80,9 +80,9 @@ public partial class CoachBoardViewModel : ViewModelBase
 
     public void ExportToPng()
     {
-        // This posts to the UI thread so the save dialog and rendering run there. The async lambda
-        // is not awaited, so any exceptions are not seen by the caller.
-        Dispatcher.UIThread.Post(async () => { await ExportToPngAsync(); });
+        // This posts to the UI thread so the save dialog and rendering run there. A failure is
+        // shown by RunExportSafelyAsync, not seen by the caller.
+        Dispatcher.UIThread.Post(async () => { await RunExportSafelyAsync(ExportToPngAsync); });
     }
 
     public async Task ExportToPngAsync()
@@ -102,7 +102,7 @@ public partial class CoachBoardViewModel : ViewModelBase
 
     public void ExportToJPEG(string _ = null)
     {
-        Dispatcher.UIThread.Post(async () => { await ExportToJpegAsync(); });
+        Dispatcher.UIThread.Post(async () => { await RunExportSafelyAsync(ExportToJpegAsync); });
     }
 
     public async Task ExportToJpegAsync()
@@ -250,8 +250,7 @@ public partial class CoachBoardViewModel : ViewModelBase
 
             // Players, space, duration and intensity share one row. Each one present moves the
             // next column right by width / 4, so absent fields leave no gap. The value baseline is
-            // 1.1 times the header baseline, so it drifts further below the header the lower the
-            // row sits.
+            // one line step (0.4) below the header baseline.
             if (hasPlayers || hasSpace || hasDuration || hasIntensity)
             {
                 var dx = 0;
@@ -266,9 +265,9 @@ public partial class CoachBoardViewModel : ViewModelBase
                     {
                         detailsCanvas.DrawText(Labels.GetLabel("NewTrainingDialog_Players"), offsetX + dx, offsetY * lineOffRatio, textPaintDetailsTitle);
                     }
-                    // The value baseline is 10 % further down than the header. For example, a
-                    // header at ratio 3.0 gives 120 px, and the value goes to 132 px.
-                    detailsCanvas.DrawText(training.Players, offsetX + dx, offsetY * lineOffRatio * 1.1F, textPaint);
+                    // The value baseline is one line step further down than the header. For example, a
+                    // header at ratio 3.0 gives 120 px, and the value goes to 136 px.
+                    detailsCanvas.DrawText(training.Players, offsetX + dx, offsetY * (lineOffRatio + 0.4F), textPaint);
                     dx += width / 4;
                 }
 
@@ -282,7 +281,7 @@ public partial class CoachBoardViewModel : ViewModelBase
                     {
                         detailsCanvas.DrawText(Labels.GetLabel("NewTrainingDialog_Space"), offsetX + dx, offsetY * lineOffRatio, textPaintDetailsTitle);
                     }
-                    detailsCanvas.DrawText(training.Space, offsetX + dx, offsetY * lineOffRatio * 1.1F, textPaint);
+                    detailsCanvas.DrawText(training.Space, offsetX + dx, offsetY * (lineOffRatio + 0.4F), textPaint);
                     dx += width / 4;
                 }
 
@@ -296,7 +295,7 @@ public partial class CoachBoardViewModel : ViewModelBase
                     {
                         detailsCanvas.DrawText(Labels.GetLabel("NewTrainingDialog_Duration"), offsetX + dx, offsetY * lineOffRatio, textPaintDetailsTitle);
                     }
-                    detailsCanvas.DrawText(training.Duration, offsetX + dx, offsetY * lineOffRatio * 1.1F, textPaint);
+                    detailsCanvas.DrawText(training.Duration, offsetX + dx, offsetY * (lineOffRatio + 0.4F), textPaint);
                     dx += width / 4;
                 }
 
@@ -310,13 +309,12 @@ public partial class CoachBoardViewModel : ViewModelBase
                     {
                         detailsCanvas.DrawText(Labels.GetLabel("NewTrainingDialog_Intensity"), offsetX + dx, offsetY * lineOffRatio, textPaintDetailsTitle);
                     }
-                    detailsCanvas.DrawText(training.Intensity, offsetX + dx, offsetY * lineOffRatio * 1.1F, textPaint);
+                    detailsCanvas.DrawText(training.Intensity, offsetX + dx, offsetY * (lineOffRatio + 0.4F), textPaint);
                     dx += width / 4;
                 }
                 // detailsHeight records the lowest point of the row. The final height takes the
-                // larger of this and offsetY * lineOffRatio, because the 1.1 multiplier can go
-                // below the running line position.
-                detailsHeight = offsetY * lineOffRatio * 1.1F;
+                // larger of this and offsetY * lineOffRatio.
+                detailsHeight = offsetY * (lineOffRatio + 0.4F);
                 lineOffRatio += 0.4F;
             }
 
