@@ -247,11 +247,13 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
 
             ClipboardGroups.Clear();
 
+            var idMap = new Dictionary<string, string>();
             foreach (var original in copiedSymbols)
             {
                 // Each copy gets a fresh Id so it never collides with the original on the board.
                 var copy = DrawingSymbol.MakeCopyViaDBElement(original) as DrawingSymbol;
                 copy.Id = Guid.NewGuid().ToString();
+                idMap[original.Id] = copy.Id;
                 copy.AnimationFrame = original.AnimationFrame;
                 copy.AnimationIndex = original.AnimationIndex;
                 copy.CanvasSize = original.CanvasSize;
@@ -283,7 +285,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
                 // loop.
                 var copiedIds = copiedSymbols.Select(s => s.Id).ToHashSet();
                 if (group.Any(id => copiedIds.Contains(id)))
-                    ClipboardGroups.Add(new HashSet<string>(group));
+                    ClipboardGroups.Add(new HashSet<string>(group.Select(id => idMap.TryGetValue(id, out var newId) ? newId : id)));
             }
 
             // The selection is cleared after a 50 ms delay on the UI thread, so the copy above
@@ -355,7 +357,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             foreach (var group in ClipboardGroups)
             {
                 var pastedGroup = symbols
-                    .Where(s => group.Contains(s.Id))
+                    .Where((s, i) => group.Contains(ClipboardSymbols.ElementAt(i).Id))
                     .Select(s => s.Id)
                     .ToHashSet();
                 // Groups with one or no pasted member are dropped, since a one-member group groups
