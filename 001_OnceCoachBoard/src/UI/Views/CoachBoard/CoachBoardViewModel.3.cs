@@ -457,9 +457,13 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
       // The current duration is stored on the frame being left before switching. This also happens
       // when the same frame is clicked again.
       this.SelectedFrame.TransitionDuration = this.Duration;
-      // Clicking the already selected frame stops here, so the parked colours are not restored.
+      // Clicking the already selected frame stops here, after restoring the parked colours.
       if ((object) this.SelectedFrame == (object) frame)
+      {
+        this.SelectedColor = selectedColor;
+        this.SelectedFillColor = selectedFillColor;
         return;
+      }
       this.RefreshFramesOrder();
       // The canvas index comes from matching Order, not from the clicked object's list position.
       int index = this.TacticalBoards.IndexOf(this.TacticalBoards.FirstOrDefault<DBCoachBoard>((Func<DBCoachBoard, bool>) (x => x.Order == frame.Order)));
