@@ -300,7 +300,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
 
         public void MakeScreenshot()
         {
-            Dispatcher.UIThread.Post(async () =>
+            Dispatcher.UIThread.Post(async () => await RunExportSafelyAsync(async () =>
             {
                 // A screenshot is taken only in edit mode.
                 if (!IsInEditMode)
@@ -335,7 +335,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
                     CoachBoardView);
                 Process.Start(new ProcessStartInfo(Path.GetDirectoryName(result)!)
                     { UseShellExecute = true }); 
-            }, default(DispatcherPriority));
+            }), default(DispatcherPriority));
         }
 
         public async Task RunExportSafelyAsync(Func<Task> export)
@@ -379,7 +379,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
         {
             Dispatcher.UIThread.Post(async () =>
             {
-                await ExportToPdfAsync();
+                await RunExportSafelyAsync(ExportToPdfAsync);
             }, default(DispatcherPriority));
         }
 
