@@ -476,6 +476,8 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             int selectedFrameOrder = TacticalBoards.IndexOf(TacticalBoards.FirstOrDefault(x => x.Order == SelectedFrame.Order));
             if (selectedFrameOrder == -1)
             {
+                SelectedColor = oldColor;
+                SelectedFillColor = oldFillColor;
                 return;
             }
 
@@ -483,6 +485,8 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
             // selection, colours and canvas untouched.
             if (selectedFrameOrder == 0)
             {
+                SelectedColor = oldColor;
+                SelectedFillColor = oldFillColor;
                 return;
             }
 
