@@ -22,7 +22,7 @@ public static class AlphaToBoxes
 		{
 			for (int j = 0; j < ncols; j++)
 			{
-				if (_heatmap[i, j] > thr)
+				if (_heatmap[i, j] > thr / 255f)
 				{
 					Do_flood_fill(_heatmap, nrows, ncols, i, j, thr / 255f);
 					float xc = 0f;
@@ -64,6 +64,12 @@ public static class AlphaToBoxes
 			c = stack[stacksize, 1];
 			if (r >= 0 && r < nrows && c >= 0 && c < ncols && !(heatmap[r, c] < thr))
 			{
+				if (count == filled.GetLength(0))
+				{
+					int[,] grown = new int[count * 2, 2];
+					Array.Copy(filled, grown, filled.Length);
+					filled = grown;
+				}
 				filled[count, 0] = r;
 				filled[count, 1] = c;
 				count++;
