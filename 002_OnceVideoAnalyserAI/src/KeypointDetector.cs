@@ -89,12 +89,16 @@ public sealed class KeypointDetector : IDisposable
 
         // 3) Decode: keypoints + visibility
         var kpTensorF16 = outputs[0].Value as DenseTensor<Float16>;
-        // Both outputs are cast to Float16 tensors whatever the _isFloat16 setting is, and the
+        // Both outputs are read as Float16 or float32 tensors according to _isFloat16, and the
         // last output is read as visibility.
         var visTensorF16 = outputs[outputs.Count - 1].Value as DenseTensor<Float16>;
 
-        var kpArr = kpTensorF16.ToArray().Select(h => (float)h).ToArray();
-        var visArr = visTensorF16.ToArray().Select(h => (float)h).ToArray();
+        var kpArr = _isFloat16
+            ? kpTensorF16.ToArray().Select(h => (float)h).ToArray()
+            : outputs[0].AsTensor<float>().ToArray();
+        var visArr = _isFloat16
+            ? visTensorF16.ToArray().Select(h => (float)h).ToArray()
+            : outputs[outputs.Count - 1].AsTensor<float>().ToArray();
 
         // Keypoints are (x, y) pairs, so the usable count is the smaller of the pair count and the
         // visibility count.
