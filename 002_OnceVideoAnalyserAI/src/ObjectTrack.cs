@@ -120,7 +120,7 @@ namespace Once.VideoAnalyser.AI
                     return null;
             }
 
-            // Detection runs on a 512x512 crop centred on the tracked box; boxes come back in
+            // Detection runs on a crop of up to 512x512 centred on the tracked box; boxes come back in
             // full-frame pixel corners.
             var detectedBoxes = Detect((byte*)ppixels, height, width, rowstride, (res[0], res[1], res[2], res[3]));        
 
@@ -151,14 +151,14 @@ namespace Once.VideoAnalyser.AI
             int y0 = (int)(lastBox.Item2 * height);
             int w0 = (int)(lastBox.Item3 * width);
             int h0 = (int)(lastBox.Item4 * height);
-            int dw = 512;
-            int dh = 512;
+            int dw = Math.Min(512, width);
+            int dh = Math.Min(512, height);
 
             int dx = x0 + w0 / 2 - dw / 2;
             int dy = y0 + h0 / 2 - dh / 2;
             if (dx < 0) dx = 0;
             if (dy < 0) dy = 0;
-            // Frames smaller than 512 on a side make these offsets negative.
+            // The crop is never larger than the frame, so these offsets stay non-negative.
             if (dx + dw > width) dx = width - dw;
             if (dy + dh > height) dy = height - dh;
 
