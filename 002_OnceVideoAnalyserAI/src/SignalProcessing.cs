@@ -40,13 +40,14 @@ namespace Once.VideoAnalyser.AI
                 using var ms = new MemoryStream();
 
                 // Stdout is drained before waiting, so a full pipe cannot stall the child; stderr
-                // is read only on failure.
+                // is drained concurrently and reported only on failure.
+                var errTask = p.StandardError.ReadToEndAsync();
                 p.StandardOutput.BaseStream.CopyTo(ms);
                 p.WaitForExit();
 
                 if (p.ExitCode != 0)
                 {
-                    var err = p.StandardError.ReadToEnd();
+                    var err = errTask.GetAwaiter().GetResult();
                     return ([], 0, "ERROR: ffmpeg failed to decode audio: " + err);
                 }
 
