@@ -163,9 +163,14 @@ namespace Once.VideoAnalyser.DAL.Repositories
             // non-empty, and the files on disk would never be read.
             var all = GetAll().ToList();
 
-            if (list.FindIndex(a => a.Id == configuration.Id) == -1)
+            var index = list.FindIndex(a => a.Id == configuration.Id);
+            if (index == -1)
             {
                 list.Add(configuration);
+            }
+            else
+            {
+                list[index] = configuration;
             }
 
             if (!cacheUnsaved.ContainsKey(configuration.Id))
