@@ -25,6 +25,8 @@ namespace Nornevia.Controls
         Button PreviousButton;
         TextBlock SlideCounter;
         Border VideoPlayerBorder;
+        int ShowVersion;
+        bool IsWindowClosed;
 
         /// <summary>
         /// An empty sequence leaves the window with no slide shown, because ShowSlide rejects index
@@ -77,6 +79,8 @@ namespace Nornevia.Controls
                 if (VideoPlayer != null && VideoPlayer.IsOpen == true)
                     VideoPlayer.Close();
             };
+            // A construction still pending at close closes its own player when it completes.
+            Closed += (s, e) => IsWindowClosed = true;
         }
 
         private void BuildContent(string backgroundColor)
@@ -199,13 +203,13 @@ namespace Nornevia.Controls
             if (VideoPlayer != null && VideoPlayer.IsOpen == true)
                 VideoPlayer.Close();
 
-            // Construction is awaited on a later dispatcher turn. VideoPlayer is reassigned when
-            // it finishes, so rapid navigation can start several constructions that complete in
-            // any order.
+            // Construction is awaited on a later dispatcher turn. Only the latest construction is
+            // kept; earlier ones, or ones finishing after the window closed, are closed instead.
+            var version = ++ShowVersion;
             Avalonia.Threading.Dispatcher.UIThread.Post(async () =>
             {
                 var video = slide.Item2;
-                (var videoPlayerControl, VideoPlayer) = await VideoPlayerControl.ConstructVideoPlayerControlWithSlider(
+                (var videoPlayerControl, var videoPlayer) = await VideoPlayerControl.ConstructVideoPlayerControlWithSlider(
                     video,
                     System.Console.WriteLine,
                     () => { },
@@ -213,6 +217,13 @@ namespace Nornevia.Controls
                     null,
                     "#00000000",
                     VideoPlayerControl.MakeSubtitleRenderer((double time) => slide.Item3));
+                if (version != ShowVersion || IsWindowClosed)
+                {
+                    if (videoPlayer != null && videoPlayer.IsOpen == true)
+                        videoPlayer.Close();
+                    return;
+                }
+                VideoPlayer = videoPlayer;
                 // A null control leaves the placeholder text in place.
                 if (videoPlayerControl != null)
                 {
