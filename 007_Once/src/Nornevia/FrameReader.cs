@@ -184,7 +184,12 @@ namespace Nornevia
                     // Takes the text between the first pair of single quotes, so each non-blank
                     // line must look like file 'path'. A line without a quote throws
                     // IndexOutOfRangeException.
-                    var file = line.Split("'")[1];
+                    // As in ffmpeg's concat demuxer, a relative entry is taken from the list file's
+                    // folder; absolute paths and URLs are kept as written.
+                    var entry = line.Split("'")[1];
+                    var file = entry.Contains("://")
+                        ? entry
+                        : Path.Combine(Path.GetDirectoryName(Path.GetFullPath(this.Source)) ?? string.Empty, entry);
                     var subDuration = GetDuration(file, Console.WriteLine);
                     duration += subDuration;
                 }
