@@ -95,7 +95,7 @@ public class MediaEncoder : IDisposable
         // Start the background processing task
         Cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
         // The linked source lets either the caller's token or this instance cancel the loop.
-        ProcessingTask = Task.Run(() => ProcessQueues(Cts.Token), Cts.Token);
+        ProcessingTask = Task.Run(() => ProcessQueues(Cts.Token));
     }
 
     /// <summary>
@@ -208,15 +208,21 @@ public class MediaEncoder : IDisposable
                     Thread.Sleep(emptyQueueSleepMs);
                 }
             }
+            // A cancellation seen by the loop condition is handled like one thrown by TryTake.
+            token.ThrowIfCancellationRequested();
         }
         catch(OperationCanceledException)
         {
             // After cancellation the pending items are discarded rather than encoded.
             Log?.Invoke("[MediaEncoder]: Processing queues canceled.");
 
-                // Drain remaining
-                while (vQueue.TryTake(out _)) { }
-                while (HasAudio && aQueue.TryTake(out _)) { }
+                // Keep discarding until Dispose completes adding, so the producer never blocks on a
+                // full queue.
+                while (!vQueue.IsCompleted || (HasAudio && !aQueue.IsCompleted))
+                {
+                    vQueue.TryTake(out _, emptyQueueSleepMs);
+                    while (HasAudio && aQueue.TryTake(out _)) { }
+                }
         }
         catch (Exception ex)
         {
@@ -257,20 +263,25 @@ public class MediaEncoder : IDisposable
         }
     
         // Wait for background thread to finish processing remaining queue items
-        ProcessingTask.Wait();
-        
-        // Close native writer
-        Writer.Close();
-        // The token source is disposed only after the task has finished using its token.
-        Cts.Dispose();
-        
-        
-        vQueue.Dispose();
-        if (HasAudio)
+        try
         {
-            aQueue.Dispose();
+            ProcessingTask.Wait();
         }
-        
-        _disposed = true;
+        finally
+        {
+            // Close native writer
+            Writer.Close();
+            // The token source is disposed only after the task has finished using its token.
+            Cts.Dispose();
+            
+            
+            vQueue.Dispose();
+            if (HasAudio)
+            {
+                aQueue.Dispose();
+            }
+            
+            _disposed = true;
+        }
     }
 }
