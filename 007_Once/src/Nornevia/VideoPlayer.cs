@@ -533,6 +533,7 @@ public class VideoPlayer
                             Waveplay?.Pause();
                             OnLoopStateChanged?.Invoke();
                         }
+                        message.OnProcessed?.Invoke();
                         continue;
                     }
                     else if (message is VideoPlayerMessage_SetSpeed)
@@ -851,7 +852,7 @@ public class VideoPlayer
     <!-- VIDEO -->
     <AdaptationSet mimeType="video/mp4" contentType="video">
       <Representation id="v1">
-        <BaseURL><![CDATA[{video_src_escaped}]]></BaseURL>
+        <BaseURL>{video_src_escaped}</BaseURL>
         <SegmentBase />
       </Representation>
     </AdaptationSet>
@@ -859,7 +860,7 @@ public class VideoPlayer
     <!-- AUDIO -->
     <AdaptationSet mimeType="audio/mp4" contentType="audio">
       <Representation id="a1">
-        <BaseURL><![CDATA[{audio_src_escaped}]]></BaseURL>
+        <BaseURL>{audio_src_escaped}</BaseURL>
         <SegmentBase />
       </Representation>
     </AdaptationSet>
