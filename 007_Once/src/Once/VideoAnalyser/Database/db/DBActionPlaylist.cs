@@ -68,7 +68,7 @@ public class DBActionPlaylist
     /// Initializes a new instance of the <see cref="DBActionPlaylist"/> class with the specified name.
     /// </summary>
     /// <param name="playlistName">The name of the playlist.</param>
-    public DBActionPlaylist(string playlistName)
+    public DBActionPlaylist(string playlistName) : this()
     {
         PlaylistName = playlistName;
     }
