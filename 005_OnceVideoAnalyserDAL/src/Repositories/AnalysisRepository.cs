@@ -292,9 +292,13 @@ public class AnalysisRepository : IAnalysisRepository {
         await foreach (var _ in GetAll())
             ;
 
-        if (analyses.FindIndex((a) => a.Id == analysis.Id) == -1) {
+        var index = analyses.FindIndex((a) => a.Id == analysis.Id);
+        if (index == -1) {
             analyses.Add(analysis);
             cache[analysis.Id] = 1;
+        }
+        else {
+            analyses[index] = analysis;
         }
 
         // This only marks the id. The object is looked up again by id when SaveAll runs, so the
