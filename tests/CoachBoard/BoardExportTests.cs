@@ -6,6 +6,7 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Once.CoachBoard.DAL.Repositories;
+using Once.CoachBoard.Drawings.Renderers;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
 using Once.CoachBoard.UI.Dialogs.MessageBox;
 using Once.CoachBoard.UI.Dialogs.VideoExportProgressDialog;
@@ -91,6 +92,28 @@ public class BoardExportTests
         using var png = SKBitmap.Decode(path);
         Assert.Equal(874, png.Height);
         AssertBoardPicture(png);
+    }
+
+    [AvaloniaFact]
+    public void Screenshot_that_cannot_be_written_reports_the_error()
+    {
+        using var board = new ExportBoard();
+
+        board.Vm.MakeScreenshotCommand.Execute(null);
+        // A file name longer than the file system allows cannot be created.
+        board.AnswerSavePicker(Path.Combine(board.Folder, new string('s', 300) + ".png"));
+        MessageBoxCard? box = null;
+        ExportBoard.RunUntil(() => (box = board.Window.GetVisualDescendants().OfType<MessageBoxCard>().FirstOrDefault()) != null);
+
+        Assert.Equal(Labels.GetLabel("CoachBoard_Export_ErrorDuringExport_Title"), box!.Title);
+    }
+
+    [AvaloniaFact]
+    public void An_export_frame_without_a_field_picture_is_drawn_at_the_asked_size()
+    {
+        using var frame = DynamicRenderer.RenderExportFrame(null!, new(), 200, 100, null!);
+
+        Assert.Equal((200, 100), (frame.Width, frame.Height));
     }
 
     [AvaloniaFact]

@@ -137,4 +137,64 @@ public class TrainingStoreTests
         Assert.Equal("cone", cone.EquipmentName);
         Assert.Equal(0.6f, cone.Position.X, 3);
     }
+
+    [Fact]
+    public void Legacy_coordinates_that_lost_their_decimal_separator_are_repaired_in_the_lists_too()
+    {
+        using var folder = new TemporaryDataFolder();
+        var path = System.IO.Path.Combine(folder.Path, "legacy.xml");
+        File.WriteAllText(path, """
+            <?xml version="1.0" encoding="utf-8"?>
+            <training dbVersion="" id="6c1f6d8e-3a51-4d1b-9b8e-1c2d3e4f5a61" title="Old" sport="Football" sportIndex="0" sportField="00">
+              <tacticalBoards>
+                <tacticalBoard tacticalBoardId="b1" boardTitle="coachBoard1" duration="0.8">
+                  <drawingelements>
+                    <drawingelement id="a1" type="PlayerAreaSymbol" Position="5 5">
+                      <Points count="2">
+                        <center>523 412</center>
+                        <center>611 3</center>
+                      </Points>
+                      <CenterSizes count="1">
+                        <centersize>35 62</centersize>
+                      </CenterSizes>
+                    </drawingelement>
+                  </drawingelements>
+                </tacticalBoard>
+              </tacticalBoards>
+            </training>
+            """);
+
+        var element = new TrainingRepository().ImportTraining(path).TacticalBoards.Single().DrawingElements.Single();
+
+        var points = (List<double[]>)element.Properties["Points"];
+        Assert.Equal(new[] { 0.523, 0.412, 0.611, 0.3 }, points.SelectMany(p => p));
+        Assert.Equal(new[] { 0.035, 0.062 }, ((List<double[]>)element.Properties["CenterSizes"]).Single());
+    }
+
+    [Fact]
+    public async Task A_training_deleted_and_added_back_keeps_its_file_and_a_second_delete_replaces_the_trashed_copy()
+    {
+        using var folder = new TemporaryDataFolder();
+        var training = DBTraining.CreateNew();
+        var file = System.IO.Path.Combine(folder.Trainings, training.Id + ".xml");
+        var trashed = System.IO.Path.Combine(folder.Trainings, "trash", training.Id + ".xml");
+        var repository = new TrainingRepository();
+        await repository.AddOrUpdate(training);
+        await repository.Save();
+
+        // Undo of a delete before the next save.
+        repository.Delete(training);
+        await repository.AddOrUpdate(training);
+        await repository.Save();
+        Assert.True(File.Exists(file));
+
+        repository.Delete(training);
+        await repository.Save();
+        await repository.AddOrUpdate(training);
+        await repository.Save();
+        repository.Delete(training);
+        await repository.Save();
+        Assert.False(File.Exists(file));
+        Assert.True(File.Exists(trashed));
+    }
 }

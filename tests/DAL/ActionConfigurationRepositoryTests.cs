@@ -66,6 +66,12 @@ public class ActionConfigurationRepositoryTests : IDisposable
         Assert.Equal(copy.PlayersAndLabels.Select(p => p.Name), imported.PlayersAndLabels.Select(p => p.Name));
         Assert.Null(repo.ImportConfiguration(Path.Combine(root, "missing.xml")));
 
+        // The imported object replaces the stored one with its id, so its changes are saved.
+        imported.Name = "Handball drills";
+        repo.AddOrUpdate(imported);
+        repo.Save();
+        Assert.Equal("Handball drills", new ActionConfigurationRepository(dir).GetById(copy.Id).Name);
+
         repo.Delete(copy);
         repo.Save();
         Assert.False(File.Exists(Path.Combine(dir, copy.Id + ".xml")));

@@ -53,5 +53,12 @@ public class FrameReaderTests
         Assert.True(reader.Open(list, new() { ["safe"] = "0" }, "concat", _ => { }));
         Assert.Equal(2 * TestClip.Duration, reader.GetDuration(), 1);
         reader.Close();
+
+        // Relative entries are found beside the list, as ffmpeg finds them.
+        File.WriteAllText(list, $"file '{Path.GetFileName(TestClip.WithSound)}'\n");
+        reader = new FrameReader();
+        Assert.True(reader.Open(list, new() { ["safe"] = "0" }, "concat", _ => { }));
+        Assert.Equal(TestClip.Duration, reader.GetDuration(), 1);
+        reader.Close();
     }
 }

@@ -65,4 +65,28 @@ public class FrameWriterTests
         Assert.False(reader.HasAudio());
         reader.Close();
     }
+
+    [Fact]
+    public async Task MediaEncoder_WhoseTokenIsCancelled_StillTakesFramesAndDisposes()
+    {
+        using var cancel = new CancellationTokenSource();
+        var encoder = new MediaEncoder(Path.Combine(TestClip.Dir, "cancelled.mkv"), "rgb24", H, W, Fps, 1_000_000,
+            hasAudio: false, cancellationToken: cancel.Token);
+        var frame = Marshal.AllocHGlobal(W * H * 3);
+        try
+        {
+            cancel.Cancel();
+            // More frames than the queue holds: a producer must not block once the encoder stops.
+            await Task.Run(() =>
+            {
+                for (int i = 0; i < Frames; i++)
+                    encoder.EnqueueVideoData(frame, W * H * 3, i / Fps);
+            }).WaitAsync(TimeSpan.FromSeconds(30));
+            encoder.Dispose();
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(frame);
+        }
+    }
 }

@@ -48,6 +48,8 @@ public class VideoPlayerTests
         await Task.Delay(300);
         Assert.Empty(frames);
         Assert.True(player.LoopPause);
+        await Send(player, null, new VideoPlayerMessage_TogglePlayPause());
+        Assert.False(player.LoopPause);
 
         await Send(player, null, new VideoPlayerMessage_ExitLoop());
         var (success, _) = await loop.WaitAsync(Timeout);
