@@ -288,7 +288,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 
         }
 
-        // Hides the overlay parts that InitializeComponent (PlayerAndEquipmentEditElement.5) builds;
+        // Hides the overlay parts that InitializeComponent (PlayerAndEquipmentEditElement.ControlTree) builds;
         // the controls are shown as the selection needs them.
         private void HideOverlayParts()
         {
