@@ -90,7 +90,7 @@ public class App : Application
         }
         base.OnFrameworkInitializationCompleted();
     }
-    private string SetDefaultDateTime(string value)
+    private string RemoveInvalidFileNameChars(string value)
     {
         var sb = new System.Text.StringBuilder();
         var invalid = Path.GetInvalidFileNameChars();

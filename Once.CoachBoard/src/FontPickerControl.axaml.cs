@@ -337,7 +337,7 @@ public partial class FontPickerControl : UserControl
     {
         InitializeComponent();
 
-        // This runs after InitializeComponent so that the named pickers used by configureComboxes
+        // This runs after InitializeComponent so that the named pickers used by configureComboBoxes
         // exist.
         setupControl();
     }
@@ -734,13 +734,13 @@ public partial class FontPickerControl : UserControl
             setupTextParametersFromDrawingSymbol();
         }
 
-        configureComboxes();
+        configureComboBoxes();
     }
 
     /// <summary>
     /// Configures the comboboxes in the control.
     /// </summary>
-    private void configureComboxes()
+    private void configureComboBoxes()
     {
         // Each picker is checked for null so that a template missing one of the named controls
         // still loads.

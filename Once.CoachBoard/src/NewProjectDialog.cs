@@ -143,12 +143,12 @@ public class NewProjectDialog : UserControl
 
 	public static Grid BuildFieldPatternRow(int row, bool compact = false)
 	{
-		var row3Grid = new Grid { Margin = compact ? new Thickness(0) : new Thickness(15, 5, 15, 5) };
-		row3Grid.ColumnDefinitions = new ColumnDefinitions("Auto,Auto");
-		Grid.SetRow(row3Grid, row);
-		row3Grid.Bind(IsVisibleProperty, new Binding("IsFieldPatternRowVisible"));
+		var fieldPatternRow = new Grid { Margin = compact ? new Thickness(0) : new Thickness(15, 5, 15, 5) };
+		fieldPatternRow.ColumnDefinitions = new ColumnDefinitions("Auto,Auto");
+		Grid.SetRow(fieldPatternRow, row);
+		fieldPatternRow.Bind(IsVisibleProperty, new Binding("IsFieldPatternRowVisible"));
 
-		var row3Label = new TextBlock
+		var fieldPatternLabel = new TextBlock
 		{
 			Text = Labels.GetLabel("EditTrainingDialog_FieldPattern_Title"),
 			Foreground = compact ? ThemeBrush("OnceColor-GreyLight") : Brushes.LightGray,
@@ -157,7 +157,7 @@ public class NewProjectDialog : UserControl
 			VerticalAlignment = VerticalAlignment.Center,
 			Margin = new Thickness(0, 0, 16, 0)
 		};
-		row3Grid.Children.Add(row3Label);
+		fieldPatternRow.Children.Add(fieldPatternLabel);
 
 		var optionsPanel = new Grid();
 		Grid.SetColumn(optionsPanel, 1);
@@ -167,8 +167,8 @@ public class NewProjectDialog : UserControl
 		AddFieldPatternOption(optionsPanel, 0, "EditTrainingDialog_FieldPattern_Mown", "mown", 0, compact);
 		AddFieldPatternOption(optionsPanel, 1, "EditTrainingDialog_FieldPattern_Flat", "flat", compact ? 16 : 24, compact);
 
-		row3Grid.Children.Add(optionsPanel);
-		return row3Grid;
+		fieldPatternRow.Children.Add(optionsPanel);
+		return fieldPatternRow;
 	}
 
 	private static void AddFieldPatternOption(Grid parent, int column, string labelKey, string optionKey, int leftMargin, bool compact)

@@ -261,7 +261,7 @@ namespace Once.CoachBoard
 
             _btnContainer = container;
 
-            var sp2 = new StackPanel
+            var buttonPanel = new StackPanel
             {
                 Background = Application.Current?.FindResource("OnceColor-GreyLightOpacity") as IBrush,
                 Orientation = Orientation.Horizontal
@@ -279,29 +279,29 @@ namespace Once.CoachBoard
                 Margin = new Thickness(5, 5, 0, 5)
             };
 
-            var button2 = new ImageButtonControl
+            var confirmButton = new ImageButtonControl
             {
                 Margin = new Thickness(0, 5, 0, 5),
                 Padding = new Thickness(2.5)
             };
 
-            button2.SetValue(ImageButtonControl.ImageProperty,
+            confirmButton.SetValue(ImageButtonControl.ImageProperty,
                     this.FindResource("icon-check-green"));
 
-            button2.SetValue(ImageButtonControl.HoverImageProperty,
+            confirmButton.SetValue(ImageButtonControl.HoverImageProperty,
                 this.FindResource("icon-check-white"));
-            _btnConfirm = button2;
+            _btnConfirm = confirmButton;
 
-            border.Child = button2;
+            border.Child = confirmButton;
 
             btngrid.Children.Add(border);
 
-            sp2.Children.Add(btngrid);
+            buttonPanel.Children.Add(btngrid);
 
             var deleteButtonGrid = new Grid();
             _deleteButtonGrid = deleteButtonGrid;
 
-            var border3 = new Border
+            var deleteButtonBorder = new Border
             {
                 CornerRadius = new CornerRadius(5),
                 Background = Application.Current?.FindResource("OnceColor-GreyInputBackground") as IBrush,
@@ -310,27 +310,27 @@ namespace Once.CoachBoard
                 Margin = new Thickness(5, 5, 5, 5)
             };
 
-            var button3 = new ImageButtonControl
+            var deleteButton = new ImageButtonControl
             {
                 Margin = new Thickness(0, 5, 0, 5),
                 Padding = new Thickness(2.5)
             };
 
-            button3.SetValue(ImageButtonControl.ImageProperty,
+            deleteButton.SetValue(ImageButtonControl.ImageProperty,
                     this.FindResource("icon-delete-green"));
 
-            button3.SetValue(ImageButtonControl.HoverImageProperty,
+            deleteButton.SetValue(ImageButtonControl.HoverImageProperty,
                 this.FindResource("icon-delete-grey"));
-            _btnDelete = button3;
+            _btnDelete = deleteButton;
 
-            border3.Child = button3;
+            deleteButtonBorder.Child = deleteButton;
 
-            deleteButtonGrid.Children.Add(border3);
+            deleteButtonGrid.Children.Add(deleteButtonBorder);
 
-            sp2.Children.Add(deleteButtonGrid);
+            buttonPanel.Children.Add(deleteButtonGrid);
 
 
-            container.Children.Add(sp2);
+            container.Children.Add(buttonPanel);
 
             EditCanvas.Children.Add(container);
 
@@ -436,9 +436,7 @@ namespace Once.CoachBoard
                 indicator.Width = 20;
                 indicator.Height = 20;
 
-                Grid tickImageBorder = indicator;
-
-                tickImageBorder.Bind(Panel.BackgroundProperty,
+                indicator.Bind(Panel.BackgroundProperty,
                     new Binding(nameof(SelectedFontSize))
                     {
                         Source = this,
@@ -446,7 +444,7 @@ namespace Once.CoachBoard
                         ConverterParameter = fontSize
                     });
 
-                innerMenuItem.Icon = tickImageBorder;
+                innerMenuItem.Icon = indicator;
 
                 return innerMenuItem;
             }, supportsRecycling: false);

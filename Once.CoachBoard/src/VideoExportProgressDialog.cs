@@ -63,18 +63,18 @@ public class VideoExportProgressDialog : UserControl
 			RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto"),
 			Margin = new Thickness(12.0, 13.0, 18.0, 21.0)
 		};
-		((Panel)grid).Children.Add((Control)(object)border);
-		((Decorator)border).Child = (Control)(object)grid2;
-		((AvaloniaList<Control>)(object)((Panel)grid2).Children).Add((Control)(object)TitleText());
-		((AvaloniaList<Control>)(object)((Panel)grid2).Children).Add((Control)(object)ProgressContent());
-		((AvaloniaList<Control>)(object)((Panel)grid2).Children).Add((Control)(object)ExportResult());
-		((AvaloniaList<Control>)(object)((Panel)grid2).Children).Add((Control)(object)Buttons());
+		grid.Children.Add(border);
+		border.Child = grid2;
+		grid2.Children.Add(TitleText());
+		grid2.Children.Add(ProgressContent());
+		grid2.Children.Add(ExportResult());
+		grid2.Children.Add(Buttons());
 		
 		// Styles are added after the visual tree is built. The brushes above were already resolved
 		// from Application.Current, so these local resources do not change them.
 		SetupStyles();
 		
-		base.Content = (object)grid;
+		base.Content = grid;
 	}
 
 	private TextBlock TitleText()
@@ -82,13 +82,13 @@ public class VideoExportProgressDialog : UserControl
 		return new TextBlock
 		{
 			[!TextBlock.TextProperty] = new Binding("Title"),
-			Foreground = (IBrush)Brushes.White,
+			Foreground = Brushes.White,
 			FontSize = 14.0,
 			FontWeight = FontWeight.SemiBold,
 			Margin = new Thickness(0.0, 4.0, 0.0, 13.0),
 			HorizontalAlignment = HorizontalAlignment.Center,
 			VerticalAlignment = VerticalAlignment.Center,
-			[Grid.RowProperty] = (object)0
+			[Grid.RowProperty] = 0
 		};
 	}
 
@@ -96,10 +96,10 @@ public class VideoExportProgressDialog : UserControl
 	{
 		Border result = new Border
 		{
-			[Grid.RowProperty] = (object)1,
+			[Grid.RowProperty] = 1,
 			CornerRadius = new CornerRadius(11.0),
 			Background = Brushes.Transparent,
-			BorderBrush = (IBrush)cardBorderBrush,
+			BorderBrush = cardBorderBrush,
 			BorderThickness = new Thickness(1.0)
 		};
 		Grid grid = new Grid
@@ -107,19 +107,19 @@ public class VideoExportProgressDialog : UserControl
 			Margin = new Thickness(20.0),
 			RowDefinitions = new RowDefinitions("Auto,Auto,Auto")
 		};
-		((Decorator)result).Child = (Control)(object)grid;
+		result.Child = grid;
 		
 		TextBlock textBlock = new TextBlock
 		{
 			Text = Labels.GetLabel("VideoExportProgressDialog_ProgressTitle"),
 			FontSize = 12.0,
 			FontWeight = FontWeight.SemiBold,
-			Foreground = (IBrush)textGrey,
+			Foreground = textGrey,
 			HorizontalAlignment = HorizontalAlignment.Left,
-			[Grid.RowProperty] = (object)0,
+			[Grid.RowProperty] = 0,
 			Margin = new Thickness(0.0, 0.0, 0.0, 13.0)
 		};
-		((AvaloniaList<Control>)(object)((Panel)grid).Children).Add((Control)(object)textBlock);
+		grid.Children.Add(textBlock);
 		
 		// The range is fixed at 0 to 100, so Progress is expected as a percentage. For example, 45
 		// fills 45 percent of the bar.
@@ -128,26 +128,26 @@ public class VideoExportProgressDialog : UserControl
 			Height = 12.0,
 			Minimum = 0.0,
 			Maximum = 100.0,
-			Foreground = (IBrush)greenBrush,
-			Background = (IBrush)Brushes.White,
+			Foreground = greenBrush,
+			Background = Brushes.White,
 			CornerRadius = new CornerRadius(11.0),
-			[Grid.RowProperty] = (object)1,
+			[Grid.RowProperty] = 1,
 			[!RangeBase.ValueProperty] = new Binding("Progress")
 		};
 		progressBar.VerticalAlignment = VerticalAlignment.Center;
 		progressBar.Margin = new Thickness(0.0, 0.0, 0.0, 11.0);
-		((AvaloniaList<Control>)(object)((Panel)grid).Children).Add((Control)(object)progressBar);
+		grid.Children.Add(progressBar);
 		
 		TextBlock textBlock2 = new TextBlock
 		{
 			FontSize = 12.0,
 			FontWeight = FontWeight.SemiBold,
-			Foreground = (IBrush)Brushes.White,
+			Foreground = Brushes.White,
 			HorizontalAlignment = HorizontalAlignment.Center,
-			[Grid.RowProperty] = (object)2,
+			[Grid.RowProperty] = 2,
 			[!TextBlock.TextProperty] = new Binding("ProgressText")
 		};
-		((AvaloniaList<Control>)(object)((Panel)grid).Children).Add((Control)(object)textBlock2);
+		grid.Children.Add(textBlock2);
 		
 		return result;
 	}
@@ -159,10 +159,10 @@ public class VideoExportProgressDialog : UserControl
 	{
 		Border result = new Border
 		{
-			[Grid.RowProperty] = (object)2,
+			[Grid.RowProperty] = 2,
 			CornerRadius = new CornerRadius(11.0),
 			Background = Brushes.Transparent,
-			BorderBrush = (IBrush)cardBorderBrush,
+			BorderBrush = cardBorderBrush,
 			BorderThickness = new Thickness(1.0),
 			Margin = new Thickness(0.0, 12.0, 0.0, 0.0),
 			[!Visual.IsVisibleProperty] = new Binding("ShowExportResult")
@@ -172,44 +172,44 @@ public class VideoExportProgressDialog : UserControl
 			Margin = new Thickness(20.0),
 			RowDefinitions = new RowDefinitions("Auto,Auto")
 		};
-		((Decorator)result).Child = (Control)(object)grid;
+		result.Child = grid;
 		
 		TextBlock textBlock = new TextBlock
 		{
 			Text = Labels.GetLabel("VideoExportProgressDialog_ResultsTitle"),
 			FontSize = 12.0,
 			FontWeight = FontWeight.SemiBold,
-			Foreground = (IBrush)textGrey,
+			Foreground = textGrey,
 			HorizontalAlignment = HorizontalAlignment.Left,
-			[Grid.RowProperty] = (object)0,
+			[Grid.RowProperty] = 0,
 			Margin = new Thickness(0.0, 0.0, 0.0, 16.0)
 		};
-		((AvaloniaList<Control>)(object)((Panel)grid).Children).Add((Control)(object)textBlock);
+		grid.Children.Add(textBlock);
 		
 		Grid grid2 = new Grid
 		{
-			[Grid.RowProperty] = (object)1,
+			[Grid.RowProperty] = 1,
 			ColumnDefinitions = new ColumnDefinitions("*,Auto")
 		};
-		((Panel)grid).Children.Add((Control)(object)grid2);
+		grid.Children.Add(grid2);
 		
 		TextBlock textBlock2 = new TextBlock
 		{
 			[!TextBlock.TextProperty] = new Binding("ExportedFilePath"),
 			FontSize = 12.0,
 			FontWeight = FontWeight.SemiBold,
-			Foreground = (IBrush)Brushes.White,
+			Foreground = Brushes.White,
 			TextWrapping = TextWrapping.Wrap,
 			VerticalAlignment = VerticalAlignment.Center,
 			HorizontalAlignment = HorizontalAlignment.Left,
-			[Grid.ColumnProperty] = (object)0
+			[Grid.ColumnProperty] = 0
 		};
-		((Panel)(object)grid2).Children.Add((Control)(object)textBlock2);
+		grid2.Children.Add(textBlock2);
 
 		Avalonia.Controls.Shapes.Path openFolderIcon = new Avalonia.Controls.Shapes.Path
 		{
 			Data = StreamGeometry.Parse(OpenFolderIconGeometry),
-			Fill = (IBrush)textGrey,
+			Fill = textGrey,
 			Width = 16.0,
 			Height = 16.0,
 			Stretch = Stretch.Uniform,
@@ -219,7 +219,7 @@ public class VideoExportProgressDialog : UserControl
 		
 		var iconButton = new Border
 		{
-			[Grid.ColumnProperty] = (object)1,
+			[Grid.ColumnProperty] = 1,
 			VerticalAlignment = VerticalAlignment.Center,
 			Background = Brushes.Transparent,
 			Cursor = new Cursor(StandardCursorType.Hand),
@@ -244,7 +244,7 @@ public class VideoExportProgressDialog : UserControl
 				OpenOutputFolder(path);
 		};
 
-		((Panel)(object)grid2).Children.Add((Control)(object)iconButton);
+		grid2.Children.Add(iconButton);
 		
 		return result;
 	}
@@ -253,7 +253,7 @@ public class VideoExportProgressDialog : UserControl
 	{
 		Grid grid = new Grid
 		{
-			[Grid.RowProperty] = (object)3,
+			[Grid.RowProperty] = 3,
 			Margin = new Thickness(0.0, 16.0, 0.0, 0.0),
 			ColumnDefinitions = new ColumnDefinitions("*,Auto")
 		};
@@ -261,7 +261,7 @@ public class VideoExportProgressDialog : UserControl
 		// while the export is still running.
 		Button btnClose = new Button
 		{
-			[Grid.ColumnProperty] = (object)1,
+			[Grid.ColumnProperty] = 1,
 			Content = Labels.GetLabel("CoachBoard_ExportProgressDialog_Button_Close"),
 			Height = 32.0,
 			MinWidth = 80.0,
@@ -309,7 +309,7 @@ public class VideoExportProgressDialog : UserControl
 				dialogService?.CloseDialogIf(vm);
 		};
 		
-		((Panel)grid).Children.Add((Control)(object)btnClose);
+		grid.Children.Add(btnClose);
 
 		return grid;
 	}

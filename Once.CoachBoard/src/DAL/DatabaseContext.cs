@@ -94,7 +94,7 @@ public class DatabaseContext
 				// Stays false for marked files, so
 				// FixDoubleAsStringCorruptedByFaultyDatabaseContext returns every value unchanged
 				// for them.
-				bool anyNonNumericCoordinates = false;
+				bool repairCoordinates = false;
 
 				if (!fileIsMarked)
 				{
@@ -118,7 +118,7 @@ public class DatabaseContext
 					// Files without the coordinate format marker may hold coordinates that lost their
 					// decimal separator when saved. If all coordinates look like that, they are repaired
 					// while reading (see FixDoubleAsStringCorruptedByFaultyDatabaseContext).
-					anyNonNumericCoordinates = HasOnlyDamagedCoordinates(drawingNode);
+					repairCoordinates = HasOnlyDamagedCoordinates(drawingNode);
                     // From here on the element is read from the loaded copy. MoveToContent puts
                     // the new reader on the element itself, so GetAttribute below finds its
                     // attributes.
@@ -160,22 +160,22 @@ public class DatabaseContext
                             // below logs it.
                             var coords = drawingelementReader.GetAttribute("StartPoint")!.Split(' ');
                             
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("StartPoint", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("EndPoint") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("EndPoint")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("EndPoint", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("CenterPoint") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("CenterPoint")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("CenterPoint", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Color") != null)
@@ -228,8 +228,8 @@ public class DatabaseContext
                         if (drawingelementReader.GetAttribute("Position") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Position")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("Position", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Size") != null)
@@ -237,8 +237,8 @@ public class DatabaseContext
                             var coords = drawingelementReader.GetAttribute("Size")!.Split(' ');
 							// Sizes use prefixToAdd 1, so a damaged width of "35" becomes 0.035
 							// and not 0.35.
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates, 1);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates, 1);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates, 1);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates, 1);
 
 							// sometimes players are way too big after fixing "invalid drawingelements" (see method for more context). Typical value for width is about 0.02, height about 0.04.
                             // Fix it.
@@ -305,15 +305,15 @@ public class DatabaseContext
                         if (drawingelementReader.GetAttribute("Position") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Position")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("Position", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Size") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Size")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates, 1);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates, 1);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates, 1);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates, 1);
 							drawing.Properties.Add("Size", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Text") != null)
@@ -417,15 +417,15 @@ public class DatabaseContext
                         if (drawingelementReader.GetAttribute("Position") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Position")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("Position", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Size") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Size")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates, 1);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates, 1);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates, 1);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates, 1);
 							drawing.Properties.Add("Size", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Color") != null)
@@ -447,15 +447,15 @@ public class DatabaseContext
 						if (drawingelementReader.GetAttribute("Position") != null)
 						{
 							var coords = drawingelementReader.GetAttribute("Position")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("Position", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
 						}
 						if (drawingelementReader.GetAttribute("Size") != null)
 						{
 							var coords = drawingelementReader.GetAttribute("Size")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates, 1);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates, 1);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates, 1);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates, 1);
 							drawing.Properties.Add("Size", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
 						}
 						if (drawingelementReader.GetAttribute("ImageFilepath") != null)
@@ -575,15 +575,15 @@ public class DatabaseContext
                         if (drawingelementReader.GetAttribute("Position") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Position")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("Position", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Size") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Size")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates, 1);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates, 1);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates, 1);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates, 1);
 							drawing.Properties.Add("Size", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Color") != null)
@@ -649,15 +649,15 @@ public class DatabaseContext
                         if (drawingelementReader.GetAttribute("Position") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Position")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates);
 							drawing.Properties.Add("Position", new Double[] { ConvertStringToDouble(fixed1), ConvertStringToDouble(fixed2) });
                         }
                         if (drawingelementReader.GetAttribute("Size") != null)
                         {
                             var coords = drawingelementReader.GetAttribute("Size")!.Split(' ');
-							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], anyNonNumericCoordinates, 1);
-							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], anyNonNumericCoordinates, 1);
+							var fixed1 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[0], repairCoordinates, 1);
+							var fixed2 = FixDoubleAsStringCorruptedByFaultyDatabaseContext(coords[1], repairCoordinates, 1);
 
                             // sometimes RegularPlayer(s) are way too big after fixing "invalid drawingelements" (see method for more context). Typical value for width is about 0.02, height about 0.04.
                             // Fix it.
@@ -753,8 +753,8 @@ public class DatabaseContext
 										// number of center elements in the file.
 										if (center.Count() == 2)
 										{
-											var x = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[0], anyNonNumericCoordinates));
-											var y = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[1], anyNonNumericCoordinates));
+											var x = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[0], repairCoordinates));
+											var y = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[1], repairCoordinates));
 											list.Add(new double[] { x, y });
 										}
 										if (center.Count() == 4)
@@ -819,8 +819,8 @@ public class DatabaseContext
                                     var center = centerReader.ReadInnerXml().Split(' ');
                                     if (center.Count() == 2)
                                     {
-                                        var x = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[0], anyNonNumericCoordinates, 1));
-                                        var y = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[1], anyNonNumericCoordinates, 1));
+                                        var x = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[0], repairCoordinates, 1));
+                                        var y = ConvertStringToDouble(FixDoubleAsStringCorruptedByFaultyDatabaseContext(center[1], repairCoordinates, 1));
                                         list.Add(new double[] { x, y });
                                     }
                                 }

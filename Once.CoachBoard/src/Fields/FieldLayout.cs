@@ -73,12 +73,12 @@ public static class FieldLayout
         var h = extH * scalePx;
         // Recomputes the fit inside the given rect, so a rounded or caller-made rect with a
         // different aspect still keeps the field centred in it.
-        var extW_ = destRect.MidX - w / 2f;
-        var extY_ = destRect.MidY - h / 2f;
+        var ox = destRect.MidX - w / 2f;
+        var oy = destRect.MidY - h / 2f;
         // The origin is moved in by the run-off so field (0,0) is the pitch corner; with 4 m and
         // 6.58 px/m that is about 26.3 px from the board's edge.
         return new FieldTransform(
-            new SKPoint(extW_ + FieldRenderer.RunOffM * scalePx, extY_ + FieldRenderer.RunOffM * scalePx),
+            new SKPoint(ox + FieldRenderer.RunOffM * scalePx, oy + FieldRenderer.RunOffM * scalePx),
             scalePx);
     }
 }

@@ -55,9 +55,9 @@ public static class FootballField
         var goalBottom = halfWidth + GoalWidthM / 2f;            // 37.66
 
         // Angle from the spot to where the arc meets the box line: acos(5.5 / 9.15) ≈ 53.05°.
-        var arcHalfAngle = 5.5f / CircleRadiusM;
+        var cosArcHalfAngle = 5.5f / CircleRadiusM;
         // Converts radians to degrees because SKPath.AddArc takes degrees.
-        var arcOpeningDegrees = MathF.Acos(arcHalfAngle) * 180f / MathF.PI;
+        var arcOpeningDegrees = MathF.Acos(cosArcHalfAngle) * 180f / MathF.PI;
 
         return new FieldDefinition(
             LengthM,

@@ -284,23 +284,23 @@ namespace Once.CoachBoard.VideoManager
                 throw new Exception("FFmpeg path not set");
 
             _process = new Process();
-            string gpu = "?";
+            string videoCodec = "?";
 
             if(resourceManager.GetOperatingSystem() == "WinNT")
             {
-                gpu = "h264_mf";
+                videoCodec = "h264_mf";
                 if(bitrate == "default")
                     bitrate = "12M";
             }
             else if (resourceManager.GetOperatingSystem() == "OSX")
             {
-                gpu = "h264_videotoolbox";
+                videoCodec = "h264_videotoolbox";
                 if (bitrate == "default")
                     bitrate = "12M"; 
             }
             else
             {
-                gpu = "mpeg4";
+                videoCodec = "mpeg4";
                 if (bitrate == "default")
                     bitrate = "12M";
             }
@@ -313,7 +313,7 @@ namespace Once.CoachBoard.VideoManager
                                 $"-i - " +
                                 $"-f lavfi -i anullsrc " +
                                 $"-acodec aac -ar 44100 -ac 2 " +
-                                $"-vcodec {gpu}"+ //h264_nvenc for nVidia //h264_mf for Intel // mpeg4"
+                                $"-vcodec {videoCodec}"+ //h264_nvenc for nVidia //h264_mf for Intel // mpeg4"
                                 $" -b:v {bitrate}" + //2M for h264_mf //12M for mpeg4
                                 $" -pix_fmt {"yuv420p"}" +
                                 $" -shortest" +
@@ -353,14 +353,14 @@ namespace Once.CoachBoard.VideoManager
         /// </summary>
         private static string CorrectPath(string path)
         {
-            List<char> iregularCharacters = Path.GetInvalidPathChars().ToList();
-            iregularCharacters.Add('*');
-            iregularCharacters.Add('>');
-            iregularCharacters.Add('?');
-            iregularCharacters.Add('/');  // added to prevent path from being changed to a chile's path
+            List<char> invalidCharacters = Path.GetInvalidPathChars().ToList();
+            invalidCharacters.Add('*');
+            invalidCharacters.Add('>');
+            invalidCharacters.Add('?');
+            invalidCharacters.Add('/');  // added to prevent path from being changed to a chile's path
             // ex. 'recording-test/itest1' changed to 'recording-test\itest1'
             StringBuilder sb = new StringBuilder(path);
-            foreach (var c in iregularCharacters)
+            foreach (var c in invalidCharacters)
             {
                 sb = sb.Replace(c, '_');
             }
@@ -369,10 +369,10 @@ namespace Once.CoachBoard.VideoManager
             // drive colon.
             if (!Path.IsPathRooted(path))
             {
-                iregularCharacters.Add(':');
+                invalidCharacters.Add(':');
             }
             sb = new StringBuilder(path);
-            foreach (var c in iregularCharacters)
+            foreach (var c in invalidCharacters)
             {
                 sb = sb.Replace(c, '_');
             }

@@ -4,7 +4,6 @@ using System.Text.Json;
 using Avalonia.Media;
 using MigraDocCore.DocumentObjectModel;
 using Once.CoachBoard.Infrastructure.DatabaseModels;
-using MColor = SkiaSharp.SKColor;
 
 namespace Once.CoachBoard.Drawings.DrawingSymbols;
 
@@ -22,7 +21,7 @@ public class DashedEllipseSymbol : DrawingSymbol, IDrawingSymbol
         return ViewModel as DashedEllipseSymbolViewModel;
     }
 
-    public MColor Color
+    public SKColor Color
     {
         get {
             return (SKColor)GetProperty("Color").Value;
@@ -38,7 +37,7 @@ public class DashedEllipseSymbol : DrawingSymbol, IDrawingSymbol
         }
     }
     
-    public MColor FillColor
+    public SKColor FillColor
     {
         get {
             return (SKColor)GetProperty("FillColor").Value;
@@ -104,8 +103,8 @@ public class DashedEllipseSymbol : DrawingSymbol, IDrawingSymbol
 
         // Defaults are registered first so the getters have a property to return even when the
         // saved element holds no colour.
-        Properties.Add(new DrawingSymbolProperty("Color", new MColor(39, 40, 41, 255)));
-        Properties.Add(new DrawingSymbolProperty("FillColor", new MColor(39, 40, 41, 255)));
+        Properties.Add(new DrawingSymbolProperty("Color", new SKColor(39, 40, 41, 255)));
+        Properties.Add(new DrawingSymbolProperty("FillColor", new SKColor(39, 40, 41, 255)));
 
         Position = GetViewModel().Position;
 
@@ -236,13 +235,13 @@ public class DashedEllipseSymbol : DrawingSymbol, IDrawingSymbol
 
 public class DashedEllipseSymbolViewModel : DrawingSymbolViewModelBase
 {
-    public MColor Color
+    public SKColor Color
     {
         get { return Element.GetColorOrDefault("Color"); }
         set { Element.SetColor("Color", value); }
     }
     
-    public MColor FillColor
+    public SKColor FillColor
     {
         get { return Element.GetColorOrDefault("FillColor"); }
         set { Element.SetColor("FillColor", value); }

@@ -393,11 +393,11 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
         public DrawingSymbol? MakeCopy(List<DrawingSymbolProperty>? properties = null)
         {
             DrawingSymbol? symbolCopy = Activator.CreateInstance(GetType(), new object?[] { null }) as DrawingSymbol;
-            List<DrawingSymbolProperty> properitesToCopy = Properties;
+            List<DrawingSymbolProperty> propertiesToCopy = Properties;
             if (properties != null)
-                properitesToCopy = properties;
+                propertiesToCopy = properties;
 
-            foreach (DrawingSymbolProperty prop in properitesToCopy)
+            foreach (DrawingSymbolProperty prop in propertiesToCopy)
             {
                 DrawingSymbolProperty newProp = new DrawingSymbolProperty(prop.Name, prop.Value);
                 // A property the new instance already added in its constructor is overwritten

@@ -54,8 +54,7 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
         {
             get
             {
-                var value = Name;
-                return AddSpacesToMergedWords(value);
+                return AddSpacesToMergedWords(Name);
             }
         }
 

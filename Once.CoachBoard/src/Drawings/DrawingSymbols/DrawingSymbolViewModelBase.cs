@@ -162,8 +162,7 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
         /// <returns>The value of the property.</returns>
         public DrawingSymbolProperty GetProperty(string propertyName)
         {
-            DrawingSymbolProperty element = Properties.FirstOrDefault(x => x.Name == propertyName);
-            return element;
+            return Properties.FirstOrDefault(x => x.Name == propertyName);
         }
 
 

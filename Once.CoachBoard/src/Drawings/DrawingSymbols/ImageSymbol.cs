@@ -392,8 +392,7 @@ public class ImageSymbol : DrawingSymbol, IDrawingSymbol
         var selectionTranslationMatrix = translationMatrix.Invert();
         var pointPosition = selectionTranslationMatrix.MapPoint(ConvertToAbsolutePoint(point));
 
-        var b = OutlinePath != null && OutlinePath.Contains(pointPosition.X, pointPosition.Y);
-        return b;
+        return OutlinePath != null && OutlinePath.Contains(pointPosition.X, pointPosition.Y);
     }
 
     public override void Draw(SKCanvas canvas)

@@ -373,11 +373,11 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
 
         private void CreateOutline()
         {
-            var bounderyPath = new SKPath();
-            bounderyPath.AddCircle(this.TransformationPosition.X, this.TransformationPosition.Y, AbsoluteSize.X / 2, SKPathDirection.Clockwise);
+            var boundaryPath = new SKPath();
+            boundaryPath.AddCircle(this.TransformationPosition.X, this.TransformationPosition.Y, AbsoluteSize.X / 2, SKPathDirection.Clockwise);
 
             var p = new SKPath();
-            p.AddPath(bounderyPath, 0, 0, SKPathAddMode.Append);
+            p.AddPath(boundaryPath, 0, 0, SKPathAddMode.Append);
             this.OutlinePath = new List<SKPath> { p };
         }
         private void CreateOutlineForTriangle()

@@ -127,7 +127,7 @@ public class TextBaseSymbol : DrawingSymbol, IDrawingSymbol
         };
         SKPoint topLeft = new SKPoint(this.AbsolutePosition.X - this.AbsoluteSize.X / 2, this.AbsolutePosition.Y - this.AbsoluteSize.Y / 2);
 
-        var bubbleHorizontalPadding = 6;
+        var bubbleHorizontalPadding = HorizontalPadding;
         float lineHeight;
         var textSize = CalculateTextSize(out lineHeight, backgroundPaint, bubbleHorizontalPadding);
         // Height drops 10 units from the computed size so the box ends close below the last line.

@@ -198,7 +198,7 @@ public class DynamicRenderer
             {
                 // When a symbol has no camera info it falls back to a default camera, so every
                 // symbol still gets a perspective.
-                var cameraInfo = symbolNow.ViewModel.Element.CameraInfo ?? new DBCameraInfo(0, 25, 200, 50, 0, 0);
+                var cameraInfo = symbolNow.ViewModel.Element.CameraInfo ?? DBCameraInfo.Default2D;
 
                 // Field-wide shapes are projected around the canvas size. Equipment, players and
                 // balls below are projected around their own absolute position, so they stay
@@ -210,7 +210,7 @@ public class DynamicRenderer
             }
             else if (symbolNow.IsEquipmentSymbol || symbolNow.IsPlayerSymbol || symbolNow.IsBallSymbol)
             {
-                var cameraInfo = symbolNow.ViewModel.Element.CameraInfo ?? new DBCameraInfo(0, 25, 200, 50, 0, 0);
+                var cameraInfo = symbolNow.ViewModel.Element.CameraInfo ?? DBCameraInfo.Default2D;
 
                 SKMatrix matrix = RendererMatrixHelper.GetMatrix(symbolNow.AbsolutePosition.X,
                     symbolNow.AbsolutePosition.Y, cameraInfo);
@@ -231,7 +231,7 @@ public class DynamicRenderer
     }
 
     /// <summary>
-    /// This constant is declared but not used; the height cap below repeats the value as a literal.
+    /// Height cap for NativeAspect export frames.
     /// </summary>
     private const int MaxNativeAspectHeight = 8192;
 
@@ -279,10 +279,10 @@ public class DynamicRenderer
 
             // Heights above 8192 are capped and the width is shrunk in proportion, keeping the
             // ratio with a minimum width of 1.
-            if (fH > 8192)
+            if (fH > MaxNativeAspectHeight)
             {
-                fW = Math.Max(1, (int)Math.Round(fW * 8192.0 / fH));
-                fH = 8192;
+                fW = Math.Max(1, (int)Math.Round(fW * (double)MaxNativeAspectHeight / fH));
+                fH = MaxNativeAspectHeight;
             }
         }
         else

@@ -33,7 +33,7 @@ public class Renderer
                 // Field-wide shapes are projected around the canvas size. Equipment, players and
                 // balls are projected around their absolute position. All other symbols draw
                 // untransformed.
-                var cameraInfo = (symbol as DrawingSymbol).ViewModel.Element.CameraInfo ?? new DBCameraInfo(0, 25, 200, 50, 0, 0);
+                var cameraInfo = (symbol as DrawingSymbol).ViewModel.Element.CameraInfo ?? DBCameraInfo.Default2D;
                 
                 SKMatrix matrix = RendererMatrixHelper.GetMatrix(canvas.DeviceClipBounds.Width, canvas.DeviceClipBounds.Height, cameraInfo);
 
@@ -41,7 +41,7 @@ public class Renderer
             }
             else if((symbol as DrawingSymbol).IsEquipmentSymbol || (symbol as DrawingSymbol).IsPlayerSymbol || (symbol as DrawingSymbol).IsBallSymbol)
             {
-                var cameraInfo = (symbol as DrawingSymbol).ViewModel.Element.CameraInfo ?? new DBCameraInfo(0, 25, 200, 50, 0, 0);
+                var cameraInfo = (symbol as DrawingSymbol).ViewModel.Element.CameraInfo ?? DBCameraInfo.Default2D;
 
                 SKMatrix matrix = RendererMatrixHelper.GetMatrix((symbol as DrawingSymbol).AbsolutePosition.X, (symbol as DrawingSymbol).AbsolutePosition.Y, cameraInfo);
                 canvas.SetMatrix(matrix);
@@ -86,7 +86,7 @@ static class RendererMatrixHelper
         double tiltAngle = System.Math.Acos(height_ / hypotenuse) * (180.0 / System.Math.PI);
         float spray = (float)cameraInfo.TiltAngle;
         // Step 1: Translate to the center
-        var translateToCenterMatrix = SKMatrix.CreateTranslation(-(float)width, -(float)height);
+        var translateToCenterMatrix = SKMatrix.CreateTranslation(-width, -height);
 
         var combined3DMatrix = SKMatrix44.CreateIdentity();
 
@@ -119,7 +119,7 @@ static class RendererMatrixHelper
         double scale = System.Math.Min(scaleX, scaleY);
         combined2DMatrix = combined2DMatrix.PostConcat(SKMatrix.CreateScale((float)scale, (float)scale));
         // Step 5: Translate back to the top-left corner
-        combined2DMatrix = combined2DMatrix.PostConcat(SKMatrix.CreateTranslation((float)width, (float)height));
+        combined2DMatrix = combined2DMatrix.PostConcat(SKMatrix.CreateTranslation(width, height));
 
 
         return combined2DMatrix;

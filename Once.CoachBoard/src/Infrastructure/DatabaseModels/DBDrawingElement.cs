@@ -30,8 +30,7 @@ namespace Once.CoachBoard.Infrastructure.DatabaseModels
 
         public static DBDrawingElement CreateNew()
         {
-            var element = new DBDrawingElement();
-            return element;
+            return new DBDrawingElement();
         }
 
         /// <summary>
@@ -208,8 +207,8 @@ namespace Once.CoachBoard.Infrastructure.DatabaseModels
                 return default(SKPoint);
             }
 
-            var kts = (double[])ret;
-            return new SKPoint((float)kts[0], (float)kts[1]);
+            var coords = (double[])ret;
+            return new SKPoint((float)coords[0], (float)coords[1]);
         }
 
 
@@ -226,9 +225,9 @@ namespace Once.CoachBoard.Infrastructure.DatabaseModels
                 return default(SKColor);
             }
 
-            var kts = (byte[])ret;
+            var argb = (byte[])ret;
             // Stored order is A, R, G, B (see SetColor); SKColor takes R, G, B, A.
-            return new SKColor(kts[1], kts[2], kts[3], kts[0]);
+            return new SKColor(argb[1], argb[2], argb[3], argb[0]);
         }
 
         public double GetValueOrDefault(string name)
@@ -315,8 +314,7 @@ namespace Once.CoachBoard.Infrastructure.DatabaseModels
             {
                 foreach (var point in points)
                 {
-                    var kts = new double[2] { point.X, point.Y };
-                    pointsList.Add(kts);
+                    pointsList.Add(new double[2] { point.X, point.Y });
                 }
             }
 
@@ -342,8 +340,7 @@ namespace Once.CoachBoard.Infrastructure.DatabaseModels
             {
                 foreach (var tuple in pointVectors)
                 {
-                    var kts = new double[4] { tuple.Item1.X, tuple.Item1.Y, tuple.Item2.X, tuple.Item2.Y };
-                    pointVectorsList.Add(kts);
+                    pointVectorsList.Add(new double[4] { tuple.Item1.X, tuple.Item1.Y, tuple.Item2.X, tuple.Item2.Y });
                 }
             }
 
