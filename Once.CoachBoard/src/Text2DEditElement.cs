@@ -1258,7 +1258,7 @@ namespace Once.CoachBoard
         /// </summary>
         /// <param name="x">The x.</param>
         /// <param name="y">The y.</param>
-        public override void OnPointerRelseased(double x, double y)
+        public override void OnPointerReleased(double x, double y)
         {
             IsPointerPressed = false;
             IsDragging = false;
@@ -1448,7 +1448,7 @@ namespace Once.CoachBoard
                     ModifySizeToContent(16);
                 }
                 // Any press hides the edit area. A double click reopens it through
-                // OnPointerRelseased.
+                // OnPointerReleased.
                 EditArea.IsVisible = false;
             }
 
@@ -1456,7 +1456,7 @@ namespace Once.CoachBoard
             // waiting for the pointer to come up.
             if (clickNo == 2)
             {
-                OnPointerRelseased(x, y);
+                OnPointerReleased(x, y);
             }
         }
 

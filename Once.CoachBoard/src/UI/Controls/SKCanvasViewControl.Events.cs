@@ -744,7 +744,7 @@ namespace Once.CoachBoard.UI.Controls
                 {
                     /// Keep the carried trace on screen for a moment after the drop.
                     _freshTrace = new FreshTrace(changed, BoardViewModel?.SelectedFrame,
-                        Environment.TickCount64 + 3000);
+                        Environment.TickCount64 + FreshTraceLingerMs);
                     /// The hold only lapses if something next asks the control to paint.
                     Avalonia.Threading.DispatcherTimer.RunOnce(
                         RequestRedraw,

@@ -306,7 +306,7 @@ namespace Once.CoachBoard.UI.Controls
                             ele.DrawingSymbol.SetCanvasSize(new SkiaSharp.SKPoint((float)this.Bounds.Width,
                                 (float)this.Bounds.Height));
                         }
-                        ele.OnPointerRelseased(p.X, p.Y);
+                        ele.OnPointerReleased(p.X, p.Y);
                         e.Handled = true;
                         break;
                     }
@@ -325,7 +325,7 @@ namespace Once.CoachBoard.UI.Controls
                                 ele.DrawingSymbol.SetCanvasSize(new SkiaSharp.SKPoint((float)this.Bounds.Width,
                                     (float)this.Bounds.Height));
                             }
-                            ele.OnPointerRelseased(p.X, p.Y);
+                            ele.OnPointerReleased(p.X, p.Y);
 
                         }
 

@@ -369,7 +369,7 @@ public partial class SKCanvasViewControl : UserControl, IDrawingTarget
     /// Returns true for line-like, area, formation and text symbols. These symbols are
     /// excluded from multi-selection.
     /// </summary>
-    public static bool IsBoundinxBoxSelectedElement(DrawingSymbol symbol)
+    public static bool IsBoundingBoxSelectedElement(DrawingSymbol symbol)
     {
         return symbol is LineSymbol or DashedLineSymbol or LineArrowSymbol or DashedLineArrowSymbol
                    or PickAndRollSymbol or DashedPickAndRollSymbol or CurvedLineArrowSymbol or FreehandSymbol
@@ -387,7 +387,7 @@ public partial class SKCanvasViewControl : UserControl, IDrawingTarget
         // Null is never multi-selectable; every bounding-box symbol type is excluded even when it
         // is also flagged as player, equipment or ball.
         return symbol != null
-               && !IsBoundinxBoxSelectedElement(symbol)
+               && !IsBoundingBoxSelectedElement(symbol)
                && (symbol.IsPlayerSymbol || symbol.IsEquipmentSymbol || symbol.IsBallSymbol);
     }
 

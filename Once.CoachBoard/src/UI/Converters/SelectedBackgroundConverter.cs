@@ -20,17 +20,17 @@ namespace Once.CoachBoard.UI.Converters
             if (item == selected)
                 return new SolidColorBrush(Color.Parse("#006B3C"));
 
-            bool iHovered = false;
+            bool isHovered = false;
 
             // The hover flag is optional. With only two bindings, or a non-bool third value, the
             // entry is treated as not hovered.
             if (values.Count > 2 &&
                 values[2] is bool b)
             {
-                iHovered = b;
+                isHovered = b;
             }
 
-            if (iHovered)
+            if (isHovered)
                 return new SolidColorBrush(Color.Parse("#006B3C"));
 
             return new SolidColorBrush(Color.Parse("#131612"));

@@ -195,7 +195,7 @@ public static class TextureGenerators
   private static void DrawGrassTexture(SKCanvas canvas, SKColor[] grassPalette, Random random)
   {
     SKRect rect = canvas.LocalClipBounds;
-    using SKPaint rassPaint = new()
+    using SKPaint grassPaint = new()
     {
       IsAntialias = true,
       Style = SKPaintStyle.Stroke,
@@ -214,14 +214,14 @@ public static class TextureGenerators
       float endY = y + (float)Math.Sin(angle) * length;
 
       SKColor baseColor = grassPalette[random.Next(grassPalette.Length)];
-      rassPaint.Color = baseColor.WithAlpha((byte)random.Next(140, 255));
-      rassPaint.StrokeWidth = (float)random.NextDouble() * 0.8f + 0.6f;
+      grassPaint.Color = baseColor.WithAlpha((byte)random.Next(140, 255));
+      grassPaint.StrokeWidth = (float)random.NextDouble() * 0.8f + 0.6f;
 
       // About half the blades are straight lines. The rest bend through a control point jittered
       // up to ±1.5 around the midpoint.
       if (random.NextDouble() > 0.5)
       {
-        canvas.DrawLine(x, y, endX, endY, rassPaint);
+        canvas.DrawLine(x, y, endX, endY, grassPaint);
         continue;
       }
 
@@ -230,7 +230,7 @@ public static class TextureGenerators
       using SKPath path = new();
       path.MoveTo(x, y);
       path.QuadTo(curveX, curveY, endX, endY);
-      canvas.DrawPath(path, rassPaint);
+      canvas.DrawPath(path, grassPaint);
     }
   }
 
@@ -411,11 +411,11 @@ public static class TextureGenerators
     ArgumentNullException.ThrowIfNull(canvas);
     SKRect clip = canvas.LocalClipBounds;
     if (clip.IsEmpty) return;
-    int xscl = WoodTileWidth;
+    int tileWidth = WoodTileWidth;
     // The tile height follows plankHeight, and plankHeight is part of the cache key, so each plank
     // height gets its own tile.
-    int yscl = WoodRows * plankHeight;
-    SKImage planks = Tile(WoodString + plankHeight, xscl, yscl, tile =>
+    int tileHeight = WoodRows * plankHeight;
+    SKImage planks = Tile(WoodString + plankHeight, tileWidth, tileHeight, tile =>
     {
       tile.Clear(SKColors.White);
       SKColor baseWood = new(233, 191, 131);
@@ -432,15 +432,15 @@ public static class TextureGenerators
         int bottom = top + plankHeight;
 
         // A random starting offset per row staggers the plank joints between neighbouring rows.
-        int x = -random.Next(xscl);
-        int notFinish = x + xscl;
-        while (x < notFinish)
+        int x = -random.Next(tileWidth);
+        int rowEnd = x + tileWidth;
+        while (x < rowEnd)
         {
           int width = random.Next(150, 400);
           // The last plank in a row absorbs the remainder, so every row ends exactly one tile
           // width after it starts and no sliver narrower than 150 is left. That plank can
           // therefore be up to about 549 wide.
-          if (notFinish - (x + width) < 150) width = notFinish - x;
+          if (rowEnd - (x + width) < 150) width = rowEnd - x;
           float brightness = (float)(random.NextDouble() * 0.16 - 0.08);
           float warmOffset = (float)(random.NextDouble() * 10 - 5);
           var color = OffsetColor(baseWood, brightness, warmOffset);
@@ -449,7 +449,7 @@ public static class TextureGenerators
           // The row starts at a negative x, so a plank can hang off the left edge. Its second
           // copy, shifted by one tile width, draws the cut-off part at the right edge so the tile
           // repeats without a seam. Copies lying fully left of zero are skipped.
-          for (int copy = x; copy < xscl; copy += xscl)
+          for (int copy = x; copy < tileWidth; copy += tileWidth)
           {
             if (copy + width <= 0) continue;
             SKRect plankRect = new(copy, top, copy + width, bottom);
@@ -459,7 +459,7 @@ public static class TextureGenerators
               Style = SKPaintStyle.Fill
             };
             tile.DrawRect(plankRect, paint);
-            ApplyWoodGrain(tile, plankRect, new Random(grainSeed), new(xscl, yscl));
+            ApplyWoodGrain(tile, plankRect, new Random(grainSeed), new(tileWidth, tileHeight));
           }
           x += width;
         }

@@ -45,14 +45,14 @@ public class ColorControl : UserControl
                 }
                 foreach (var item in colorPaletteList)
                 {
-                    item.AligeTitle(isTitleHorizontal, width);
+                    item.AlignTitle(isTitleHorizontal, width);
                 }
             }
             else
             {
                 foreach (var item in colorPaletteList)
                 {
-                    item.AligeTitle(isTitleHorizontal, 0);
+                    item.AlignTitle(isTitleHorizontal, 0);
                 }
             }
 
@@ -71,19 +71,19 @@ public class ColorControl : UserControl
             panelDistanceOffset = value - 10;
             if (panelDistanceOffset < 0)
             {
-                var ofset = 10 + panelDistanceOffset;
-                if (ofset < 0)
-                    ofset = 0;
-                panelBorder2.Margin = new Thickness(10, ofset, 10, 10);
+                var offset = 10 + panelDistanceOffset;
+                if (offset < 0)
+                    offset = 0;
+                panelBorder2.Margin = new Thickness(10, offset, 10, 10);
                 // When the offset goes more than 10 below the default, the second border is pulled
                 // up into the first by negative padding and the facing corners are squared.
                 // Example: value -15 gives a stored -25, a top margin 0 and 15 of overlap.
-                var o2size = -panelDistanceOffset - 10;
-                if (o2size > 0)
+                var overlap = -panelDistanceOffset - 10;
+                if (overlap > 0)
                 {
                     panelBorder1.CornerRadius = new CornerRadius(panelCornerRadius, 0);
                     panelBorder2.CornerRadius = new CornerRadius(0, panelCornerRadius);
-                    panelBorder2.Padding = new Thickness(0, -o2size, 0, 0);
+                    panelBorder2.Padding = new Thickness(0, -overlap, 0, 0);
                 }
                 else
                 {
@@ -537,7 +537,7 @@ public class ColorControl : UserControl
 
         pinnedColors = new ColorList("Pinned colors", noColor, false);
         pinnedColors.ColorRingSize = 5;
-        pinnedColors.SetColorPalet(new Color[] { Colors.Transparent });
+        pinnedColors.SetColorPalette(new Color[] { Colors.Transparent });
         pinnedColors.PointerPressed += ColorPaletteList_PointerPressed;
         pinnedColors.MaximumColorPalettePanelSize = 50;
 

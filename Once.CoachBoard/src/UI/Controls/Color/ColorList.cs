@@ -30,7 +30,7 @@ public class ColorList : UserControl
     private TextBlock titleTextBlock;
 
     private int margine = 8;
-    private Viewbox colorPaletViewbox;
+    private Viewbox colorPaletteViewbox;
     private SkiaCanvas colorDraw;
 
     public SKColor SelectedHighlightColorRing = SKColors.Cyan;
@@ -46,7 +46,7 @@ public class ColorList : UserControl
         {
             maximumColorPalettePanelSize = value;
             // Needs the viewbox, so this setter must not run before AddList has built it.
-            colorPaletViewbox.MaxHeight = maximumColorPalettePanelSize;
+            colorPaletteViewbox.MaxHeight = maximumColorPalettePanelSize;
         }
     }
 
@@ -61,7 +61,7 @@ public class ColorList : UserControl
         }
     }
 
-    int baseShaperadius = 30;
+    int baseShapeRadius = 30;
     int highlightIndex = -1;
     /// <summary>
     /// -1 means nothing selected; 0 to Length - 1 are palette colours; Length and Length + 1 are
@@ -95,7 +95,7 @@ public class ColorList : UserControl
             };
             selectedLeft.Source = svgColor;
             titleTextBlock.Foreground =
-                new SolidColorBrush(TextColorSelectedHighlight && isSelected ? selectedColor : defaultLableColor);
+                new SolidColorBrush(TextColorSelectedHighlight && isSelected ? selectedColor : defaultLabelColor);
             selectedRight.Source = svgColor;
         }
     }
@@ -137,14 +137,14 @@ public class ColorList : UserControl
         }
     }
 
-    Avalonia.Media.Color defaultLableColor = Avalonia.Media.Colors.Black;
+    Avalonia.Media.Color defaultLabelColor = Avalonia.Media.Colors.Black;
 
     public Avalonia.Media.Color DefaultLabelColor
     {
-        get { return defaultLableColor; }
+        get { return defaultLabelColor; }
         set
         {
-            defaultLableColor = value;
+            defaultLabelColor = value;
             IsSelected = isSelected;
         }
     }
@@ -228,9 +228,9 @@ public class ColorList : UserControl
         StrokeWidth = 10f, Style = SKPaintStyle.Stroke, Color = SKColors.Red
     };
 
-    SKPaint transparentSecondColorTielSquare = new SKPaint() { Style = SKPaintStyle.Fill, Color = new SKColor(shadeOfGray, shadeOfGray, shadeOfGray) };
+    SKPaint transparentSecondColorTileSquare = new SKPaint() { Style = SKPaintStyle.Fill, Color = new SKColor(shadeOfGray, shadeOfGray, shadeOfGray) };
 
-    int tielSquareSize = 10;
+    int tileSquareSize = 10;
 
     /// <summary>
     /// The palette is built during construction, so the pointer handlers below can rely on
@@ -351,7 +351,7 @@ public class ColorList : UserControl
     /// Rebuilds the shapes and colours; callers must keep hasControlColors matching, since the
     /// shape count depends on it.
     /// </summary>
-    public void SetColorPalet(Avalonia.Media.Color[] colorList)
+    public void SetColorPalette(Avalonia.Media.Color[] colorList)
     {
         if (colorDraw == null)
             colorDraw = new SkiaCanvas();
@@ -359,7 +359,7 @@ public class ColorList : UserControl
         colorShape = new SKPath[colorList.Length + (hasControlColors ? 2 : 0)];
         SKPath baseShape = new SKPath();
         // Cell size with radius 30 and margin 8: (30 + 8) * 2 = 76 pixels.
-        float shapeSize = (baseShaperadius + margine) * 2;
+        float shapeSize = (baseShapeRadius + margine) * 2;
 
         // Determine how many columns are needed to fit all elements into two rows.
         int totalItems = colorShape.Length;
@@ -373,7 +373,7 @@ public class ColorList : UserControl
         int rows = (totalItems + columns - 1) / columns;
 
         // A 60 by 60 square centred on the origin with corner radius 10, copied into each cell.
-        baseShape.AddRoundRect(new SKRoundRect(new SKRect( -baseShaperadius,-baseShaperadius, baseShaperadius, baseShaperadius), 10), SKPathDirection.Clockwise);
+        baseShape.AddRoundRect(new SKRoundRect(new SKRect( -baseShapeRadius,-baseShapeRadius, baseShapeRadius, baseShapeRadius), 10), SKPathDirection.Clockwise);
 
         // Build each element’s shape and position it in the grid.
         for (int i = 0; i < colorShape.Length; i++)
@@ -389,7 +389,7 @@ public class ColorList : UserControl
             // Add the primary shape at the computed position
             colorShape[i] = new SKPath();
             // Offset by margin plus radius so the centred square sits inside its cell's margin.
-            colorShape[i].AddPath(baseShape, margine + baseShaperadius + posX, baseShaperadius + margine + posY, SKPathAddMode.Append);
+            colorShape[i].AddPath(baseShape, margine + baseShapeRadius + posX, baseShapeRadius + margine + posY, SKPathAddMode.Append);
 
             // If 'controlColors' is true, the last two elements are special.
             // They get a transparency decoration and a plus respectively, at the same computed position.
@@ -400,23 +400,23 @@ public class ColorList : UserControl
                 {
                     SKPath ln = new SKPath();
                     // Diagonal from the bottom-left to the top-right corner of the swatch.
-                    ln.MoveTo(0, baseShaperadius*2);
-                    ln.LineTo(baseShaperadius*2, 0);
+                    ln.MoveTo(0, baseShapeRadius*2);
+                    ln.LineTo(baseShapeRadius*2, 0);
 
                     transparentLine = new SKPath();
                     transparentLine.AddPath(ln, margine + posX, margine + posY, SKPathAddMode.Append);
                     
                     ln = new SKPath();
                     // 60 / 10 gives a 6 by 6 grid of tiles.
-                    for (int x = 0; x < baseShaperadius*2/tielSquareSize; x++)
+                    for (int x = 0; x < baseShapeRadius*2/tileSquareSize; x++)
                     {
-                        for(int y = 0; y < baseShaperadius*2/tielSquareSize ; y++){
+                        for(int y = 0; y < baseShapeRadius*2/tileSquareSize ; y++){
                             // With an even tile count per row, adding y * 5 flips parity each row,
                             // giving a checkerboard rather than stripes.
-                            if((x+y*(baseShaperadius*2/tielSquareSize-1))%2 == 0){
-                                int xOffset = tielSquareSize * x;
-                                int yOffset = tielSquareSize* y;
-                                var rect = new SKRect(xOffset, yOffset, xOffset + tielSquareSize, yOffset + tielSquareSize);
+                            if((x+y*(baseShapeRadius*2/tileSquareSize-1))%2 == 0){
+                                int xOffset = tileSquareSize * x;
+                                int yOffset = tileSquareSize* y;
+                                var rect = new SKRect(xOffset, yOffset, xOffset + tileSquareSize, yOffset + tileSquareSize);
                                 ln.AddRect(rect);
                             }
                         }
@@ -434,11 +434,11 @@ public class ColorList : UserControl
                     // Half the arm length of the plus, centred on the swatch.
                     int length = 10;
 
-                    ln.MoveTo(baseShaperadius+length, baseShaperadius);
-                    ln.LineTo(baseShaperadius-length, baseShaperadius);
+                    ln.MoveTo(baseShapeRadius+length, baseShapeRadius);
+                    ln.LineTo(baseShapeRadius-length, baseShapeRadius);
 
-                    ln.MoveTo(baseShaperadius, baseShaperadius+length);
-                    ln.LineTo(baseShaperadius, baseShaperadius-length);
+                    ln.MoveTo(baseShapeRadius, baseShapeRadius+length);
+                    ln.LineTo(baseShapeRadius, baseShapeRadius-length);
 
                     customColorDecoration = new SKPath();
                     customColorDecoration.AddPath(ln, margine + posX, margine + posY, SKPathAddMode.Append);
@@ -463,7 +463,7 @@ public class ColorList : UserControl
 
 
     /// <summary>
-    /// Builds the title row and palette; SetColorPalet must run before colorDraw is put in the
+    /// Builds the title row and palette; SetColorPalette must run before colorDraw is put in the
     /// viewbox.
     /// </summary>
     private void AddList(string titleName, Avalonia.Media.Color[] colorList)
@@ -518,40 +518,40 @@ public class ColorList : UserControl
         mainPanel.ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star));
         mainPanel.Background = Brushes.Transparent;
 
-        colorPaletViewbox = new Viewbox()
+        colorPaletteViewbox = new Viewbox()
         {
             MaxHeight = MaximumColorPalettePanelSize, HorizontalAlignment = HorizontalAlignment.Left
         };
-        mainPanel.Children.Add(colorPaletViewbox);
+        mainPanel.Children.Add(colorPaletteViewbox);
 
-        SetColorPalet(colorList);
+        SetColorPalette(colorList);
 
-        colorPaletViewbox.Child = colorDraw;
-        Grid.SetRow(colorPaletViewbox, 1);
+        colorPaletteViewbox.Child = colorDraw;
+        Grid.SetRow(colorPaletteViewbox, 1);
     }
 
     /// <summary>
     /// Horizontal places the palette in a second column beside a fixed-width title column;
     /// otherwise it goes below the title.
     /// </summary>
-    public void AligeTitle(bool isTitleHorizontal, double width)
+    public void AlignTitle(bool isTitleHorizontal, double width)
     {
         if (!isTitleHorizontal)
         {
             mainPanel.ColumnDefinitions.Clear();
             mainPanel.ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star));
-            colorPaletViewbox.HorizontalAlignment = HorizontalAlignment.Left;
-            Grid.SetRow(colorPaletViewbox, 1);
-            Grid.SetColumn(colorPaletViewbox, 0);
+            colorPaletteViewbox.HorizontalAlignment = HorizontalAlignment.Left;
+            Grid.SetRow(colorPaletteViewbox, 1);
+            Grid.SetColumn(colorPaletteViewbox, 0);
         }
         else
         {
             mainPanel.ColumnDefinitions.Clear();
             mainPanel.ColumnDefinitions.Add(new ColumnDefinition(width, GridUnitType.Pixel));
             mainPanel.ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star));
-            colorPaletViewbox.HorizontalAlignment = HorizontalAlignment.Right;
-            Grid.SetRow(colorPaletViewbox, 0);
-            Grid.SetColumn(colorPaletViewbox, 1);
+            colorPaletteViewbox.HorizontalAlignment = HorizontalAlignment.Right;
+            Grid.SetRow(colorPaletteViewbox, 0);
+            Grid.SetColumn(colorPaletteViewbox, 1);
         }
     }
 
@@ -586,7 +586,7 @@ public class ColorList : UserControl
             canvas.DrawPath(colorShape[skcolorList.Length], paint);
             // Clipping keeps the square tiles and the strike line inside the rounded corners.
             canvas.ClipPath(colorShape[skcolorList.Length], SKClipOperation.Intersect);
-            canvas.DrawPath(transparentDecoration, transparentSecondColorTielSquare);
+            canvas.DrawPath(transparentDecoration, transparentSecondColorTileSquare);
             canvas.DrawPath(transparentLine, transparentStrikeLine);
             canvas.Restore();
 

@@ -36,7 +36,7 @@ public abstract class DialogBase : UserControl
     protected static IBrush HeaderTextBlockForeground => Brushes.White;
     protected static IBrush LabelTextBlockForeground => Avalonia.Application.Current?.FindResource("OnceColor-GreyLight") as SolidColorBrush;
     protected static IBrush CardBackground => Avalonia.Application.Current?.FindResource("OnceColor-GreyDark") as SolidColorBrush;
-    protected static IBrush InputFieldBackgroud => Avalonia.Application.Current?.FindResource("OnceColor-GreyDarkInputBackground") as SolidColorBrush;
+    protected static IBrush InputFieldBackground => Avalonia.Application.Current?.FindResource("OnceColor-GreyDarkInputBackground") as SolidColorBrush;
     protected static IBrush SeparatorLinesBrush => Avalonia.Application.Current?.FindResource("OnceColor-GreyInputBackground") as SolidColorBrush;
     protected virtual double TitleFontSize => 13;
     protected virtual double RegularTextFontSize => 12;
@@ -129,13 +129,13 @@ public abstract class DialogBase : UserControl
         if (HeaderBorder is null)
             return;
         // Removing before adding keeps a rebuild from attaching the drag handlers twice.
-        RemovePointerEventrsFromHeader();
+        RemovePointerEventsFromHeader();
         HeaderBorder.PointerPressed += HeaderBorder_PointerPressed;
         HeaderBorder.PointerMoved += HeaderBorder_PointerMoved;
         HeaderBorder.PointerReleased += HeaderBorder_PointerReleased;
     }
 
-    protected void RemovePointerEventrsFromHeader()
+    protected void RemovePointerEventsFromHeader()
     {
         if (HeaderBorder is null)
             return;
@@ -176,7 +176,7 @@ public abstract class DialogBase : UserControl
     {
         if (!e.GetCurrentPoint(sender as Control).Properties.IsLeftButtonPressed)
             return;
-        if (sender is not Control senderControll || senderControll.Parent is null)
+        if (sender is not Control senderControl || senderControl.Parent is null)
             return;
         e.Handled = true;
         var currentPoint = e.GetCurrentPoint(sender as Control).Position;

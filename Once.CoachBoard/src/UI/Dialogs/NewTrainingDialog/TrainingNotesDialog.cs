@@ -161,7 +161,7 @@ namespace Once.CoachBoard.UI.Dialogs.NewTrainingDialog
 			txtTitle = new TextBox
 			{
 				Classes = { "Once-TextboxDark" },
-				Background = InputFieldBackgroud,
+				Background = InputFieldBackground,
 				MinHeight = ButtonMinHeight - 2,
 				VerticalContentAlignment = VerticalAlignment.Center,
 				TextWrapping = TextWrapping.Wrap,
@@ -185,7 +185,7 @@ namespace Once.CoachBoard.UI.Dialogs.NewTrainingDialog
 				VerticalAlignment = VerticalAlignment.Top,
 				HorizontalAlignment = HorizontalAlignment.Stretch,
 				Focusable = true,
-				Background = InputFieldBackgroud,
+				Background = InputFieldBackground,
 				Foreground = HeaderTextBlockForeground,
 				CornerRadius = new CornerRadius(5),
 				BorderBrush = LabelTextBlockForeground,

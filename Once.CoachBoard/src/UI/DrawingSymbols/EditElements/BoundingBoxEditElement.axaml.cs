@@ -758,7 +758,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
             return cachedGroups > 0 || cachedEditElements > 0;
         }
 
-        public override void OnPointerRelseased(double x, double y)
+        public override void OnPointerReleased(double x, double y)
         {
             if (Double.IsNaN(x) || Double.IsInfinity(x))
             {
@@ -841,7 +841,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 
 
             // First, we need to see if we hit any bounding box
-            DrawingSymbolEditElement? hittedEditElement = null;
+            DrawingSymbolEditElement? hitEditElement = null;
             // The first hit in list order wins. ContainsPoint below searches from the last group
             // instead.
             foreach (List<DrawingSymbolEditElement> editElements in EditElementsList)
@@ -850,18 +850,18 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
                 {
                     if (editElement.ContainsPoint(newPos))
                     {
-                        hittedEditElement = editElement;
+                        hitEditElement = editElement;
                         break;
                     }
                 }
 
-                if (hittedEditElement != null) break;
+                if (hitEditElement != null) break;
             }
 
-            if (hittedEditElement != null)
+            if (hitEditElement != null)
             {
                 // We found the symbol that's going to be updated
-                this.CurrentSymbol = hittedEditElement;
+                this.CurrentSymbol = hitEditElement;
                 // A right press still makes the hit element current but starts no drag, because
                 // the right button opens the context menu further down.
                 isPointerDragActive = (DrawingTarget as SKCanvasViewControl)?.properties.IsRightButtonPressed != true;
@@ -1838,8 +1838,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
         private SKPoint getCircleRadius()
         {
 
-            var circleRadius = this.DrawingSymbol.ConvertToAbsolutePoint(new SKPoint(0.003f, 0.003f));
-            return circleRadius;
+            return this.DrawingSymbol.ConvertToAbsolutePoint(new SKPoint(0.003f, 0.003f));
         }
         public override void Render(DrawingContext context)
         {

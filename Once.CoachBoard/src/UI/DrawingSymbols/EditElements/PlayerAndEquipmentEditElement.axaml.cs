@@ -262,12 +262,12 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 			var topEditElement = EditElements[1];
 			var dynamicEditElement = EditElements[2];
 			var leftEditElement = EditElements[3];
-			var staticEditElment = EditElements[4];
+			var staticEditElement = EditElements[4];
 
-			var minX = (float)0;
-			var maxX = (float)0;
-			var minY = (float)0;
-			var maxY = (float)0;
+			var minX = 0f;
+			var maxX = 0f;
+			var minY = 0f;
+			var maxY = 0f;
 			var minSize = 60;
 
 			switch (editElement.EditIndex)
@@ -296,7 +296,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 					    minX = minSize;
 					maxX = canvasSize.X;
 					minY = 0;
-					maxY = staticEditElment.Position.Y - (2 * staticEditElment.Height);
+					maxY = staticEditElement.Position.Y - (2 * staticEditElement.Height);
 					if (maxY > canvasSize.Y - minSize)
 					    maxY = canvasSize.Y - minSize;
 
@@ -305,7 +305,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
 				case 3:
 
 					minX = 0;
-					maxX = staticEditElment.Position.X - (2 * staticEditElment.Width);
+					maxX = staticEditElement.Position.X - (2 * staticEditElement.Width);
 					if (maxX > canvasSize.X - minSize)
 					    maxX = canvasSize.X - minSize;
 					minY = topEditElement.Position.Y + (2 * topEditElement.Height);

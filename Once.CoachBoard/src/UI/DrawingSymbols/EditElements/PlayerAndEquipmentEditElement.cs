@@ -418,7 +418,7 @@ namespace Once.CoachBoard.UI.DrawingSymbols.EditElements
             }
         }
 
-        public override void OnPointerRelseased(double x, double y)
+        public override void OnPointerReleased(double x, double y)
         {
 
             if (double.IsNaN(x) || double.IsInfinity(x)) x = 0;

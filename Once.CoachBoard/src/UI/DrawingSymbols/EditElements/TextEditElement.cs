@@ -1295,8 +1295,7 @@ public class TextEditElement : DrawingSymbolEditElement
                 return new SKPoint(float.NaN, float.NaN);
             }
 
-            var point = new SKPoint(Math.Clamp(value.X, minX, maxX), Math.Clamp(value.Y, minY, maxY));
-            return point;
+            return new SKPoint(Math.Clamp(value.X, minX, maxX), Math.Clamp(value.Y, minY, maxY));
         }
     }
 
@@ -1304,7 +1303,7 @@ public class TextEditElement : DrawingSymbolEditElement
     /// A second click on a single player symbol opens inline editing. The click counter is reset on
     /// every release, so double-click detection starts fresh.
     /// </summary>
-    public override void OnPointerRelseased(double x, double y)
+    public override void OnPointerReleased(double x, double y)
     {
         // Non-finite coordinates are replaced by 0, so later geometry never receives NaN.
         if (double.IsNaN(x) || double.IsInfinity(x))
@@ -1786,13 +1785,13 @@ public class TextEditElement : DrawingSymbolEditElement
                     }
                     else
                     {
-                        var proplayerNumber = this.DrawingSymbol?.GetType()?.GetProperty("PlayerNumber");
-                        if (_txtEditNumber.IsFocused && proplayerNumber != null && _txtEditNumber.Text != null &&
-                            (((string)proplayerNumber?.GetValue(DrawingSymbol)) != _txtEditNumber.Text))
+                        var playerNumberProperty = this.DrawingSymbol?.GetType()?.GetProperty("PlayerNumber");
+                        if (_txtEditNumber.IsFocused && playerNumberProperty != null && _txtEditNumber.Text != null &&
+                            (((string)playerNumberProperty?.GetValue(DrawingSymbol)) != _txtEditNumber.Text))
                         {
                             // Capture pre-edit values before changing PlayerNumber.
                             Dictionary<string, object>? preEditValues = SnapshotEditedValues();
-                            proplayerNumber.SetValue(DrawingSymbol, _txtEditNumber?.Text);
+                            playerNumberProperty.SetValue(DrawingSymbol, _txtEditNumber?.Text);
                             PushEditedValues(CoachBoardViewModel, preEditValues);
                         }
 
@@ -1951,8 +1950,8 @@ public class TextEditElement : DrawingSymbolEditElement
         var width = symbolAbsoluteSize.X;
         var height = symbolAbsoluteSize.Y;
         var _size = new SKPoint(width, height);
-        float initWidth = (float)_size.X;
-        float initHeight = (float)_size.Y;
+        float initWidth = _size.X;
+        float initHeight = _size.Y;
         // A default position means the symbol's current Position is used. A caller passing a real
         // point at (0,0) would be treated as no point.
         var pos = currentPosition != default ? currentPosition : DrawingSymbol.Position;
@@ -2716,27 +2715,27 @@ public class TextEditElement : DrawingSymbolEditElement
     private void AspectRatioLockedMove(DrawingSymbolEditElement selectedPoint, DrawingSymbolEditElement neighbourUpDown, DrawingSymbolEditElement neighbourLeftRight, DrawingSymbolEditElement staticPoint, float aspectRatio)
     {
         var diffX = selectedPoint.Position.X - staticPoint.Position.X;
-        var resAspectRationY = Math.Abs(diffX / aspectRatio);
+        var resAspectRatioY = Math.Abs(diffX / aspectRatio);
 
         var diffY = selectedPoint.Position.Y - staticPoint.Position.Y;
-        var resAspectRationX = Math.Abs(diffY * aspectRatio);
+        var resAspectRatioX = Math.Abs(diffY * aspectRatio);
 
         // Restores the drag direction that was lost to Math.Abs, so corners can move to either
         // side of the anchor.
-        resAspectRationY = diffY > 0 ? resAspectRationY : -resAspectRationY;
-        resAspectRationX = diffX > 0 ? resAspectRationX : -resAspectRationX;
+        resAspectRatioY = diffY > 0 ? resAspectRatioY : -resAspectRatioY;
+        resAspectRatioX = diffX > 0 ? resAspectRatioX : -resAspectRatioX;
 
         float resolvedX;
         float resolvedY;
 
-        if (Math.Abs(diffX * resAspectRationY) > Math.Abs(diffY * resAspectRationX))
+        if (Math.Abs(diffX * resAspectRatioY) > Math.Abs(diffY * resAspectRatioX))
         {
             resolvedX = diffX;
-            resolvedY = resAspectRationY;
+            resolvedY = resAspectRatioY;
         }
         else
         {
-            resolvedX = resAspectRationX;
+            resolvedX = resAspectRatioX;
             resolvedY = diffY;
         }
 

@@ -577,7 +577,7 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
     /// Ends a drag and clears the press snapshot; a later move without a new press does not
     /// group-drag.
     /// </summary>
-    public override void OnPointerRelseased(double x, double y)
+    public override void OnPointerReleased(double x, double y)
     {
         if (double.IsNaN(x) || double.IsInfinity(x)) x = 0;
         if (double.IsNaN(y) || double.IsInfinity(y)) y = 0;
@@ -680,8 +680,8 @@ public partial class TranslateAndScaleEditElement : DrawingSymbolEditElement
         float height = absoluteSize.Y;
 
         SKPoint size = new SKPoint(width, height);
-        float originalSizeX = (float)size.X;
-        float originalSizeY = (float)size.Y;
+        float originalSizeX = size.X;
+        float originalSizeY = size.Y;
 
         SKPoint currentLocationWithCorrection = currentPosition == new SKPoint() ? DrawingSymbol.Position : currentPosition;
         var locationInSKPoint = DrawingSymbol.ConvertToAbsolutePoint(currentLocationWithCorrection);

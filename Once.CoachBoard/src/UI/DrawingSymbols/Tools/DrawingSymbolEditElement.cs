@@ -348,7 +348,7 @@ public class DrawingSymbolEditElement : UserControl
     /// </summary>
     /// <param name="x">The x-coordinate of the pointer.</param>
     /// <param name="y">The y-coordinate of the pointer.</param>
-    public virtual void OnPointerRelseased(double x, double y)
+    public virtual void OnPointerReleased(double x, double y)
     {
     }
     

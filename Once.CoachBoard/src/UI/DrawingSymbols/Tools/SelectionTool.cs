@@ -276,8 +276,7 @@ public class SelectionTool : DrawingTool
             var invertedCanvasMatrix = canvas.TotalMatrix;
             invertedCanvasMatrix = invertedCanvasMatrix.Invert();
 
-            var mappedPoint = invertedCanvasMatrix.MapPoint(absStartPoint);
-            return mappedPoint;
+            return invertedCanvasMatrix.MapPoint(absStartPoint);
         }
 
         return absStartPoint;

@@ -104,7 +104,7 @@ public partial class CoachBoardView : UserControl
         var vm = CoachBoardViewModel;
         vm.GetBoardView(this);
         vm.GetCanvasViewControl(skCanvasViewControl);
-        vm.GetFrameScrollViewver(frameScrollViewer);
+        vm.GetFrameScrollViewer(frameScrollViewer);
         vm.GetModalContainer(modalContainer);
         vm.GetDurationSlider(sliderDuration);
         vm.GetDurationBox(txtDuration);

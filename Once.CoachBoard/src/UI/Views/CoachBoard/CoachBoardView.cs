@@ -48,7 +48,7 @@ public partial class CoachBoardView : UserControl
 
         functionButtonsContainer.Children.Add(leftgroup);
 
-        Grid exoGrid = new()
+        Grid toolButtonsGrid = new()
         {
             ColumnDefinitions = new ColumnDefinitions("Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto")
         };
@@ -66,11 +66,11 @@ public partial class CoachBoardView : UserControl
         // tooltip argument is non-null.
         ToolTip.SetTip(selectionButton, WithHotkey(CoachBoardViewModel.ToolbarSelectValue, Key.S));
 
-        exoGrid.Children.Add(selectionButton);
+        toolButtonsGrid.Children.Add(selectionButton);
         // With armViaCommand false, the button gets no command and no parameter, so a click does
         // not run ToggleDrawingToolCommand. Its checked state comes only from the group binding on
         // the selected category name.
-        exoGrid.Children.Add(CreateToolButton(
+        toolButtonsGrid.Children.Add(CreateToolButton(
             1,
             "Lines",
             "LineDrawingTool|OnceColor-GreyLight",
@@ -79,7 +79,7 @@ public partial class CoachBoardView : UserControl
             "Lines",
             armViaCommand: false,
             tooltip: ToolTooltip("Lines", Labels.GetLabel("Toolbar_ToolLine_Tooltip"))));
-        exoGrid.Children.Add(CreateToolButton(
+        toolButtonsGrid.Children.Add(CreateToolButton(
             2,
             "Areas",
             "AreaDrawingTool|OnceColor-GreyLight",
@@ -88,7 +88,7 @@ public partial class CoachBoardView : UserControl
             "Areas",
             armViaCommand: false,
             tooltip: ToolTooltip("Areas", Labels.GetLabel("Toolbar_ToolArea_Tooltip"))));
-        exoGrid.Children.Add(CreateToolButton(
+        toolButtonsGrid.Children.Add(CreateToolButton(
             3,
             "Formation",
             "FormationAreaTool|OnceColor-GreyLight",
@@ -108,9 +108,9 @@ public partial class CoachBoardView : UserControl
 
         ToolTip.SetTip(textToolButton, ToolTooltip("Text", CoachBoardViewModel.ToolbarTextSymbol));
 
-        exoGrid.Children.Add(textToolButton);
+        toolButtonsGrid.Children.Add(textToolButton);
 
-        exoGrid.Children.Add(CreateToolButton(
+        toolButtonsGrid.Children.Add(CreateToolButton(
             4,
             "Freehand",
             "FreehandDrawingTool|OnceColor-GreyLight",
@@ -129,7 +129,7 @@ public partial class CoachBoardView : UserControl
 
         ToolTip.SetTip(equipmentToolButton, ToolTooltip("Equipment", CoachBoardViewModel.ToolbarEquipmentSymbols));
 
-        exoGrid.Children.Add(equipmentToolButton);
+        toolButtonsGrid.Children.Add(equipmentToolButton);
 
         // This is a momentary button with no parameter. It is disabled outside edit mode through
         // the IsInEditMode binding.
@@ -151,11 +151,11 @@ public partial class CoachBoardView : UserControl
 
         ToolTip.SetTip(imageToolButton, CoachBoardViewModel.Toolbar_ToolImportImage_Tooltip);
 
-        exoGrid.Children.Add(imageToolButton);
+        toolButtonsGrid.Children.Add(imageToolButton);
 
         functionButtonsContainer.Children.Add(CreateToolbarGroup(
             1,
-            exoGrid,
+            toolButtonsGrid,
             margin: new Thickness(10, 0, 0, 0)));
 
         // The delete button sits alone in its group at column 2 of the outer grid.
@@ -182,7 +182,7 @@ public partial class CoachBoardView : UserControl
             padding: new Thickness(7),
             margin: new Thickness(10, 0, 0, 0)));
 
-        Grid eid = new()
+        Grid trainingActionsGrid = new()
         {
             ColumnDefinitions = new ColumnDefinitions("Auto,Auto,Auto")
         };
@@ -200,7 +200,7 @@ public partial class CoachBoardView : UserControl
 
         ToolTip.SetTip(editTrainingToolButton, CoachBoardViewModel.ToolbarEditTraining);
 
-        eid.Children.Add(editTrainingToolButton);
+        trainingActionsGrid.Children.Add(editTrainingToolButton);
 
         // This button has no command. Toggling it only writes IsToggleExportOptionsButtonSelected
         // through the TwoWay binding, and the view model changing that value updates the button.
@@ -226,7 +226,7 @@ public partial class CoachBoardView : UserControl
 
         ToolTip.SetTip(saveWindowToolButton, CoachBoardViewModel.ToolbarExportOptions);
 
-        eid.Children.Add(saveWindowToolButton);
+        trainingActionsGrid.Children.Add(saveWindowToolButton);
 
         ToggleButtonControl presentationWindowButtonControl = CreateToggleButton(
             "PresentationWindow|OnceColor-GreyLight",
@@ -244,11 +244,11 @@ public partial class CoachBoardView : UserControl
 
         ToolTip.SetTip(presentationWindowToolButton, CoachBoardViewModel.ToolbarPresentationMode);
 
-        eid.Children.Add(presentationWindowToolButton);
+        trainingActionsGrid.Children.Add(presentationWindowToolButton);
 
         functionButtonsContainer.Children.Add(CreateToolbarGroup(
             3,
-            eid,
+            trainingActionsGrid,
             margin: new Thickness(10, 0, 0, 0)));
 
         // MaxHeight 47 matches the group height. The Viewbox scales the whole row uniformly and

@@ -185,9 +185,9 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
       // stays unique.
       DrawingSymbolProperty symbolProperty = player.Properties.FirstOrDefault<DrawingSymbolProperty>((Func<DrawingSymbolProperty, bool>) (p => p.Name == nameof (Color)));
       if (symbolProperty != null)
-        symbolProperty.Value = (object) teamColor.Value;
+        symbolProperty.Value = teamColor.Value;
       else
-        player.Properties.Add(new DrawingSymbolProperty(nameof (Color), (object) teamColor.Value));
+        player.Properties.Add(new DrawingSymbolProperty(nameof (Color), teamColor.Value));
     }
 
     private void HandleCategorySelection(string name)
@@ -335,7 +335,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
       this.CurrentToolbarTool.Finish();
       this.CanvasViewControl.CurrentDrawingTool.Finish();
       this.CanvasViewControl.SetSelectedDrawingSymbol((DrawingSymbol) null);
-      this.ToggleDrawingToolCommand.Execute((object) "Selection");
+      this.ToggleDrawingToolCommand.Execute("Selection");
       // When staying on the old frame, index1 has already been shifted past the inserted frame.
       this.SelectedFrame = switchtoFrame ? newFrame : this.CommonViewModel.Training.TacticalBoards[index1];
       // Looked up by Order rather than by reference, after RefreshFramesOrder has renumbered the
@@ -422,7 +422,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
       this.CurrentToolbarTool.Finish();
       this.CanvasViewControl.CurrentDrawingTool.Finish();
       this.CanvasViewControl.SetSelectedDrawingSymbol((DrawingSymbol) null);
-      this.ToggleDrawingToolCommand.Execute((object) "Selection");
+      this.ToggleDrawingToolCommand.Execute("Selection");
       this.SelectedFrame = this.TacticalBoards[switchtoFrame ? num1 : num2];
       this.DrawingSymbols = new ObservableCollection<DrawingSymbol>(((IEnumerable<DBDrawingElement>) this.SelectedFrame.DrawingElements).Select<DBDrawingElement, DrawingSymbol>(new Func<DBDrawingElement, DrawingSymbol>(DrawingSymbol.DBDrawingElement2DrawingSymbol)).ToList<DrawingSymbol>());
       this.CanvasViewControl.GetSymbols.Clear();
@@ -458,7 +458,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
       // when the same frame is clicked again.
       this.SelectedFrame.TransitionDuration = this.Duration;
       // Clicking the already selected frame stops here, after restoring the parked colours.
-      if ((object) this.SelectedFrame == (object) frame)
+      if (this.SelectedFrame == frame)
       {
         this.SelectedColor = selectedColor;
         this.SelectedFillColor = selectedFillColor;
@@ -475,7 +475,7 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
       this.CurrentToolbarTool.Finish();
       this.CanvasViewControl.CurrentDrawingTool.Finish();
       this.CanvasViewControl.SetSelectedDrawingSymbol((DrawingSymbol) null);
-      this.ToggleDrawingToolCommand.Execute((object) "Selection");
+      this.ToggleDrawingToolCommand.Execute("Selection");
       this.DrawingSymbols = new ObservableCollection<DrawingSymbol>(((IEnumerable<DBDrawingElement>) this.TacticalBoards[index].DrawingElements).Select<DBDrawingElement, DrawingSymbol>(new Func<DBDrawingElement, DrawingSymbol>(DrawingSymbol.DBDrawingElement2DrawingSymbol)).ToList<DrawingSymbol>());
       this.CanvasViewControl.GetSymbols.Clear();
       foreach (DrawingSymbol drawingSymbol in (Collection<DrawingSymbol>) this.CanvasViewControl.DrawingSymbols)

@@ -125,7 +125,7 @@ public partial class CoachBoardViewModel : ViewModelBase
     /// a new output line, and null gives one empty line. A trailing empty line is kept as an empty
     /// entry, so blank lines in the text stay blank in the image.
     /// </summary>
-    internal static string[] SplitDetailLines(string text, float maxWidth = 1474f)
+    internal static string[] SplitDetailLines(string text, float maxWidth = DetailWrapWidth)
     {
         using var paint = new SKPaint { TextSize = DetailTextSize, IsAntialias = true };
         var lines = new List<string>();
@@ -458,7 +458,7 @@ public partial class CoachBoardViewModel : ViewModelBase
     {
         this.canvasViewControl = canvasViewControl;
     }
-    public void GetFrameScrollViewver(ScrollViewer scrollViewer)
+    public void GetFrameScrollViewer(ScrollViewer scrollViewer)
     {
         frameScrollViewer = scrollViewer;
     }
@@ -468,9 +468,9 @@ public partial class CoachBoardViewModel : ViewModelBase
         toggleEquipmentButton = toggleEquipmentBtn;
     }
     
-    public void GetEditTrainingButton(ToolbarToggleButton toggleEditTrainingtBtn)
+    public void GetEditTrainingButton(ToolbarToggleButton toggleEditTrainingBtn)
     {
-        toggleEditTrainingButton = toggleEditTrainingtBtn;
+        toggleEditTrainingButton = toggleEditTrainingBtn;
     }
     
     public void GetExportOptionsButton(ToolbarToggleButton toggleExportOptionsBtn)

@@ -369,18 +369,18 @@ namespace Once.CoachBoard.UI.Views.CoachBoard
 
         private void ExecuteToggleFullScren()
         {
-            var tlb = this.CoachBoardView;
-            if (tlb == null)
+            var boardView = this.CoachBoardView;
+            if (boardView == null)
             {
                 return;
             }
                  
             // The owning window is found by walking the visual parents. In the presentation window
             // it is two levels up; otherwise it is four.
-            var parentWindow = tlb?.Parent?.Parent is WndPresentationWindow ?
-            (tlb?.Parent?.Parent as Window) : (tlb?.Parent?.Parent?.Parent?.Parent as Window);
+            var parentWindow = boardView?.Parent?.Parent is WndPresentationWindow ?
+            (boardView?.Parent?.Parent as Window) : (boardView?.Parent?.Parent?.Parent?.Parent as Window);
 
-            var isFromPresentation = tlb?.Parent?.Parent is global::Once.CoachBoard.WndPresentationWindow;
+            var isFromPresentation = boardView?.Parent?.Parent is global::Once.CoachBoard.WndPresentationWindow;
 
             if (parentWindow != null)
             {
