@@ -8,8 +8,8 @@ namespace Once.VideoAnalyser.AI
         /// <summary>
         /// Box is a tuple of four floats; returns whether the tracker could start.
         /// </summary>
-        bool Initialize(nint pixels, int width, int heigth, int nchannels, int rowstride, (float, float, float, float) box);
-        (float, float, float, float)? Update(nint pixels, int width, int heigth, int nchannels, int rowstride);
+        bool Initialize(nint pixels, int width, int height, int nchannels, int rowstride, (float, float, float, float) box);
+        (float, float, float, float)? Update(nint pixels, int width, int height, int nchannels, int rowstride);
         /// <summary>
         /// Releases tracker resources; called when the tracker is no longer used.
         /// </summary>

@@ -63,10 +63,10 @@ public class ObjectDetector
             InitError = ex.ToString();
         }
     }
-    public unsafe List<(int left, int top, int width, int height)> Detect(byte* rgba, int height, int width, int nrowbytes = 0, bool isTracking = false)
+    public unsafe List<(int x1, int y1, int x2, int y2)> Detect(byte* rgba, int height, int width, int nrowbytes = 0, bool isTracking = false)
     {
         if (!string.IsNullOrEmpty(InitError))
-            return new List<(int left, int top, int width, int height)>();
+            return new List<(int x1, int y1, int x2, int y2)>();
         float scale_x = isTracking ? 1 : 1f;
         float scale_y = isTracking ? 1 : 1f;
         if (nrowbytes <= 0)
@@ -85,9 +85,9 @@ public class ObjectDetector
             {
                 // Channels 0 to 2 are copied in the frame's byte order and scaled to the range 0
                 // to 1, with no mean or std normalisation.
-                tensor[0, 0, j, i] = (float)(rgba[j * nrowbytes + i * 4] / 255f);
-                tensor[0, 1, j, i] = (float)(rgba[j * nrowbytes + i * 4 + 1] / 255f);
-                tensor[0, 2, j, i] = (float)(rgba[j * nrowbytes + i * 4 + 2] / 255f);
+                tensor[0, 0, j, i] = rgba[j * nrowbytes + i * 4] / 255f;
+                tensor[0, 1, j, i] = rgba[j * nrowbytes + i * 4 + 1] / 255f;
+                tensor[0, 2, j, i] = rgba[j * nrowbytes + i * 4 + 2] / 255f;
             }
         }
         List<NamedOnnxValue> input =
@@ -165,9 +165,9 @@ public class ObjectDetector
             // 50 wide and 80 high. The third and fourth values are corners: x + 40 and y + 70.
             int x = random.Next(10, (int)(canvasWidth - objectWidth));
             int y = random.Next(10, (int)(canvasHeight - objectHeight));
-            int width = x + (int)objectWidth;
-            int height = y + (int)objectHeight;
-            objects.Add((x, y, width, height));
+            int x2 = x + (int)objectWidth;
+            int y2 = y + (int)objectHeight;
+            objects.Add((x, y, x2, y2));
         }
 
         return objects;

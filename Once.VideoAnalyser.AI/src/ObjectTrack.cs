@@ -9,9 +9,9 @@ namespace Once.VideoAnalyser.AI
     public class TrackerCSRT : ITracker
     {
         [System.Runtime.InteropServices.DllImport("procbox", EntryPoint = "CSRT_init", SetLastError = true)]
-        private unsafe static extern UIntPtr CSRT_init(void* pixels, int width, int heigth, int nchannels, int rowstride, float box_x, float box_y, float box_w, float box_h);
+        private unsafe static extern UIntPtr CSRT_init(void* pixels, int width, int height, int nchannels, int rowstride, float box_x, float box_y, float box_w, float box_h);
         [System.Runtime.InteropServices.DllImport("procbox", EntryPoint = "CSRT_update", SetLastError = true)]
-        private unsafe static extern int CSRT_update(UIntPtr p, void* pixels, int width, int heigth, int nchannels, int rowstride, float* x, float* y, float* w, float* h);
+        private unsafe static extern int CSRT_update(UIntPtr p, void* pixels, int width, int height, int nchannels, int rowstride, float* x, float* y, float* w, float* h);
         [System.Runtime.InteropServices.DllImport("procbox", EntryPoint = "CSRT_delete", SetLastError = true)]        
         private static extern void CSRT_delete(UIntPtr p);
 
@@ -19,7 +19,7 @@ namespace Once.VideoAnalyser.AI
 
         public TrackerCSRT() { }
 
-        public unsafe bool Initialize(nint pixels, int width, int heigth, int nchannels, int rowstride, (float, float, float, float) box)
+        public unsafe bool Initialize(nint pixels, int width, int height, int nchannels, int rowstride, (float, float, float, float) box)
         {
             // Boxes with near-zero width or height, or whose corner sits at the far edge, are
             // rejected before any native call.
@@ -36,11 +36,11 @@ namespace Once.VideoAnalyser.AI
             float cw = Math.Clamp(box.Item3, 0.0005f, 1 - cx);
             float ch = Math.Clamp(box.Item4, 0.0005f, 1 - cy);
 
-            this.ptr = CSRT_init(pixels.ToPointer(), width, heigth, nchannels, rowstride, cx, cy, cw, ch);
+            this.ptr = CSRT_init(pixels.ToPointer(), width, height, nchannels, rowstride, cx, cy, cw, ch);
             // A zero handle means native init failed; Update then returns null.
             return ptr == UIntPtr.Zero ? false : true;
         }
-        public unsafe (float, float, float, float)? Update(nint pixels, int width, int heigth, int nchannels, int rowstride)
+        public unsafe (float, float, float, float)? Update(nint pixels, int width, int height, int nchannels, int rowstride)
         {            
             if (ptr == UIntPtr.Zero)
                 return null;
@@ -48,7 +48,7 @@ namespace Once.VideoAnalyser.AI
             fixed (float* px = &b[0], py = &b[1], pw = &b[2], ph = &b[3])
             {
                 // A zero return from the native update means the target was lost.
-                if (CSRT_update(ptr, pixels.ToPointer(), width, heigth, nchannels, rowstride, px, py, pw, ph) == 0)
+                if (CSRT_update(ptr, pixels.ToPointer(), width, height, nchannels, rowstride, px, py, pw, ph) == 0)
                     return null;
             }
             return (b[0], b[1], b[2], b[3]);
@@ -264,7 +264,7 @@ namespace Once.VideoAnalyser.AI
                 else if (!this.tracker.Initialize(
                                 pixels: (nint)buffer,
                                 width: w,
-                                heigth: h,
+                                height: h,
                                 nchannels: d,
                                 rowstride: w * d,
                                 bbox))
@@ -286,7 +286,7 @@ namespace Once.VideoAnalyser.AI
                         var res = this.tracker.Update(
                                     pixels: (nint)buffer,
                                     width: w,
-                                    heigth: h,
+                                    height: h,
                                     nchannels: d,
                                     rowstride: w * d);
                         if (!res.HasValue)

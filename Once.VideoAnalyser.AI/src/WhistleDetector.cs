@@ -210,18 +210,18 @@ namespace Once.VideoAnalyser.AI
                 {
                     // Maps a harmonic frequency to a band index assuming bins spread evenly from
                     // bandLo to bandHi, then clamps so harmonics above the band read the top bin.
-                    int removed = (int)System.Math.Round((harms[i] - bandLo) / bw * nbMinus1);
-                    if (removed < 0)
+                    int harmonicBin = (int)System.Math.Round((harms[i] - bandLo) / bw * nbMinus1);
+                    if (harmonicBin < 0)
                     {
-                        removed = 0;
+                        harmonicBin = 0;
                     }
 
-                    if (removed > nbMinus1)
+                    if (harmonicBin > nbMinus1)
                     {
-                        removed = nbMinus1;
+                        harmonicBin = nbMinus1;
                     }
 
-                    int fIdx = bandIdx[removed];
+                    int fIdx = bandIdx[harmonicBin];
                     hSum += S[fIdx, t];
                 }
                 double hMean = hSum / 3.0;

@@ -37,7 +37,7 @@ namespace Once.VideoAnalyser.Drawings.DrawingSymbols
         private double FadeOutDistance = 1.0;
         private double FadeInDistance = 0.3;
 
-        private double TimeMargine = 0.1;
+        private double TimeMargin = 0.1;
 
 
         public TraveledPathEffect(Func<(double, double), double, bool, ((double,double), bool)> getTransformMapPoint)
@@ -115,7 +115,7 @@ namespace Once.VideoAnalyser.Drawings.DrawingSymbols
             // first one), so no stray line runs back to older key frames.
             var previousPoint = keyFrames[0].Position;
 
-            var orangeColor = PathColor;
+            var segmentColor = PathColor;
             double alpha = 1.0;
             for (int i=0;i<keyFrames.Count;i++)
             {
@@ -132,18 +132,18 @@ namespace Once.VideoAnalyser.Drawings.DrawingSymbols
                 // point to the next kept one.
                 if (i % 3 == 0)
                     continue;
-                orangeColor = PathColor;
+                segmentColor = PathColor;
                 alpha = 1.0;
                 // The fade-out ramp runs from zero at Time - PathHistoryLength - FadeOutDistance.
                 // With the defaults and Time = 10, a point at 7.5 gets alpha 0.5.
-                if (keyFrames[i].Time > Time - PathHistoryLength - FadeOutDistance - TimeMargine && keyFrames[i].Time <= Time - PathHistoryLength - TimeMargine)
+                if (keyFrames[i].Time > Time - PathHistoryLength - FadeOutDistance - TimeMargin && keyFrames[i].Time <= Time - PathHistoryLength - TimeMargin)
                     alpha = (keyFrames[i].Time - (Time - PathHistoryLength - FadeOutDistance)) / FadeOutDistance;
-                else if (keyFrames[i].Time > Time + FutureLength + TimeMargine && keyFrames[i].Time <= Time + FutureLength + FadeInDistance + TimeMargine)
+                else if (keyFrames[i].Time > Time + FutureLength + TimeMargin && keyFrames[i].Time <= Time + FutureLength + FadeInDistance + TimeMargin)
                     alpha = 1.0 - (keyFrames[i].Time - (Time + FutureLength)) / FadeInDistance;
                 // Scales the configured colour's own alpha, so a semi-transparent PathColor stays
                 // proportionally fainter.
-                orangeColor = (orangeColor.WithAlpha((byte)(orangeColor.Alpha * alpha)));
-                paint.Color = orangeColor;
+                segmentColor = (segmentColor.WithAlpha((byte)(segmentColor.Alpha * alpha)));
+                paint.Color = segmentColor;
                 
                 canvas.DrawLine(previousPoint, keyFrames[i].Position, paint);
                 previousPoint = keyFrames[i].Position;

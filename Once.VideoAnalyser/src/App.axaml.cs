@@ -73,8 +73,8 @@ public class App : Application
         VideoAnalyserApplication.DialogService = new DialogService();
         // The tactics board's MP4 export runs the ffmpeg program found on PATH (Debian's ffmpeg).
         global::Once.CoachBoard.VideoManager.VideoExportManager.FFmpegPathProvider = () => "ffmpeg";
-        VideoAnalyserApplication.SaveRecentElementsGlobal = (Action<DBVideoAnalysis>)RecentElements.SaveRecentElementsGlobal;
-        VideoAnalyserApplication.LoadRecentElementsGlobal = (Func<IEnumerable<DBRecentElement>>)RecentElements.LoadRecentElementsGlobal;
+        VideoAnalyserApplication.SaveRecentElementsGlobal = RecentElements.SaveRecentElementsGlobal;
+        VideoAnalyserApplication.LoadRecentElementsGlobal = RecentElements.LoadRecentElementsGlobal;
         base.OnFrameworkInitializationCompleted();
     }
 }

@@ -24,7 +24,7 @@ namespace StorageInterfaces
             Name = name;
             Url = url;
             BucketName = bucket;
-            BasePrefix = SanitizetKey(prefix);
+            BasePrefix = SanitizeKey(prefix);
             AccessKey = accessKey;
             SecretKey = secretKey;
             // A bare "/" means the bucket root. Clearing it stops keys from starting with a slash.
@@ -85,7 +85,7 @@ namespace StorageInterfaces
 
         public override async Task<(bool, string?)> Exists(string? path, CancellationToken ct = default)
         {
-            path = SanitizetKey(AddBasePrefix(path));
+            path = SanitizeKey(AddBasePrefix(path));
             Log?.Invoke($"call Exists for '{path}'");
 
             if (S3Client is null)
@@ -105,7 +105,7 @@ namespace StorageInterfaces
             catch (OperationCanceledException)
             {
                 Log?.Invoke("Exists: cancelled");
-                return (false, "<cancelled>");
+                return (false, CANCELLED);
             }
             catch (AmazonS3Exception ex) when (ex.StatusCode == HttpStatusCode.NotFound)
             {
@@ -122,7 +122,7 @@ namespace StorageInterfaces
         public override async Task<(Dictionary<string, string>?, string?)> Propfind(string? path, CancellationToken ct = default)
         {
             Log?.Invoke($"call GetMetaData for '{path}'");
-            path = SanitizetKey(AddBasePrefix(path));
+            path = SanitizeKey(AddBasePrefix(path));
             Log?.Invoke($"GetMetaData: sanitize key - '{path}'");
 
             if (S3Client is null)
@@ -160,7 +160,7 @@ namespace StorageInterfaces
             catch (OperationCanceledException)
             {
                 Log?.Invoke("GetMetaData: cancelled");
-                return (null, "<cancelled>");
+                return (null, CANCELLED);
             }
             catch (AmazonS3Exception ex) when (ex.StatusCode == HttpStatusCode.NotFound)
             {
@@ -282,8 +282,8 @@ namespace StorageInterfaces
         public override async Task<string?> Move(string src, string dst, Action<double> onProgress, CancellationToken ct = default)
         {
             Log?.Invoke($"call Move '{src}' -> '{dst}'");
-            src = SanitizetKey(AddBasePrefix(src));
-            dst = SanitizetKey(AddBasePrefix(dst));
+            src = SanitizeKey(AddBasePrefix(src));
+            dst = SanitizeKey(AddBasePrefix(dst));
             Log?.Invoke($"Move: sanitized keys - '{src}' -> '{dst}'");
 
             if (S3Client is null)
@@ -464,7 +464,7 @@ namespace StorageInterfaces
         public async Task SinglepartUploadFile(Stream localSrc, string objectKey, Action<double>? onProgress = null, CancellationToken ct = default)
         {
             Log?.Invoke($"SinglepartUploadFile: {localSrc} -> {objectKey}");
-            string key = SanitizetKey(AddBasePrefix(objectKey));
+            string key = SanitizeKey(AddBasePrefix(objectKey));
             Log?.Invoke($"SinglepartUploadFile: sanitized keys - {localSrc} -> {objectKey}");
             var request = new PutObjectRequest { BucketName = BucketName, Key = key, InputStream = localSrc };
             if (onProgress != null)
@@ -484,7 +484,7 @@ namespace StorageInterfaces
         public async Task MultipartUploadFile(Stream localSrc, string objectKey, Action<double>? onProgress = null, int partSize = 5 * 1024 * 1024, CancellationToken ct = default)
         {
             Log?.Invoke($"MultipartUploadFile: {localSrc} -> {objectKey}");
-            string fullKey = SanitizetKey(AddBasePrefix(objectKey));
+            string fullKey = SanitizeKey(AddBasePrefix(objectKey));
             Log?.Invoke($"MultipartUploadFile: sanitize key - {localSrc} -> {objectKey}");
 
             string uploadId;
@@ -562,7 +562,7 @@ namespace StorageInterfaces
         public override async Task<string?> Copy(string objectKey, Stream localDst, Action<double>? onProgress = null, CancellationToken ct = default)
         {
             Log?.Invoke($"call Copy: {objectKey} -> {localDst}");
-            var key = AddBasePrefix(SanitizetKey(objectKey));
+            var key = AddBasePrefix(SanitizeKey(objectKey));
             Log?.Invoke($"Copy: sanitize key - {key} -> {localDst}");
 
             if (S3Client is null)
@@ -623,7 +623,7 @@ namespace StorageInterfaces
             }
 
             Log?.Invoke("call GetLink: " + objectKey);
-            var path = AddBasePrefix(SanitizetKey(objectKey));
+            var path = AddBasePrefix(SanitizeKey(objectKey));
             Log?.Invoke("GetLink: sanitize - " + path);
 
             try
@@ -655,7 +655,7 @@ namespace StorageInterfaces
         /// </summary>
         public string GenerateUploadPresignedUrl(string objectKey, TimeSpan duration)
         {
-            var key = AddBasePrefix(SanitizetKey(objectKey));
+            var key = AddBasePrefix(SanitizeKey(objectKey));
 
             var request = new GetPreSignedUrlRequest
             {
@@ -693,7 +693,7 @@ namespace StorageInterfaces
                     return message;
                 }
 
-                var path = AddBasePrefix(SanitizetKey(paths.First()));
+                var path = AddBasePrefix(SanitizeKey(paths.First()));
                 var request = new DeleteObjectRequest
                 {
                     BucketName = BucketName,
@@ -720,7 +720,7 @@ namespace StorageInterfaces
         {
             Log?.Invoke($"call CreateDirectory for '{path}'");
             path = AddBasePrefix(path);
-            path = SanitizetKey(path);
+            path = SanitizeKey(path);
             Log?.Invoke($"CreateDirectory: sanitized key - '{path}'");
 
             if (S3Client is null)
@@ -778,7 +778,7 @@ namespace StorageInterfaces
         {
             Log?.Invoke($"call DeleteDirectory for '{path}'");
             path = AddBasePrefix(path);
-            path = SanitizetKey(path);
+            path = SanitizeKey(path);
             Log?.Invoke($"DeleteDirectory: sanitized key - '{path}'");
 
             if (S3Client is null)
@@ -852,7 +852,7 @@ namespace StorageInterfaces
         /// Characters other than ASCII letters, digits and - _ . / become "_", so "my file.txt"
         /// becomes "my_file.txt". Null and empty input are returned as they are.
         /// </summary>
-        public static string? SanitizetKey(string? objectKey)
+        public static string? SanitizeKey(string? objectKey)
         {
             if (string.IsNullOrEmpty(objectKey))
                 return objectKey;

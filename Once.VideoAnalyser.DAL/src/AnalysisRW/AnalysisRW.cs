@@ -774,10 +774,10 @@ public static class AnalysisRW
 
 				if (xmlReader.GetAttribute("IsTimer") != null)
 				{
-					bool flag2 = bool.Parse(xmlReader.GetAttribute("IsTimer"));
-					elem.Properties.Add("IsTimer", flag2);
+					bool isTimer = bool.Parse(xmlReader.GetAttribute("IsTimer"));
+					elem.Properties.Add("IsTimer", isTimer);
 					// LineDecorationColor is read only for timer text.
-					if (flag2 && xmlReader.GetAttribute("LineDecorationColor") != null)
+					if (isTimer && xmlReader.GetAttribute("LineDecorationColor") != null)
 					{
 						array = xmlReader.GetAttribute("LineDecorationColor").Split(' ');
 						elem.Properties.Add("LineDecorationColor", new byte[4]
@@ -1416,15 +1416,15 @@ public static class AnalysisRW
 			// about (1, -0.025) and a right point of about (1, 0.025).
 			if (elem.Type == "PickAndRoll" && !elem.Properties.ContainsKey("LeftPoint") && !elem.Properties.ContainsKey("RightPoint"))
 			{
-				SKPoint pointOrDefault = elem.GetPointOrDefault("StartPoint");
-				SKPoint pointOrDefault2 = elem.GetPointOrDefault("EndPoint");
-				double num = Math.Atan2(pointOrDefault2.Y - pointOrDefault.Y, pointOrDefault2.X - pointOrDefault.X) - 1.57075;
-				double num2 = Math.Atan2(pointOrDefault2.Y - pointOrDefault.Y, pointOrDefault2.X - pointOrDefault.X) + 1.57075;
-				float num3 = 0.025f;
-				SKPoint value = new SKPoint((float)((double)pointOrDefault2.X + Math.Cos(num) * (double)num3), (float)((double)pointOrDefault2.Y + Math.Sin(num) * (double)num3));
-				SKPoint value2 = new SKPoint((float)((double)pointOrDefault2.X + Math.Cos(num2) * (double)num3), (float)((double)pointOrDefault2.Y + Math.Sin(num2) * (double)num3));
-				elem.SetPoint("LeftPoint", value);
-				elem.SetPoint("RightPoint", value2);
+				SKPoint startPoint = elem.GetPointOrDefault("StartPoint");
+				SKPoint endPoint = elem.GetPointOrDefault("EndPoint");
+				double leftAngle = Math.Atan2(endPoint.Y - startPoint.Y, endPoint.X - startPoint.X) - 1.57075;
+				double rightAngle = Math.Atan2(endPoint.Y - startPoint.Y, endPoint.X - startPoint.X) + 1.57075;
+				float sideOffset = 0.025f;
+				SKPoint leftPoint = new SKPoint((float)(endPoint.X + Math.Cos(leftAngle) * sideOffset), (float)(endPoint.Y + Math.Sin(leftAngle) * sideOffset));
+				SKPoint rightPoint = new SKPoint((float)(endPoint.X + Math.Cos(rightAngle) * sideOffset), (float)(endPoint.Y + Math.Sin(rightAngle) * sideOffset));
+				elem.SetPoint("LeftPoint", leftPoint);
+				elem.SetPoint("RightPoint", rightPoint);
 			}
 		}
 
@@ -1539,15 +1539,15 @@ public static class AnalysisRW
 
 			if (elem.Type == "ParabolicPickAndRoll" && !elem.Properties.ContainsKey("LeftPoint") && !elem.Properties.ContainsKey("RightPoint"))
 			{
-				SKPoint pointOrDefault3 = elem.GetPointOrDefault("StartPoint");
-				SKPoint pointOrDefault4 = elem.GetPointOrDefault("EndPoint");
-				double num4 = Math.Atan2(pointOrDefault4.Y - pointOrDefault3.Y, pointOrDefault4.X - pointOrDefault3.X) - 1.57075;
-				double num5 = Math.Atan2(pointOrDefault4.Y - pointOrDefault3.Y, pointOrDefault4.X - pointOrDefault3.X) + 1.57075;
-				float num6 = 0.025f;
-				SKPoint value3 = new SKPoint((float)((double)pointOrDefault4.X + Math.Cos(num4) * (double)num6), (float)((double)pointOrDefault4.Y + Math.Sin(num4) * (double)num6));
-				SKPoint value4 = new SKPoint((float)((double)pointOrDefault4.X + Math.Cos(num5) * (double)num6), (float)((double)pointOrDefault4.Y + Math.Sin(num5) * (double)num6));
-				elem.SetPoint("LeftPoint", value3);
-				elem.SetPoint("RightPoint", value4);
+				SKPoint startPoint = elem.GetPointOrDefault("StartPoint");
+				SKPoint endPoint = elem.GetPointOrDefault("EndPoint");
+				double leftAngle = Math.Atan2(endPoint.Y - startPoint.Y, endPoint.X - startPoint.X) - 1.57075;
+				double rightAngle = Math.Atan2(endPoint.Y - startPoint.Y, endPoint.X - startPoint.X) + 1.57075;
+				float sideOffset = 0.025f;
+				SKPoint leftPoint = new SKPoint((float)(endPoint.X + Math.Cos(leftAngle) * sideOffset), (float)(endPoint.Y + Math.Sin(leftAngle) * sideOffset));
+				SKPoint rightPoint = new SKPoint((float)(endPoint.X + Math.Cos(rightAngle) * sideOffset), (float)(endPoint.Y + Math.Sin(rightAngle) * sideOffset));
+				elem.SetPoint("LeftPoint", leftPoint);
+				elem.SetPoint("RightPoint", rightPoint);
 			}
 
 			string attribute7 = xmlReader.GetAttribute("UseForDistanceMeasure");
@@ -1749,9 +1749,9 @@ public static class AnalysisRW
 		{
 			if (xmlReader.GetAttribute("IsTimer") != null)
 			{
-				bool flag = bool.Parse(xmlReader.GetAttribute("IsTimer"));
-				elem.Properties.Add("IsTimer", flag);
-				if (flag && xmlReader.GetAttribute("LineDecorationColor") != null)
+				bool isTimer = bool.Parse(xmlReader.GetAttribute("IsTimer"));
+				elem.Properties.Add("IsTimer", isTimer);
+				if (isTimer && xmlReader.GetAttribute("LineDecorationColor") != null)
 				{
 					string[] array = xmlReader.GetAttribute("LineDecorationColor").Split(' ');
 					elem.Properties.Add("LineDecorationColor", new byte[4]

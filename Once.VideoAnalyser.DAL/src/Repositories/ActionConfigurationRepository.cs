@@ -101,9 +101,9 @@ namespace Once.VideoAnalyser.DAL.Repositories
                 }
             }
 
-            foreach (var analysis in list)
+            foreach (var configuration in list)
             {
-                yield return analysis;
+                yield return configuration;
             }
         }
 
@@ -116,10 +116,10 @@ namespace Once.VideoAnalyser.DAL.Repositories
             // would see an empty list.
             foreach (var _ in GetAll()) { }
 
-            foreach (var analysis in list)
+            foreach (var configuration in list)
             {
-                if (analysis.Id == id)
-                    return analysis;
+                if (configuration.Id == id)
+                    return configuration;
             }
 
             return null;
@@ -194,24 +194,24 @@ namespace Once.VideoAnalyser.DAL.Repositories
         {
             foreach (var item in cacheUnsaved)
             {
-                string analysisId = item.Key;
-                var analysis = list.Where(a => a.Id == analysisId).FirstOrDefault();
-                if (analysis != null)
+                string configurationId = item.Key;
+                var configuration = list.Where(a => a.Id == configurationId).FirstOrDefault();
+                if (configuration != null)
                 {
                     var databaseDirPath = GetConfigurationsDirectoryPath();
                     // The file name must match the Id, because deletion finds the file again by
                     // "{Id}.xml".
-                    Configuration.SaveToFile($"{databaseDirPath}/{analysis.Id}.xml", analysis);
+                    Configuration.SaveToFile($"{databaseDirPath}/{configuration.Id}.xml", configuration);
                 }
             }
             cacheUnsaved.Clear();
 
             foreach (var item in cacheDeleted)
             {
-                string analysisId = item.Key;
+                string configurationId = item.Key;
                 var databaseDirPath = GetConfigurationsDirectoryPath();
 
-                string path = $"{databaseDirPath}/{analysisId}.xml";
+                string path = $"{databaseDirPath}/{configurationId}.xml";
                 if (File.Exists(path))
                 {
                     File.Delete(path);
@@ -253,8 +253,8 @@ namespace Once.VideoAnalyser.DAL.Repositories
                         // Each sheet's first row is a header and is skipped.
                         for (var i = 0; i < 3; i++)
                         {
-                            var cell = workbook.Worksheets.ElementAt(i).Column(1);
-                            foreach (var item in cell.Cells(true).Skip(1))
+                            var column = workbook.Worksheets.ElementAt(i).Column(1);
+                            foreach (var item in column.Cells(true).Skip(1))
                             {
                                 // Missing or non-text cells become empty strings rather than
                                 // failing the row.

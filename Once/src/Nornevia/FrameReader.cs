@@ -27,7 +27,7 @@ namespace Nornevia
         /// </summary>
         private OnMsgCallback OnMsg;
         private OnBeforeIterCallback OnBeforeIter;
-        private AcquireOuputBufferCallback AcquireOuputBuffer;
+        private AcquireOuputBufferCallback AcquireOutputBuffer;
         private OnDataCallback OnVideoData;
         private OnDataCallback OnAudioData;
 
@@ -62,8 +62,7 @@ namespace Nornevia
             }
 
             this.Reader = FrameReader_open(this.Source, opt, this.Format, OnMsg);
-            var didSucceeded = this.Reader != IntPtr.Zero;
-            return didSucceeded;
+            return this.Reader != IntPtr.Zero;
         }
 
         public bool IsOpen()
@@ -471,7 +470,7 @@ namespace Nornevia
 
         [LibraryImport(LIBPATH)]
         [UnmanagedCallConv(CallConvs = new[] { typeof(CallConvCdecl) })]
-        private static partial void FrameReader_start_loop(nint reader, int rHeight, int rWidth, [MarshalAs(UnmanagedType.LPUTF8Str)] string pixfmtOut, OnBeforeIterCallback? onBeforeIter, AcquireOuputBufferCallback? aquireOutputBuffer, OnDataCallback? onVideoData, OnDataCallback? onAudioData);
+        private static partial void FrameReader_start_loop(nint reader, int rHeight, int rWidth, [MarshalAs(UnmanagedType.LPUTF8Str)] string pixfmtOut, OnBeforeIterCallback? onBeforeIter, AcquireOuputBufferCallback? acquireOutputBuffer, OnDataCallback? onVideoData, OnDataCallback? onAudioData);
 
         /// <summary>
         /// The callbacks are stored in fields before the native call so they stay reachable for as
@@ -479,7 +478,7 @@ namespace Nornevia
         /// </summary>
         public void StartLoop(int rHeight, int rWidth, string pixfmt, 
             OnBeforeIterCallback? onBeforeIter,
-            AcquireOuputBufferCallback? acquireOuputBuffer, 
+            AcquireOuputBufferCallback? acquireOutputBuffer, 
             OnDataCallback? onVideoData, OnDataCallback? onAudioData)
         {
             if (this.Reader == IntPtr.Zero)
@@ -488,10 +487,10 @@ namespace Nornevia
             }
 
             this.OnBeforeIter = onBeforeIter;
-            this.AcquireOuputBuffer = acquireOuputBuffer;
+            this.AcquireOutputBuffer = acquireOutputBuffer;
             this.OnVideoData = onVideoData;
             this.OnAudioData = onAudioData;
-            FrameReader_start_loop(this.Reader, rHeight, rWidth, pixfmt, this.OnBeforeIter, this.AcquireOuputBuffer, this.OnVideoData, this.OnAudioData);
+            FrameReader_start_loop(this.Reader, rHeight, rWidth, pixfmt, this.OnBeforeIter, this.AcquireOutputBuffer, this.OnVideoData, this.OnAudioData);
         }
 
         [LibraryImport(LIBPATH)]

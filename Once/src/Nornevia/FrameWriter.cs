@@ -87,8 +87,7 @@ public partial class FrameWriter
 
         // Any non-zero handle counts as opened; a zero handle leaves the writer closed and IsOpen
         // false.
-        var success = (nuint)Writer > 0;
-        return success;
+        return (nuint)Writer > 0;
     }
 
     public bool IsOpen()
@@ -198,12 +197,10 @@ public partial class FrameWriter
         Console.WriteLine($"* duration: {reader.GetDuration()}");
         Console.WriteLine($"* resolution: {reader.GetResolution()}");
 
-        var (width, height) = reader.GetResolution();
+        var (height, width) = reader.GetResolution();
         
         var writer = new FrameWriter();
-        // GetResolution returns (height, width), so "width" holds the height here; passing them
-        // crossed gives the writer the input's own dimensions.
-        writer.Open(outputPath: "/Users/demo/Desktop/videos/output/test_1min_out_writer.mkv", width: height, height: width, fps: 20, inpPixFmtName: "rgb24");
+        writer.Open(outputPath: "/Users/demo/Desktop/videos/output/test_1min_out_writer.mkv", width: width, height: height, fps: 20, inpPixFmtName: "rgb24");
         Thread.Sleep(1000);
         FrameReader.OnBeforeIterCallback onBeforeIter = () =>
         {
@@ -220,7 +217,7 @@ public partial class FrameWriter
             writer.EncodeAudioSample(audioData: data, size: size, ptsSec: timestamp);
         };
         
-        reader.StartLoop(rHeight: width, rWidth: height, pixfmt: "rgb24", onBeforeIter: onBeforeIter, acquireOuputBuffer: null, onVideoData: onVideoFrame, onAudioData: onAudioFrame);
+        reader.StartLoop(rHeight: height, rWidth: width, pixfmt: "rgb24", onBeforeIter: onBeforeIter, acquireOutputBuffer: null, onVideoData: onVideoFrame, onAudioData: onAudioFrame);
         reader.Close();
     }
 }

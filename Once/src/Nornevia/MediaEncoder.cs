@@ -156,7 +156,7 @@ public class MediaEncoder : IDisposable
         // Video waits up to 10 ms per pass; audio is polled without waiting and drained fully each
         // pass so it does not fall behind the slower video path.
         int videoWaitMs = 10;
-        int augioWaitMs = 0;
+        int audioWaitMs = 0;
         int emptyQueueSleepMs = 10;
         
         try
@@ -182,7 +182,7 @@ public class MediaEncoder : IDisposable
                 }
 
                 // --- Process Audio (only if enabled) ---
-                while (HasAudio && aQueue.TryTake(out var audioItem, augioWaitMs, token))
+                while (HasAudio && aQueue.TryTake(out var audioItem, audioWaitMs, token))
                 {
                     var (data, size, ts) = audioItem;
                     int result = Writer.EncodeAudioSample(audioData: data, ptsSec: ts);

@@ -110,8 +110,6 @@ public class VideoPlayer
         }
 
 
-        // The hw tuple is (h, w), while GetResolution is deconstructed into (Height, Width) here,
-        // and SourceResolution reports the same call as (w, h).
         if (hw != null)
         {
             Height = hw!.Value.h;
@@ -141,8 +139,8 @@ public class VideoPlayer
         Encoder = new MediaEncoder(
             dst,
             "bgra",
-            OutputResolution.w,
             OutputResolution.h,
+            OutputResolution.w,
             SourceFps,
             vbitrate,
             HasAudio && encodeAudioIfPresent,
@@ -209,15 +207,13 @@ public class VideoPlayer
         get { return Reader != null ? Reader!.GetFps() : 0.0f; }
     }
 
-    public (int w, int h) SourceResolution
+    public (int h, int w) SourceResolution
     {
         get { return Reader != null ? Reader!.GetResolution() : (0, 0); }
     }
 
-    public (int w, int h) OutputResolution
+    public (int h, int w) OutputResolution
     {
-        // Returns (Height, Width) under a (w, h) signature, so callers receive the height in the w
-        // slot.
         get { return (Height, Width); }
     }
 
@@ -429,7 +425,7 @@ public class VideoPlayer
                         }
 
 
-                        var Ok = message as VideoPlayerMessage_Seek;
+                        var seekMessage = message as VideoPlayerMessage_Seek;
 
                         // we are trying to optimize "scrubbing"..
                         bool instant_skip = false;
@@ -446,16 +442,16 @@ public class VideoPlayer
                             {
                                 if (nextMessage is VideoPlayerMessage_Seek)
                                 {
-                                    Ok.OnProcessed?.Invoke(); // cancel it
+                                    seekMessage.OnProcessed?.Invoke(); // cancel it
                                     MessageQueue.TryDequeue(out y);
-                                    Ok = nextMessage as VideoPlayerMessage_Seek;
+                                    seekMessage = nextMessage as VideoPlayerMessage_Seek;
                                     instant_skip = false;
                                 }
                             }
                         }
                         // ... done
 
-                        double ts = Ok!.Time;
+                        double ts = seekMessage!.Time;
                         if (ts < 0.0f) ts = 0.0f;
                         // Seeking also moves the lower loop bound, so looping restarts from the
                         // last seek position.
@@ -470,7 +466,7 @@ public class VideoPlayer
                         if (LoopPause)
                             skipUntilNextFrame = true;
 
-                        Ok.OnProcessed?.Invoke();
+                        seekMessage.OnProcessed?.Invoke();
                         
                         if (!instant_skip)
                             continue;
@@ -615,13 +611,13 @@ public class VideoPlayer
             }
 
             Time = timestamp;
-            var bmp_xd = BufferBitmapData(data, size);
+            var bitmap = BufferBitmapData(data, size);
             Encoder?.EnqueueVideoData(data, (int)size, timestamp);
 
 
             if (Reader.IsSourceCaptureDevice())
             {
-                TryRenderData(bmp_xd, timestamp);
+                TryRenderData(bitmap, timestamp);
                 return;
             }
 
@@ -631,7 +627,7 @@ public class VideoPlayer
                 Thread.Sleep(10);
             }
 
-            BTQ.Enqueue((bmp_xd, timestamp));
+            BTQ.Enqueue((bitmap, timestamp));
         }
 
         void AudioHandler(IntPtr data, UIntPtr size, double timestamp)

@@ -37,7 +37,6 @@ namespace Nornevia.Controls
             if (!await player.Open(source, options, null, null, log))
                 return (null, null);
 
-            // OutputResolution holds (Height, Width) in that order.
             var (height, width) = player.OutputResolution;
             var bitmap = new WriteableBitmap(new PixelSize(width, height), new Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Premul);
             var image = new Image { Source = bitmap, Stretch = Stretch.Uniform };
