@@ -325,18 +325,9 @@ namespace Once.CoachBoard.DAL.Repositories
 
                 foreach (var unsaved in unsavedSnapshot)
                 {
-                    var trainingObject = unsaved.Key;
-
-                    // Only save the instance if it is still held by the repository.
-                    DBTraining current;
-                    lock (stateLock)
-                    {
-                        current = trainings.FirstOrDefault(t => t != null && ReferenceEquals(t, trainingObject));
-                    }
-                    if (current != null)
-                    {
-                        await SaveTrainingAsync(current, saveAllTacticalBoards);
-                    }
+                    // SaveTrainingAsync writes the instance only if it is still held by the
+                    // repository.
+                    await SaveTrainingAsync(unsaved.Key, saveAllTacticalBoards);
                 }
 
                 List<KeyValuePair<string, int>> deletedSnapshot;
