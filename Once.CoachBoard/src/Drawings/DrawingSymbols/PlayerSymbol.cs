@@ -232,7 +232,6 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
         private string pulsate;
         private float halfWidth;
         private float maxPulseRadius = 25;
-        private int privateAnimationFrame;
         private int lastAnimationFrame;
         private string text = string.Empty;
         private string playerDesign = string.Empty;
@@ -1107,8 +1106,6 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
         }
 
 
-        int AnimationFrame { get { return privateAnimationFrame; } set { privateAnimationFrame = value; } }
-
         private void DrawPulsatingRing(SKCanvas canvas)
         {
             var frameTimePaint = new SKPaint
@@ -1135,9 +1132,7 @@ namespace Once.CoachBoard.Drawings.DrawingSymbols
 
         private void DrawAnimation(SKCanvas canvas)
         {
-            // The renderers advance the base frame (SetAnimationFrame, wrapping at 120); the
-            // private AnimationFrame of this class is never set.
-            var animationFrame = base.AnimationFrame;
+            var animationFrame = AnimationFrame;
             // The animation works in coordinates mapped through the inverted total matrix,
             // matching the other shapes.
             var darkerColorAvalonia = new Avalonia.Media.Color(255, (byte)(Color.Red * 0.5f), (byte)(Color.Green * 0.5f), (byte)(Color.Blue * 0.5f));
