@@ -109,12 +109,11 @@ namespace Once.CoachBoard
             BuildUi();
 
             tacticalBoardViewModel = boardViewModel;
+            DrawingSymbol = drawingSymbol as TextSymbol;
             if (tacticalBoardViewModel?.CanvasViewControl != null)
             {
                 tacticalBoardViewModel.CanvasViewControl.SelectedSymbol = DrawingSymbol;
             }
-
-            DrawingSymbol = drawingSymbol as TextSymbol;
 
             copyMI.PointerPressed += CopyMI_PointerPressed;
             moveToFrontMI.PointerPressed += MoveToFrontMI_PointerPressed;

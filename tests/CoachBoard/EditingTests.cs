@@ -221,6 +221,8 @@ public class EditingTests
         // A text is placed by its top left corner.
         board.Click(0.41, 0.42, doubleClick: true);
         var overlay = board.Window.GetVisualDescendants().OfType<Once.CoachBoard.Text2DEditElement>().Single();
+        // The editor makes its text the canvas's selected symbol.
+        Assert.Same(text, board.Canvas.SelectedSymbol);
         var editor = overlay.GetVisualDescendants().OfType<TextBox>().Single(t => t.IsEffectivelyVisible);
         Assert.True(editor.IsFocused);
         board.Pump(10);
