@@ -276,6 +276,28 @@ public class FramesTests
         window.Close();
     }
 
+    [AvaloniaFact]
+    public void Closing_the_top_one_of_two_stacked_dialogs_leaves_the_lower_one_open()
+    {
+        var dialogs = new DialogService();
+        var container = new Panel();
+        var window = new Window { Content = container };
+        dialogs.SetViewHolder(window);
+        dialogs.SetDialogContainer(container);
+        window.Show();
+        var lower = new VideoExportProgressDialogViewModel("PDF");
+        var top = new VideoExportProgressDialogViewModel("Video");
+        dialogs.ShowVideoExportProgressDialog(lower);
+        dialogs.ShowVideoExportProgressDialog(top);
+
+        dialogs.CloseDialogIf(top);
+        Assert.Same(lower, Assert.Single(container.Children).DataContext);
+        Assert.True(container.IsVisible && dialogs.IsPreviousDialogSelected());
+        dialogs.CloseDialogIf(lower);
+        Assert.Empty(container.Children);
+        window.Close();
+    }
+
     private static string EntryPath(DBDrawingElement element) =>
         string.Join(";", ((List<double[]>)element.Properties["EntryPath"]).Select(p => string.Join(" ", p.Select(v => v.ToString("F4")))));
 

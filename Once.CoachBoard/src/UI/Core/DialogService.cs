@@ -149,6 +149,14 @@ namespace Once.CoachBoard.UI.Core
                 return;
             }
 
+            // Only the top dialog goes; a dialog stacked below it stays open, and so does the
+            // dialog state.
+            if (children.Count > 1)
+            {
+                children.Remove(topDialog);
+                return;
+            }
+
             this.tcs?.TrySetResult(dataContext);
             this.tcs = null;
             this.CloseDialogCore(dataContext);
