@@ -176,4 +176,34 @@ public class AnalysisRWTests : IDisposable
         var (header, _) = await AnalysisRW.LoadSharded(storage, "a.shrd", _ => { }, false);
         Assert.Equal(("Match", 0), (header!.Title, header.VideoActions.Count));
     }
+
+    [Fact]
+    public async Task SaveSharded_writes_every_shard_to_a_second_folder_and_again_after_a_failed_upload()
+    {
+        var storage = new LocalFileSystemInterface("local", root);
+        var analysis = MakeAnalysis();
+        var shard = Path.Combine(root, "second.shrd", analysis.VideoActions[0].DrawingElements[0].Id!);
+        Assert.Null(await AnalysisRW.SaveSharded(analysis, storage, "first.shrd", _ => { }));
+
+        // A folder in the place of one shard makes its upload fail.
+        Directory.CreateDirectory(shard);
+        Assert.NotNull(await AnalysisRW.SaveSharded(analysis, storage, "second.shrd", _ => { }));
+        Assert.True(File.Exists(Path.Combine(root, "second.shrd", "root.xml")));
+        Directory.Delete(shard);
+        Assert.Null(await AnalysisRW.SaveSharded(analysis, storage, "second.shrd", _ => { }));
+        Assert.True(File.Exists(shard));
+    }
+
+    [Fact]
+    public async Task LoadSharded_leaves_out_an_export_overlay_as_Load_does()
+    {
+        var storage = new LocalFileSystemInterface("local", root);
+        var analysis = MakeAnalysis();
+        analysis.VideoActions[0].DrawingElements.Add(new DBDrawingElement { Type = "ExportOverlay", DrawingTimeEnd = 1 });
+        Assert.Null(await AnalysisRW.SaveSharded(analysis, storage, "overlay.shrd", _ => { }));
+
+        var (loaded, err) = await AnalysisRW.LoadSharded(storage, "overlay.shrd", _ => { }, true);
+        Assert.Null(err);
+        Assert.Equal("PlayerCircle2", Assert.Single(Assert.Single(loaded!.VideoActions).DrawingElements).Type);
+    }
 }

@@ -512,7 +512,8 @@ public static class AnalysisRW
 			xmlReader.ReadToFollowing("drawingelements");
 			// The idlist path is taken only when preloaded elements are given. Otherwise any
 			// inline drawingelement children are read. An action without drawings has an empty idlist.
-			// A missing Id throws KeyNotFoundException.
+			// An Id with no preloaded element (a shard skipped on load) is left out, as inline
+			// drawings that fail to read are.
 			if (xmlReader.HasAttributes && xmlReader.GetAttribute("idlist") != null && preloadedDrawingElements != null)
 			{
 				string[] array = xmlReader.GetAttribute("idlist").Split(',', StringSplitOptions.RemoveEmptyEntries);
@@ -520,7 +521,8 @@ public static class AnalysisRW
 				{
 					// The same preloaded instance is added for every action that lists its Id, so
 					// those actions share one object.
-					va.DrawingElements.Add(preloadedDrawingElements[key]);
+					if (preloadedDrawingElements.TryGetValue(key, out var preloaded))
+						va.DrawingElements.Add(preloaded);
 				}
 			}
 			else
@@ -2339,8 +2341,8 @@ public static class AnalysisRW
 		{
 			// Every entry except root.xml is parsed as a single drawing element. It is stored
 			// under the Id read from inside the XML, not under the shard's name. Root's idlist
-			// attributes look elements up by that Id, so an Id that appears in an idlist but has
-			// no shard makes Load throw.
+			// attributes look elements up by that Id; an element that reads as null (an export
+			// overlay or a malformed tracking box) is skipped, as in an unsharded load.
 			if (string.Compare(shard.Key, "root.xml") != 0)
 			{
 				using MemoryStream stream = new MemoryStream(shard.Value.Item2);
@@ -2348,7 +2350,8 @@ public static class AnalysisRW
 				if (xmlReader.MoveToContent() == XmlNodeType.Element)
 				{
 					DBDrawingElement dBDrawingElement = LoadDBDrawingElement(xmlReader);
-					preloadedDrawingElements[dBDrawingElement.Id] = dBDrawingElement;
+					if (dBDrawingElement != null)
+						preloadedDrawingElements[dBDrawingElement.Id] = dBDrawingElement;
 				}
 			}
 		}
@@ -2399,13 +2402,13 @@ public static class AnalysisRW
 		onProgress(0.0);
 		try
 		{
-			// Shards whose hash matches the cached hash under the same key were already uploaded
-			// unchanged. They are dropped, so only new or changed pieces are copied.
+			// Shards whose hash matches the cached hash under the same folder and key were already
+			// uploaded unchanged. They are dropped, so only new or changed pieces are copied.
 			lock (Lock)
 			{
 				foreach (KeyValuePair<string, (string, byte[])> item in shards)
 				{
-					if (ShardCache.TryGetValue(item.Key, out var value) && value.Item1 == item.Value.Item1)
+					if (ShardCache.TryGetValue(Path.Join(folder, item.Key), out var value) && value.Item1 == item.Value.Item1)
 					{
 						shards.Remove(item.Key);
 					}
@@ -2440,16 +2443,16 @@ public static class AnalysisRW
 			}
 
 			await Task.WhenAll(list);
-			// The cache is refreshed only after every copy task has finished. It then holds the
-			// hashes of what was just sent, so the next save can skip the shards that did not
-			// change.
+			// The cache is refreshed only after every copy task has finished, and only when none
+			// failed. It then holds the hashes of what was just sent, so the next save can skip
+			// the shards that did not change, and sends again what a failed save left out.
 			lock (Lock)
 			{
 				foreach (KeyValuePair<string, (string, byte[])> item2 in shards)
 				{
-					if (!ShardCache.TryGetValue(item2.Key, out var value2) || item2.Value.Item1 != value2.Item1)
+					if (string.IsNullOrEmpty(err) && (!ShardCache.TryGetValue(Path.Join(folder, item2.Key), out var value2) || item2.Value.Item1 != value2.Item1))
 					{
-						ShardCache[item2.Key] = item2.Value;
+						ShardCache[Path.Join(folder, item2.Key)] = item2.Value;
 					}
 				}
 			}
@@ -2540,7 +2543,7 @@ public static class AnalysisRW
 		{
 			foreach (KeyValuePair<string, (string, byte[])> item2 in shards)
 			{
-				ShardCache[item2.Key] = item2.Value;
+				ShardCache[Path.Join(folder, item2.Key)] = item2.Value;
 			}
 		}
 
