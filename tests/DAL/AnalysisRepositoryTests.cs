@@ -89,4 +89,60 @@ public class AnalysisRepositoryTests : IDisposable
         repo.SaveGeneratedLink("https://two");
         Assert.Equal(["https://two", "https://one"], File.ReadAllLines(Path.Combine(new ResourceManager().GetDataDirectory(), "cloud_share_links.txt")));
     }
+
+    [Fact]
+    public async Task An_analysis_whose_full_load_fails_keeps_its_summary_in_the_list()
+    {
+        var projects = Path.Combine(root, "projects");
+        Directory.CreateDirectory(projects);
+        // The drawing lacks isChromaKeyOn, which only the full load reads.
+        File.WriteAllText(Path.Combine(projects, "broken.xml"), """
+            <analysis dbVersion="1" id="broken" title="Broken" type="0" creationDate="2020-01-01T00:00:00Z" videoFilepath="v.mp4" actionConfigurationId="c">
+              <actions>
+                <action id="a" actionName="Goal" actionType="Other" isBad="False" isFavorite="False" isGood="False" remark="" videoFilepath="v.mp4" startTime="00:00:01" endTime="00:00:02">
+                  <players/>
+                  <drawingelements><drawingelement id="d" type="PlayerCircle2" drawingTimeStart="00:00:01" drawingTimeEnd="00:00:02"/></drawingelements>
+                </action>
+              </actions>
+            </analysis>
+            """);
+        var repo = new AnalysisRepository("Local", projects, null, null, 60);
+        Assert.Equal("Broken", Assert.Single(await repo.GetAll().ToListAsync()).Title);
+
+        Assert.Null(await repo.GetById("broken"));
+        Assert.Equal("Broken", Assert.Single(await repo.GetAll().ToListAsync()).Title);
+        repo.SaveAll();
+    }
+
+    /// <summary>Runs what is posted to it at once and keeps what that throws, as an async void method's context sees it.</summary>
+    private sealed class RecordingContext : SynchronizationContext
+    {
+        public Exception? Thrown;
+        public readonly TaskCompletionSource Done = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public override void Post(SendOrPostCallback d, object? state)
+        {
+            try { d(state); }
+            catch (Exception ex) { Thrown = ex; }
+        }
+        public override void OperationCompleted() => Done.TrySetResult();
+    }
+
+    [Fact]
+    public async Task AddOrUpdate_logs_a_storage_listing_that_fails_and_throws_nothing()
+    {
+        var repo = new AnalysisRepository("Remote", "missing", new LocalFileSystemInterface("local", root));
+        var context = new RecordingContext();
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(context);
+        try
+        {
+            repo.AddOrUpdate(AnalysisRWTests.MakeAnalysis());
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+        await context.Done.Task;
+        Assert.Null(context.Thrown);
+    }
 }

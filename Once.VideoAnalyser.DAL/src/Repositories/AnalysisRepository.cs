@@ -147,11 +147,10 @@ public class AnalysisRepository : IAnalysisRepository {
         // the slot is null.
         var analysis = await Load(analyses[i] == null ? $"{ProjDirPath}/{id}.{Extension}" : analyses[i]!.FilePath!, true, ct);
         lock (analyses)
-            analyses[i] = analysis!;
-        // Load returns null on failure, which leaves a null in the list slot. Because cache is not
-        // set, the next call tries again, and the null check in FindIndex guards against that
-        // slot.
-        if (analyses[i] == null) {
+            analyses[i] = analysis ?? analyses[i];
+        // Load returns null on failure, which leaves the summary in the list slot. Because cache
+        // is not set, the next call tries again.
+        if (analysis == null) {
             DatabaseContext.Log?.Invoke("-failed to load analysis " + id + " with loadAllData==true");
             return null;
         }
@@ -284,13 +283,19 @@ public class AnalysisRepository : IAnalysisRepository {
     private readonly ConcurrentQueue<(DBVideoAnalysis analysis, string path)> SaveQueue = new();
 
     /// <summary>
-    /// async void means the caller cannot await this method, and an exception here is not returned
-    /// to the caller.
+    /// async void means the caller cannot await this method. A listing that fails is logged, and
+    /// the repository then stays as it was.
     /// </summary>
     public async void AddOrUpdate(DBVideoAnalysis analysis) {
         //make sure we loaded all analysis, because we're using a temporary list here:
-        await foreach (var _ in GetAll())
-            ;
+        try {
+            await foreach (var _ in GetAll())
+                ;
+        }
+        catch (Exception ex) {
+            DatabaseContext.Log?.Invoke($"-failed to add or update analysis {analysis.Id}: {ex.Message}");
+            return;
+        }
 
         var index = analyses.FindIndex((a) => a.Id == analysis.Id);
         if (index == -1) {
