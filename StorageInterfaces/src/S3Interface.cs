@@ -192,8 +192,11 @@ namespace StorageInterfaces
 
             try
             {
-                // A trailing slash keeps "a" from also matching "ab/...".
-                if (!prefix.EndsWith('/'))
+                // A trailing slash keeps "a" from also matching "ab/..."; the root (an empty or
+                // null prefix) is listed with no prefix.
+                if (string.IsNullOrEmpty(prefix))
+                    prefix = "";
+                else if (!prefix.EndsWith('/'))
                     prefix += "/";
 
                 var objects = await ListObjectsWithPrefix(prefix, ct);
@@ -285,6 +288,13 @@ namespace StorageInterfaces
             src = SanitizeKey(AddBasePrefix(src));
             dst = SanitizeKey(AddBasePrefix(dst));
             Log?.Invoke($"Move: sanitized keys - '{src}' -> '{dst}'");
+            // Names that sanitize to the same key already name the destination: copying the
+            // object onto itself and deleting the source would lose it.
+            if (src == dst)
+            {
+                onProgress(1.0);
+                return null;
+            }
 
             if (S3Client is null)
             {

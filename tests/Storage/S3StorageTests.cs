@@ -84,4 +84,20 @@ public class S3StorageTests : IClassFixture<S3Server>
         Assert.Equal("0", (await storage.Propfind("moved.bin")).Item1!["Size"]);
         Assert.False((await storage.Exists("empty.bin")).Item1);
     }
+
+    [Fact]
+    public async Task S3_storage_lists_its_root_and_keeps_an_object_moved_onto_its_own_key()
+    {
+        var storage = Create("root");
+        Assert.Null(await storage.Connect());
+        Assert.Null(await storage.Copy(new MemoryStream(new byte[] { 1, 2, 3 }), "my_clip.bin", _ => { }));
+        Assert.Null(await storage.Copy(new MemoryStream(new byte[] { 4 }), "d/x.bin", _ => { }));
+        var (entries, err) = await storage.List("");
+        Assert.Null(err);
+        Assert.Equal(new[] { (0, "my_clip.bin"), (1, "d") }, entries!.Select(e => (e.Item1, e.Item2)).Order());
+
+        // "my clip.bin" sanitizes to the key of "my_clip.bin".
+        Assert.Null(await storage.Move("my clip.bin", "my_clip.bin", _ => { }));
+        Assert.Equal("3", (await storage.Propfind("my_clip.bin")).Item1!["Size"]);
+    }
 }
