@@ -353,11 +353,11 @@ public class VideoPlayer
         }
 
 
-        // Ring of 8 frame buffers. The frame queue may hold up to 9 entries (the wait below only
-        // blocks when more than 8 are queued), so a buffer can be overwritten while it is still
-        // queued.
-        List<IntPtr> Bitmaps = new(capacity: 8);
-        for (int i = 0; i < 8; i++)
+        // Ring of 11 frame buffers: the frame queue may hold up to 9 entries (the wait below only
+        // blocks when more than 8 are queued), one more frame may be rendering and the next one
+        // is copied in before that wait, so no buffer is overwritten while it is still in use.
+        List<IntPtr> Bitmaps = new(capacity: 11);
+        for (int i = 0; i < 11; i++)
             Bitmaps.Add(Marshal.AllocHGlobal(Height * Width * 4));
 
         // clean up before exit from the loop
