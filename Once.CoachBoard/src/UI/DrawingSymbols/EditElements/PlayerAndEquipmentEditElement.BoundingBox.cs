@@ -209,10 +209,9 @@ public partial class PlayerAndEquipmentEditElement : DrawingSymbolEditElement
         foreach (var symbol in SelectedDrawingSymbols!)
         {
             var widthToHeight = symbol.ConvertToAbsolutePoint(new SKPoint(symbol.Width, symbol.Height));
-            // Both width and height use symbol.Width when it is above 1, so such a frame is
-            // square.
+            // A size above 1 is taken as absolute pixels, a smaller one is converted.
             var width = symbol.Width > 1 ? symbol.Width : widthToHeight.X;
-            var height = symbol.Width > 1 ? symbol.Width : widthToHeight.Y;
+            var height = symbol.Height > 1 ? symbol.Height : widthToHeight.Y;
             var boundingBoxSize = new SKPoint((float)width, (float)height);
             var defaultEditElementSize = new SKPoint(0.009f, 0.009f);
             SKPoint? centerPosition = symbol.AbsolutePosition;

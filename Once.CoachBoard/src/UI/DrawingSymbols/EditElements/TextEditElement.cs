@@ -1575,8 +1575,7 @@ public class TextEditElement : DrawingSymbolEditElement
             // canvas.
             var absoluteSize = selSymbol.ConvertToAbsolutePoint(new SKPoint(selSymbol.Width, selSymbol.Height));
             var initWidth = selSymbol.Width > 1 ? selSymbol.Width : absoluteSize.X;
-            // Height is taken from Width too, so a symbol wider than 1 gets a square initial box.
-            var initHeight = selSymbol.Width > 1 ? selSymbol.Width : absoluteSize.Y;
+            var initHeight = selSymbol.Height > 1 ? selSymbol.Height : absoluteSize.Y;
             selSymbol.IsAutoFontSize = true;
             var initPos = selSymbol.AbsolutePosition;
 
