@@ -2446,13 +2446,16 @@ public static class AnalysisRW
 			// The cache is refreshed only after every copy task has finished, and only when none
 			// failed. It then holds the hashes of what was just sent, so the next save can skip
 			// the shards that did not change, and sends again what a failed save left out.
-			lock (Lock)
+			if (string.IsNullOrEmpty(err))
 			{
-				foreach (KeyValuePair<string, (string, byte[])> item2 in shards)
+				lock (Lock)
 				{
-					if (string.IsNullOrEmpty(err) && (!ShardCache.TryGetValue(Path.Join(folder, item2.Key), out var value2) || item2.Value.Item1 != value2.Item1))
+					foreach (KeyValuePair<string, (string, byte[])> item2 in shards)
 					{
-						ShardCache[Path.Join(folder, item2.Key)] = item2.Value;
+						if (!ShardCache.TryGetValue(Path.Join(folder, item2.Key), out var value2) || item2.Value.Item1 != value2.Item1)
+						{
+							ShardCache[Path.Join(folder, item2.Key)] = item2.Value;
+						}
 					}
 				}
 			}
